@@ -28,7 +28,7 @@ public static class DesignReport
     /// <summary>Renders the report pictures: one view, or – for a loads page – one load case, or one
     /// slab reinforcement component.</summary>
     public delegate Bitmap PictureMaker(ResultView view, AnalysisResult result, int? loadCaseId,
-                                        SlabComponent slab = SlabComponent.None);
+                                        SlabComponent slab = SlabComponent.Ratio);
 
     /// <summary>
     /// Invariant culture, so ratios, factors and the date always print with '.' as the decimal
@@ -488,12 +488,12 @@ public static class DesignReport
                 {
                     // For cold-formed C pieces the field list is replaced by h, b and t taken
                     // through Section.HOf, BOf and TOf.
-                    if (s.Shape == SectionShape.ColdFormedC)
+                    if (s.Shape == SectionShape.General)
                         dims = $"h = {DesignFormat.Num(DisplayUnits.Out(Section.HOf(s), UnitKind.Length), 4)}, " +
                                $"b = {DesignFormat.Num(DisplayUnits.Out(Section.BOf(s), UnitKind.Length), 4)}, " +
                                $"t = {DesignFormat.Num(DisplayUnits.Out(Section.TOf(s), UnitKind.Length), 4)}";
                     dims += " (each piece); gusset = " + DesignFormat.Num(DisplayUnits.Out(s.Gap, UnitKind.Length), 4);
-                    shapeName = (s.Shape == SectionShape.ColdFormedC ? "Cold-formed C" : shapeName) +
+                    shapeName = (s.Shape == SectionShape.General ? "Cold-formed C" : shapeName) +
                                 " – " + Section.ArrangementText(s.Arrangement).ToLowerInvariant();
                 }
                 // The material is looked up again, to tell concrete sections apart.
@@ -505,13 +505,13 @@ public static class DesignReport
                 // here (except for cold-formed C shapes), and the trailing symbol below is
                 // suppressed.
                 if (concrete)
-                    dims += (s.Shape == SectionShape.ColdFormedC ? "" : " " + sym) +
+                    dims += (s.Shape == SectionShape.General ? "" : " " + sym) +
                             $"; cover to bar centre {s.CoverFor(sm):0.#} mm, ρg {s.RhoFor(sm):0.##} %";
                 // The trailing length symbol is added only for non-concrete sections that are not
                 // a plain, single cold-formed C. A and Ix / Iy are converted to the display units.
                 sb.Append($"<tr><td>{H(s.Name)}</td><td>{H(MaterialName(model.GetMaterial(s.MaterialId)))}</td>" +
                           $"<td>{H(shapeName)}</td><td>{H(dims)}" +
-                          ((s.Shape != SectionShape.ColdFormedC || s.IsBuiltUp) && !concrete ? " " + H(sym) : "") +
+                          ((s.Shape != SectionShape.General || s.IsBuiltUp) && !concrete ? " " + H(sym) : "") +
                           "</td>" +
                           $"<td class=\"r\">{DesignFormat.Num(DisplayUnits.Out(s.A, UnitKind.Area), 4)} {H(sym)}²</td>" +
                           $"<td class=\"r\">{DesignFormat.Num(DisplayUnits.Out(s.Imajor, UnitKind.Inertia), 4)} / " +
@@ -712,7 +712,7 @@ public static class DesignReport
                 if (Pic("slabs.rebar"))
                 {
                     // one figure per reinforcement layer
-                    foreach (var slabView in new[] { SlabComponent.PosZX, SlabComponent.PosZY, SlabComponent.NegZX, SlabComponent.NegZY })
+                    foreach (var slabView in new[] { SlabComponent.AsTopX, SlabComponent.AsTopY, SlabComponent.AsBottomX, SlabComponent.AsBottomY })
                     {
                         // The delegate may return null for a component; that component then has no
                         // figure.

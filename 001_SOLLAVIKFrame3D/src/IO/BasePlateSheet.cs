@@ -8,7 +8,7 @@
  * invariant culture, and all text goes through H.
  */
 using System.Collections.Generic; using System.Globalization; using System.Text;
-using SOLLAVIK.Frame3D.Design; using SOLLAVIK.Frame3D.Model;
+using SOLLAVIK.Frame3D.Design; using SOLLAVIK.Frame3D.Model; using SOLLAVIK.Frame3D.Sections;
 namespace SOLLAVIK.Frame3D.IO;
 public static class BasePlateSheet
 { static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
@@ -80,8 +80,8 @@ public static class BasePlateSheet
     Row(sb, "Concrete", F(p.Concrete) + " MPa" + (p.PedestalN > 0 || p.PedestalB > 0 ? $", pedestal {F(p.PedestalN)} × {F(p.PedestalB)} mm" : ", A<sub>2</sub> = A<sub>1</sub>"));
     Row(sb, "Shear", H(p.Shear == BaseShear.Friction ? $"friction, μ = {p.Friction:0.##}" : "anchor rods"));
     if (p.HasStiffeners) Row(sb, "Stiffeners", H(BasePlateDesigner.StiffenerText(p, s)) + $": h × t<sub>s</sub> = {F(p.StiffenerHeight)} × {F(p.StiffenerThickness)} mm, fillet s = {F(p.StiffenerWeld)} mm both sides");
-    // F_EXX is listed only under the two LRFD steel codes.
-    Row(sb, "Weld", "fillet s = " + F(p.Weld) + " mm all round" + (model.SteelCode is SteelDesignCode.LrfdEs or SteelDesignCode.LrfdSi ? ", F<sub>EXX</sub> = " + F(p.Fexx) + " MPa" : ""));
+    // F_EXX is listed only under the two codes whose fillet strength uses it (AISC 360, ECP 205-2026).
+    Row(sb, "Weld", "fillet s = " + F(p.Weld) + " mm all round" + (model.SteelCode is SteelDesignCode.Aisc360 or SteelDesignCode.Ecp205 ? ", F<sub>EXX</sub> = " + F(p.Fexx) + " MPa" : ""));
     sb.Append("</tbody></table>");
     if (b.Info.Count > 0) { sb.Append("<ul class=\"info\">"); foreach (var n in b.Info) sb.Append($"<li>{H(n)}</li>"); sb.Append("</ul>"); }
     // The plan goes in the second grid column, beside the particulars table; the grid collapses to
@@ -150,19 +150,19 @@ public static class BasePlateSheet
       // Shapes are centred on the plate, with depth H along plan x (the N direction) and width B
       // along plan y; shapes other than these three draw no outline.
       switch (s.Shape)
-      { case SectionShape.IBeam:
+      { case SectionShape.WideFlange:
           sb.Append($"<rect x=\"{F(ToX(-s.H / 2))}\" y=\"{F(ToY(s.B / 2))}\" width=\"{F(s.Tf * k)}\" height=\"{F(s.B * k)}\" {st}/>");
           sb.Append($"<rect x=\"{F(ToX(s.H / 2 - s.Tf))}\" y=\"{F(ToY(s.B / 2))}\" width=\"{F(s.Tf * k)}\" height=\"{F(s.B * k)}\" {st}/>");
           // The web sits between the two flanges and is never thinner than 1 px, so a thin web
           // stays visible at small scales.
           sb.Append($"<rect x=\"{F(ToX(-s.H / 2 + s.Tf))}\" y=\"{F(ToY(s.Tw / 2))}\" width=\"{F((s.H - 2 * s.Tf) * k)}\" height=\"{F(System.Math.Max(1.0, s.Tw * k))}\" {st}/>");
           break;
-        case SectionShape.BoxBeam:
+        case SectionShape.HollowRect:
           // The box is drawn as one outlined rectangle whose stroke width is the wall thickness
           // scaled, at least 1.5 px.
           sb.Append($"<rect x=\"{F(ToX(-s.H / 2))}\" y=\"{F(ToY(s.B / 2))}\" width=\"{F(s.H * k)}\" height=\"{F(s.B * k)}\" fill=\"none\" stroke=\"#2c3e5c\" stroke-width=\"{F(System.Math.Max(1.5, s.T * k))}\"/>");
           break;
-        case SectionShape.Pipe:
+        case SectionShape.HollowCircle:
           // The radius uses the mid-wall diameter D − T, so a stroke one wall thick covers the
           // wall.
           sb.Append($"<circle cx=\"{F(cx)}\" cy=\"{F(cy)}\" r=\"{F((s.D - s.T) / 2 * k)}\" fill=\"none\" stroke=\"#2c3e5c\" stroke-width=\"{F(System.Math.Max(1.5, s.T * k))}\"/>");
@@ -197,7 +197,7 @@ public static class BasePlateSheet
       if (o.X0 < 0) mx = 0; if (o.Z0 < 0) mz = 0;   // a panel across an axis is labelled on that axis
       // w and h are the panel's size in pixels on the canvas, used only to decide whether the size
       // line fits.
-      var w = (o.X1 - System.Math.Max(o.X0, o.X0 < 0 ? o.X0 : 0)) * k, h = (o.Z1 - o.Z0) * k;
+      double w = (o.X1 - System.Math.Max(o.X0, o.X0 < 0 ? o.X0 : 0)) * k, h = (o.Z1 - o.Z0) * k;
       // The size line is added only when the panel exceeds 56 × 30 px; otherwise the number alone
       // is moved 4 px down to sit centred.
       bool two = w > 56 && h > 30;

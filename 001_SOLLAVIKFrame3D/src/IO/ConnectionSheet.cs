@@ -136,7 +136,7 @@ public static class ConnectionSheet
 
         // For angles the row shows the angle count text instead of the type, and then says how
         // each side is fastened.
-        bool angles = a.Type == ShearConnectionType.Angles;
+        bool angles = a.Type == ShearConnectionType.DoubleAngle;
         Row(sb, "Type",
             H(angles ? DescribedEnumConverter.Text(a.Angles) : DescribedEnumConverter.Text(a.Type))
             + (angles
@@ -208,7 +208,7 @@ public static class ConnectionSheet
             // WebWeldKind, and one F_EXX applies to all welds.
             Row(sb, "Welds",
                 (!a.FlangesCjp() ? "flanges: fillets w<sub>f</sub> = " + F(a.FlangeWeld) + " mm both faces" : "flanges: full penetration (CJP)")
-                + (a.WebWeldKind == WeldKind.Cjp ? "; web: full penetration (CJP)" : "; web: fillets w = " + F(a.Weld) + " mm both sides")
+                + (a.WebWeldKind == WeldKind.CJP ? "; web: full penetration (CJP)" : "; web: fillets w = " + F(a.Weld) + " mm both sides")
                 + "; F<sub>EXX</sub> = " + F(a.Fexx) + " MPa");
 
             string continuity = !a.ContinuityPlates ? "no continuity plates"
@@ -239,7 +239,7 @@ public static class ConnectionSheet
             // bolt group is centred on the beam depth, so no horizontal edge distance is shown for
             // it.
             string bolts = $"{Math.Max(1, a.Rows)} rows × M{F(a.BoltDiameter)}, {H(DescribedEnumConverter.Text(a.Grade))}, threads {(a.ThreadsExcluded ? "excluded (X)" : "included (N)")}; s = {F(a.Pitch)}, l<sub>ev</sub> = {F(ConnectionDesigner.PlateEdgeV(a, b))}"
-                + (a.Type == ShearConnectionType.EndPlate ? " (centred on the beam depth)" : ", l<sub>eh</sub> = " + F(a.EdgeH));
+                + (a.Type == ShearConnectionType.ShearEndPlate ? " (centred on the beam depth)" : ", l<sub>eh</sub> = " + F(a.EdgeH));
             // A shear tab has a single vertical bolt line, so its gage is left out.
             Row(sb, "Bolts", bolts + (a.Type != ShearConnectionType.ShearTab ? ", g = " + F(a.Gage) : "") + " mm");
 
@@ -249,14 +249,14 @@ public static class ConnectionSheet
             {
                 // A shear tab with a CJP weld to the column shows matching filler metal instead of
                 // a fillet size.
-                string welds = a.Type == ShearConnectionType.ShearTab && a.ColumnWeldKind == WeldKind.Cjp
+                string welds = a.Type == ShearConnectionType.ShearTab && a.ColumnWeldKind == WeldKind.CJP
                     ? "to the column: full penetration (CJP), matching filler metal (F<sub>EXX</sub> = " + F(a.Fexx) + " MPa)"
                     : $"fillet w = {F(a.Weld)} mm, F<sub>EXX</sub> = {F(a.Fexx)} MPa";
                 Row(sb, "Welds", welds);
             }
             // An end plate bears directly on the beam end, so setback only applies to the other
             // types.
-            if (a.Type != ShearConnectionType.EndPlate) Row(sb, "Setback", F(a.Setback) + " mm");
+            if (a.Type != ShearConnectionType.ShearEndPlate) Row(sb, "Setback", F(a.Setback) + " mm");
         }
         sb.Append("</tbody></table>");
 
@@ -409,7 +409,7 @@ public static class ConnectionSheet
     /// <summary>Side elevation of a shear connection: column face, beam end, plate or angles, bolts and welds.</summary>
     public static string Elevation(BeamConnection p, ShapeData b)
     {
-        bool endPlate = p.Type == ShearConnectionType.EndPlate;
+        bool endPlate = p.Type == ShearConnectionType.ShearEndPlate;
         // The horizontal extent shown is the connecting part's width plus half a beam depth of
         // beam. The column stub is 0.2 H wide.
         double reach = (endPlate ? p.Thickness : p.LegBeam + (p.Type == ShearConnectionType.ShearTab ? p.EdgeH : 0d)) + 0.5 * b.H;
@@ -440,7 +440,7 @@ public static class ConnectionSheet
 
         double length = ConnectionDesigner.PlateLength(p, b);
         double edgeV = ConnectionDesigner.PlateEdgeV(p, b);
-        double width = p.Type == ShearConnectionType.Angles ? p.LegBeam
+        double width = p.Type == ShearConnectionType.DoubleAngle ? p.LegBeam
             : p.Type == ShearConnectionType.ShearTab ? p.LegBeam + p.EdgeH : p.Thickness;
         // The plate or angle leg is drawn from the column face, centred on the beam axis, with the
         // length PlateLength gives.
@@ -450,9 +450,9 @@ public static class ConnectionSheet
         // Bolts through the beam web show as circles. Bolts into the column are seen side-on and
         // are drawn as lines through the column face.
         bool boltedToBeam = p.Type == ShearConnectionType.ShearTab
-            || p.Type == ShearConnectionType.Angles && p.BeamSide == AngleFastening.Bolted;
+            || p.Type == ShearConnectionType.DoubleAngle && p.BeamSide == AngleFastening.Bolted;
         bool boltedToColumn = endPlate
-            || p.Type == ShearConnectionType.Angles && p.ColumnSide == AngleFastening.Bolted;
+            || p.Type == ShearConnectionType.DoubleAngle && p.ColumnSide == AngleFastening.Bolted;
         // On a shear tab the bolt line is LegBeam from the column face, with EdgeH beyond it. For
         // angles it sits EdgeH back from the leg's toe.
         double boltX = p.Type == ShearConnectionType.ShearTab ? p.LegBeam : p.LegBeam - p.EdgeH;
@@ -471,10 +471,10 @@ public static class ConnectionSheet
         string weld = "stroke=\"#333\" stroke-width=\"3\"";
         // A column-side weld runs along the column face for shear tabs and for angles welded to
         // the column.
-        if (p.Type == ShearConnectionType.ShearTab || p.Type == ShearConnectionType.Angles && p.ColumnSide == AngleFastening.Welded)
+        if (p.Type == ShearConnectionType.ShearTab || p.Type == ShearConnectionType.DoubleAngle && p.ColumnSide == AngleFastening.Welded)
             sb.Append($"<line x1=\"{F(X(0d) + 1.5)}\" y1=\"{F(Y(length / 2d))}\" x2=\"{F(X(0d) + 1.5)}\" y2=\"{F(Y(-length / 2d))}\" {weld}/>");
         // Angles welded to the beam get their weld at the toe of the beam leg.
-        if (p.Type == ShearConnectionType.Angles && p.BeamSide == AngleFastening.Welded)
+        if (p.Type == ShearConnectionType.DoubleAngle && p.BeamSide == AngleFastening.Welded)
             sb.Append($"<line x1=\"{F(X(p.LegBeam))}\" y1=\"{F(Y(length / 2d))}\" x2=\"{F(X(p.LegBeam))}\" y2=\"{F(Y(-length / 2d))}\" {weld}/>");
         // An end plate's weld to the beam is drawn on the plate's beam-side face.
         if (endPlate)

@@ -67,7 +67,7 @@ namespace SOLLAVIK.Frame3D.IO
             root.Add("format", "FrameCraft3D exchange");
             root.Add("formatVersion", 1);
             root.Add("program", "SOLLAVIK.Frame 3D " + AppInfo.Version);
-            root.Add("author", AppInfo.Author + ", " + AppInfo.University);
+            root.Add("author", AppInfo.Author + ", " + AppInfo.Institution);
             root.Add("contact", AppInfo.Contact);
             root.Add("license", AppInfo.License);
             // The units are fixed strings, and every number below is written straight from the

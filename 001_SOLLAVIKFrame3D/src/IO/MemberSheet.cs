@@ -147,7 +147,7 @@ th sub,td sub{font-size:.75em}
                 // With equal legs, "short" and "long" would mean the same thing.
                 if (midSec.IsBuiltUp) Row(sb, "Arrangement", H(Section.ArrangementText(midSec.Arrangement) + ", gusset " + DisplayUnits.Text(midSec.Gap, UnitKind.Length, "0.###") +
                     (midSec.Arrangement == SectionArrangement.Star ? StarRadii(midSec) : "") +
-                    (midSec.Shape == SectionShape.DoubleAngle && Math.Abs(Section.HOf(midSec) - Section.BOf(midSec)) > 1e-9
+                    (midSec.Shape == SectionShape.Angle && Math.Abs(Section.HOf(midSec) - Section.BOf(midSec)) > 1e-9
                         ? (midSec.ShortLegsBackToBack ? "; short legs" : "; long legs") + " against the gusset" : "")));
                 if (cf != null)
                     Row(sb, "h × b × t" + (cf.HasLips ? ", lip" : "") + (cf.IsDouble ? " (each C)" : ""),
@@ -165,7 +165,7 @@ th sub,td sub{font-size:.75em}
                     if (dims.Length > 0) Row(sb, "Dimensions", dims);
                     // FlangedSection is only consulted for Wide and Channel shapes, the two whose
                     // fabrication (welded or rolled) is shown.
-                    if (midSec.Shape == SectionShape.Wide || midSec.Shape == SectionShape.Channel)
+                    if (midSec.Shape == SectionShape.WideFlange || midSec.Shape == SectionShape.Channel)
                         Row(sb, "Fabrication", FlangedSection.Of(midSec).IsWelded ? "welded (built-up)" : "hot-rolled");
                     // The power passed to Prop picks the unit exponent. For example, area is mm²,
                     // inertia and J are mm⁴, section moduli are mm³, and warping Cw is mm⁶.
@@ -696,16 +696,15 @@ th sub,td sub{font-size:.75em}
             if (s == null) return "";
             switch (shape)
             {
-                case SectionShape.Wide:
+                case SectionShape.WideFlange:
                 case SectionShape.Channel:
-                case SectionShape.BTee:  // depth, flange, web – as a tee's callout
+                case SectionShape.Tee:  // depth, flange, web – as a tee's callout
                     return $"h = {D(s.H)}, b = {D(s.B)}, t<sub>f</sub> = {D(s.Tf)}, t<sub>w</sub> = {D(s.Tw)} {LenUnit}";
-                case SectionShape.HSS:
-                case SectionShape.DoubleAngle:
+                case SectionShape.HollowRect:
                     return $"h = {D(s.H)}, b = {D(s.B)}, t = {D(s.T)} {LenUnit}";
-                case SectionShape.Pipe:
+                case SectionShape.HollowCircle:
                     return $"D = {D(s.D)}, t = {D(s.T)} {LenUnit}";
-                case SectionShape.Round:
+                case SectionShape.Circle:
                     return "D = " + D(s.D) + " " + LenUnit;
                 case SectionShape.Angle:
                     return $"h = {D(s.H)}, b = {D(s.B)} {LenUnit}";

@@ -123,7 +123,7 @@ namespace SOLLAVIK.Frame3D.IO
             var info = new System.Collections.Generic.List<object[]>();
             info.Add(new object[] { "Item", "Value" });
             info.Add(new object[] { "Program", "SOLLAVIK.Frame 3D " + AppInfo.Version });
-            info.Add(new object[] { "Author", AppInfo.Author + ", " + AppInfo.University + " – " + AppInfo.License.ToLowerInvariant() });
+            info.Add(new object[] { "Author", AppInfo.Author + ", " + AppInfo.Institution + " – " + AppInfo.License.ToLowerInvariant() });
             info.Add(new object[] { "Contact", AppInfo.Contact });
             info.Add(new object[] { "Model", title });
             info.Add(new object[] { "Written", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm") });

@@ -8,6 +8,7 @@
  * second expiry check benefits from the requests made before it. Successful checks rewrite the
  * cache and set Email and ValidUntilUtc through Save.
  */
+using System.Net.Http;
 using System.Net.Http.Json;
 using System.Reflection;
 using System.Security.Cryptography;
@@ -237,7 +238,7 @@ public static class LicenseService
         // Password sign-in returns the id token used by the lookup below and the refresh token
         // that gets cached.
         var sign = await PostJsonAsync(
-            "https://identitytoolkit.googleapis.com/v1/accounts:signInWithPassword?key=" + LicenseConfig.WebApiKey,
+            "https://identitytoolkit.googleapis.com/v1/accounts:signInWithPassword?key=" + LicenseConfig.FirebaseApiKey,
             new Dictionary<string, object?> { ["email"] = email, ["password"] = password, ["returnSecureToken"] = true },
             doc => new Outcome
             {
@@ -268,7 +269,7 @@ public static class LicenseService
 
     /// <summary>Requests a password-reset email.</summary>
     public static Task<Outcome> SendPasswordResetAsync(string email) => PostJsonAsync(
-        "https://identitytoolkit.googleapis.com/v1/accounts:sendOobCode?key=" + LicenseConfig.WebApiKey,
+        "https://identitytoolkit.googleapis.com/v1/accounts:sendOobCode?key=" + LicenseConfig.FirebaseApiKey,
         new Dictionary<string, object?> { ["requestType"] = "PASSWORD_RESET", ["email"] = email },
         _ => new Outcome { Ok = true });
 
@@ -280,13 +281,13 @@ public static class LicenseService
     {
         // Only the id token is kept and nothing is saved, so the cached account stays as it was.
         var sign = await PostJsonAsync(
-            "https://identitytoolkit.googleapis.com/v1/accounts:signInWithPassword?key=" + LicenseConfig.WebApiKey,
+            "https://identitytoolkit.googleapis.com/v1/accounts:signInWithPassword?key=" + LicenseConfig.FirebaseApiKey,
             new Dictionary<string, object?> { ["email"] = email, ["password"] = password, ["returnSecureToken"] = true },
             doc => new Outcome { Ok = true, IdToken = Str(doc, "idToken") });
         if (!sign.Ok) return sign;
 
         return await PostJsonAsync(
-            "https://identitytoolkit.googleapis.com/v1/accounts:sendOobCode?key=" + LicenseConfig.WebApiKey,
+            "https://identitytoolkit.googleapis.com/v1/accounts:sendOobCode?key=" + LicenseConfig.FirebaseApiKey,
             new Dictionary<string, object?> { ["requestType"] = "VERIFY_EMAIL", ["idToken"] = sign.IdToken },
             _ => new Outcome { Ok = true });
     }
@@ -314,7 +315,7 @@ public static class LicenseService
                 ["refresh_token"] = refreshToken ?? ""
             });
             using var r = await Http.PostAsync(
-                "https://securetoken.googleapis.com/v1/token?key=" + LicenseConfig.WebApiKey, form);
+                "https://securetoken.googleapis.com/v1/token?key=" + LicenseConfig.FirebaseApiKey, form);
             // Recorded before the status check, so even a refused response updates the trusted
             // clock.
             NoteServerTime(r);
@@ -349,7 +350,7 @@ public static class LicenseService
     /// whose email is not verified.
     /// </summary>
     private static Task<Outcome> VerifiedAsync(string idToken) => PostJsonAsync(
-        "https://identitytoolkit.googleapis.com/v1/accounts:lookup?key=" + LicenseConfig.WebApiKey,
+        "https://identitytoolkit.googleapis.com/v1/accounts:lookup?key=" + LicenseConfig.FirebaseApiKey,
         new Dictionary<string, object?> { ["idToken"] = idToken },
         doc =>
         {

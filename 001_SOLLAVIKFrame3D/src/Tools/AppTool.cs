@@ -10,9 +10,8 @@ using System.Drawing;
 using System.Windows.Forms;
 using SOLLAVIK.Frame3D.Analysis;
 using SOLLAVIK.Frame3D.Geometry;
-using SOLLAVIK.Frame3D.Guidance;
 using SOLLAVIK.Frame3D.Model;
-using SOLLAVIK.Frame3D.Settings;
+using SOLLAVIK.Frame3D.Tools;
 using SOLLAVIK.Frame3D.UI;
 using SOLLAVIK.Frame3D.View;
 
@@ -229,7 +228,7 @@ public sealed class AreaTool : Tool
         var before = C.Undo.Snapshot();
         int beforeCount = C.Model.ShellSections.Count;
         // A thickness of zero or less in the dialog becomes 0.2.
-        ShellSectionId = C.Model.ShellSectionFor(values[1] > 0 ? values[1] : 0.2, matId).Id;
+        ShellSectionId = C.Model.ShellSectionFor(values[1] > 0 ? values[1] : 0.2, matId, ShellKind.Shell).Id;
         if (C.Model.ShellSections.Count > beforeCount) { C.Undo.Push(before); C.OnModelEdited(false); }
         return true;
     }
@@ -436,7 +435,7 @@ public sealed class LoadPlaceTool : Tool
                 var node = C.NodeAt(screen);
                 if (node is not null) at = node.Position;
                 return node;
-            case LoadOwnerKind.Beam:
+            case LoadOwnerKind.Member:
                 var hit = C.MemberAt(screen);
                 if (hit is null) return null;
                 at = hit.Point;
@@ -465,7 +464,7 @@ public sealed class LoadPlaceTool : Tool
         if (target is null) return;             // nothing placeable there; stay in the tool
         if (_move)
         {
-            LoadCommands.Transfer(C, _refs, target);
+            LoadCommands.Transfer(C, _refs, target, null, true);
             // A move places the loads once and then leaves the tool.
             C.RequestExitTool();
         }
@@ -511,4 +510,12 @@ public static class AssignSettings
     public static double LoadEnd { get; set; }
     public static bool AddMemberLoads { get; set; }
     public static LoadAxes MemberLoadAxes { get; set; }
+}
+
+/// <summary>What AreaTool draws: a 3- or 4-corner area, a polygon area, or an opening in an area.</summary>
+public enum AreaToolMode
+{
+    Quick,
+    Polygon,
+    Opening,
 }

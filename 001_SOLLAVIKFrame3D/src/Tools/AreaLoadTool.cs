@@ -44,8 +44,8 @@ public sealed class AreaLoadTool : AssignTool
             // Each global component is converted to display units and formatted to three decimals,
             // while the pressure uses the unit-labelled text.
             return $"Load case {ActiveCaseName} – area load " +
-                   $"[global ({DisplayUnits.Out(g.X, UnitKind.PointLoad):0.###}, {DisplayUnits.Out(g.Y, UnitKind.PointLoad):0.###}, {DisplayUnits.Out(g.Z, UnitKind.PointLoad):0.###}), " +
-                   $"pressure {DisplayUnits.Text(AreaLoadSettings.Pressure, UnitKind.PointLoad)}" +
+                   $"[global ({DisplayUnits.Out(g.X, UnitKind.Stress):0.###}, {DisplayUnits.Out(g.Y, UnitKind.Stress):0.###}, {DisplayUnits.Out(g.Z, UnitKind.Stress):0.###}), " +
+                   $"pressure {DisplayUnits.Text(AreaLoadSettings.Pressure, UnitKind.Stress)}" +
                    $"{(AreaLoadSettings.Add ? ", add" : ", replace")}]: " +
                    "click areas or drag a box. Shift+click / Shift+drag = remove. Enter = change values. Right-click / Esc = done.";
         }
@@ -100,14 +100,14 @@ public sealed class AreaLoadTool : AssignTool
             (applyToSelection && C.SelectedAreas().Count > 0 ? " It will also be applied to the selected areas now." : ""));
         spec.HeadA = "Global";
         spec.RowsA = new[] { "X", "Y", "Z" };
-        spec.KindA = UnitKind.PointLoad;
+        spec.KindA = UnitKind.Stress;
         spec.A = new[] { g.X, g.Y, g.Z };
         spec.TipsA = new[] { "Force per area along global X.", "Force per area along global Y.", "Force per area along global Z: negative = downward (floor loads, finishes)." };
         spec.HeadB = "Pressure";
         // Only the first row of the second group is used for the pressure. The null rows hide the
         // other two, and spec.B[1] and spec.B[2] are never read back.
         spec.RowsB = new[] { "Local z", null, null };
-        spec.KindB = UnitKind.PointLoad;
+        spec.KindB = UnitKind.Stress;
         spec.B = new[] { AreaLoadSettings.Pressure, 0, 0 };
         spec.TipsB = new[] { "Along each area's normal (blue z axis); positive = +z.", null, null };
         spec.Add = AreaLoadSettings.Add;

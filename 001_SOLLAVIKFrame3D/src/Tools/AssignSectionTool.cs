@@ -21,7 +21,7 @@ namespace SOLLAVIK.Frame3D.Tools
         /// </summary>
         int _id = 1;
         LineElementKind? _kind = LineElementKind.Frame;                  // null = leave as is
-        MemberRole? _role = MemberRole.General;                          // null = leave as is
+        MemberRole? _role = MemberRole.Auto;                          // null = leave as is
 
         public AssignSectionTool(DrawingCanvas c) : base(c) { }
         public override string Name { get { return "Section"; } }

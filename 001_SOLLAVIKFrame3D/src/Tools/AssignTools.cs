@@ -41,7 +41,7 @@ namespace SOLLAVIK.Frame3D.Tools
         /// </summary>
         internal static string Describe()
         {
-            if (AssignSettings.Support != SupportType.Other)
+            if (AssignSettings.Support != SupportType.Custom)
                 return SupportTypes.Text(AssignSettings.Support);
             string[] names = { "Ux", "Uy", "Uz", "Rx", "Ry", "Rz" };
             var fixedNames = new List<string>();
@@ -60,7 +60,7 @@ namespace SOLLAVIK.Frame3D.Tools
         /// <summary>Applies the current support setting (the ribbon list or the Other dialog) to a node.</summary>
         internal static void Assign(Node node)
         {
-            if (AssignSettings.Support != SupportType.Other)
+            if (AssignSettings.Support != SupportType.Custom)
             {
                 SupportTypes.ApplyTo(node, AssignSettings.Support);
                 return;
@@ -89,7 +89,7 @@ namespace SOLLAVIK.Frame3D.Tools
         public override bool Configure(IWin32Window owner, bool applyToSelection)
         {
             // Cancelling the Other dialog returns false and applies nothing to the selection.
-            if (AssignSettings.Support == SupportType.Other && !ChooseRestraints(owner)) return false;
+            if (AssignSettings.Support == SupportType.Custom && !ChooseRestraints(owner)) return false;
             if (applyToSelection) ApplyToSelection();
             return true;
         }
@@ -111,7 +111,7 @@ namespace SOLLAVIK.Frame3D.Tools
             }
             // The type becomes Other even if a ribbon type was chosen before, since the dialog
             // only produces a custom restraint set.
-            AssignSettings.Support = SupportType.Other;
+            AssignSettings.Support = SupportType.Custom;
             return true;
         }
 
@@ -244,7 +244,7 @@ namespace SOLLAVIK.Frame3D.Tools
 
         /// <summary>The ribbon type list decides; Other opens the restraint/spring grid (shared dialog).</summary>
         public override bool Configure(IWin32Window owner, bool applyToSelection)
-            => AssignSettings.Support != SupportType.Other || SupportTool.ChooseRestraints(owner);
+            => AssignSettings.Support != SupportType.Custom || SupportTool.ChooseRestraints(owner);
     }
 
     /// <summary>

@@ -29,7 +29,7 @@ public sealed class LineTool : Tool
     public override void OnMouseDown(MouseEventArgs e)
     {
         if (e.Button != MouseButtons.Left) return;
-        var snap = C.Snap(e.Location, start: _start);
+        var snap = C.Snap(e.Location, orthoFrom: _start);
         var p = snap.World;
         if (_start is null) { _start = p; _cur = p; return; }
         // A click within 1e-9 of the start is ignored, and the chain keeps its start.
@@ -49,7 +49,7 @@ public sealed class LineTool : Tool
     {
         // The preview end uses the same snap call as the click, so the drawn line ends where the
         // click would place the point.
-        _cur = C.Snap(e.Location, start: _start).World;
+        _cur = C.Snap(e.Location, orthoFrom: _start).World;
         C.Invalidate();
     }
 

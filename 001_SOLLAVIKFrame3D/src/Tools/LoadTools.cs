@@ -123,12 +123,12 @@ namespace SOLLAVIK.Frame3D.Tools
         private static bool IsUniform => AssignSettings.W1 == AssignSettings.W2
             && AssignSettings.LoadStart <= 0 && ToEnd;
 
-        private static string W(Point3D v) => $"({DisplayUnits.Text(v.X, UnitKind.Distributed, "0.###")}, {DisplayUnits.Text(v.Y, UnitKind.Distributed, "0.###")}, {DisplayUnits.Text(v.Z, UnitKind.Distributed, "0.###")})";
+        private static string W(Point3D v) => $"({DisplayUnits.Text(v.X, UnitKind.LineLoad, "0.###")}, {DisplayUnits.Text(v.Y, UnitKind.LineLoad, "0.###")}, {DisplayUnits.Text(v.Z, UnitKind.LineLoad, "0.###")})";
 
         /// <summary>
         /// Relative distances print as a multiple of L, e.g. 0.25 gives "0.25 L".
         /// </summary>
-        private static string D(double v) => AssignSettings.LoadRelative ? $"{v:0.###} L" : DisplayUnits.Text(v, UnitKind.Distance, "0.###");
+        private static string D(double v) => AssignSettings.LoadRelative ? $"{v:0.###} L" : DisplayUnits.Text(v, UnitKind.Length, "0.###");
 
         private static string Describe()
         {
@@ -251,12 +251,12 @@ namespace SOLLAVIK.Frame3D.Tools
 
             s.HeadA = "At Start";
             s.RowsA = new[] { "wx", "wy", "wz" };
-            s.KindA = UnitKind.Distributed;
+            s.KindA = UnitKind.LineLoad;
             s.A = new[] { a.X, a.Y, a.Z };
             s.TipsA = new[] { "Along x: global X, or along the member with Local Axes.", "Along y: global Y, or the section's local y.", "Along z: global Z (negative = downward), or the section's local z." };
             s.HeadB = "At End";
             s.RowsB = new[] { "wx", "wy", "wz" };
-            s.KindB = UnitKind.Distributed;
+            s.KindB = UnitKind.LineLoad;
             s.B = new[] { b.X, b.Y, b.Z };
             s.TipsB = new[] { "Equal to the start = uniform; 0 at one end = triangular.", null, null };
 

@@ -299,7 +299,7 @@ public sealed class SelectTool : Tool
             Geometry.PointD ij = default;
             // The snapped grid point lies on the work plane itself; adding Normal times the same
             // distance lifts it back onto the drag plane.
-            if (basePlane.TrySnapToGrid(local, camLocal, ref ij)) target = basePlane.ToWorld(ij) + basePlane.Normal * basePlane.DistanceTo(from);
+            if (basePlane.TrySnapToGrid(local, camLocal, out ij)) target = basePlane.ToWorld(ij) + basePlane.Normal * basePlane.DistanceTo(from);
         }
         return target;
     }
@@ -477,7 +477,7 @@ public sealed class SelectTool : Tool
                 {
                     // The merge runs before the undo push, so a single undo reverts both the move
                     // and the merge; the selection is pruned only when nodes were merged.
-                    if (C.Model.MergeCoincidentNodes() > 0) C.PruneSelection();   // a node dropped on another → merged
+                    if (C.Model.MergeCoincidentNodes(C.Model.GeometryTolerance) > 0) C.PruneSelection();   // a node dropped on another → merged
                     C.Undo.Push(_before!);
                     C.OnModelEdited();
                     C.OnSelectionChanged();

@@ -239,7 +239,7 @@ public abstract class TransformTool : Tool
 
         // Merging can remove nodes that are selected, so the selection is pruned only when
         // something merged.
-        if (C.Model.MergeCoincidentNodes() > 0) C.PruneSelection();
+        if (C.Model.MergeCoincidentNodes(C.Model.GeometryTolerance) > 0) C.PruneSelection();
         C.Undo.Push(before);
         C.OnModelEdited();
         C.OnSelectionChanged();
@@ -271,7 +271,7 @@ public abstract class TransformTool : Tool
             // mapped through the transform.
             foreach (Point3D p in member.Sample(member is LineElement ? 1 : 32))
                 samples.Add(f.Apply(p));
-            d.Polyline(samples, PreviewColor, 1.5f, outline: true);
+            d.Polyline(samples, PreviewColor, 1.5f, top: true);
         }
         foreach (Node n in DrawingModel.NodesOf(C.Selection))
             d.Marker(f.Apply(n.Position), MarkerShape.Square, 7, PreviewColor);

@@ -49,7 +49,7 @@ namespace SOLLAVIK.Frame3D.UI
                 form.familyCombo.SelectedIndex =
                     Math.Max(0, Math.Min(families.Count, family));
 
-                form.ratioBox.Text = DialogText.Num(ratio, UnitKind.Ratio);
+                form.ratioBox.Text = DialogText.Num(ratio, UnitKind.None);
                 form.reanalyseCheck.Checked = reanalyse;
 
                 form.warnLabel.Text = warning ?? "";
@@ -99,7 +99,7 @@ namespace SOLLAVIK.Frame3D.UI
             double value;
             // The 0.3–1.0 range is checked here. When Read returns false, DialogResult stays unset
             // and the dialog remains open.
-            if (!DialogText.Read(this, ratioBox, UnitKind.Ratio,
+            if (!DialogText.Read(this, ratioBox, UnitKind.None,
                 0.3, 1.0, out value))
                 return;
             _ratio = value;

@@ -174,7 +174,7 @@ public sealed class BasePlatePreview : Control
         string layoutNote = "";
         // Each row has an X offset and an array of Z positions along B; the plan dimensions below
         // read rows[0] and rows[^1] as the rows nearest each edge.
-        var rows = BasePlateDesigner.RodLayout(plate, ref layoutNote);
+        var rows = BasePlateDesigner.RodLayout(plate, out layoutNote);
         // Rod radius in pixels, never under 3 so small rods stay visible at low scale.
         float dr = (float)Math.Max(3, plate.RodDiameter / 2 * k);
         bool hotRod = Hl("RodDiameter", "Grade", "RodRows", "RodPitch");
@@ -266,7 +266,7 @@ public sealed class BasePlatePreview : Control
         using var ln = new Pen(Ink, 1);
         switch (s.Shape)
         {
-            case SectionShape.IShape:
+            case SectionShape.WideFlange:
                 // Column depth H runs along x, so the flanges stand at x = ±H/2 on the left and
                 // right; pixel minimums (1.5 for flanges, 1.2 for web) keep thin parts visible.
                 var fTop = new RectangleF(X(-s.H / 2), Y(s.B / 2), (float)Math.Max(1.5, s.Tf * k), (float)(s.B * k));
@@ -275,7 +275,7 @@ public sealed class BasePlatePreview : Control
                 foreach (var part in new[] { fTop, fBot, web })
                 { g.FillRectangle(st, part); g.DrawRectangle(ln, part.X, part.Y, part.Width, part.Height); }
                 break;
-            case SectionShape.HollowRectangular:
+            case SectionShape.HollowRect:
                 // The wall is drawn as one thick pen stroke along the wall's centre line, inset
                 // T/2, so the stroke width T fills exactly from outer face inward; the outer
                 // outline is drawn on top.
@@ -284,7 +284,7 @@ public sealed class BasePlatePreview : Control
                         (float)((s.H - s.T) * k), (float)((s.B - s.T) * k));
                 g.DrawRectangle(ln, X(-s.H / 2), Y(s.B / 2), (float)(s.H * k), (float)(s.B * k));
                 break;
-            case SectionShape.HollowCircular:
+            case SectionShape.HollowCircle:
                 // rm is the radius to the mid-wall, (D - T) / 2, for the same centred-stroke
                 // reason.
                 float rm = (float)((s.D - s.T) / 2 * k);
@@ -299,9 +299,9 @@ public sealed class BasePlatePreview : Control
             using var hot = new Pen(Hot, 2);
             // For a circular hollow section both extents are D; otherwise H along x and B along y,
             // the outer outline the weld follows.
-            double mo = s.Shape == SectionShape.HollowCircular ? s.D : s.H,
-                   to = s.Shape == SectionShape.HollowCircular ? s.D : s.B;
-            if (s.Shape == SectionShape.HollowCircular)
+            double mo = s.Shape == SectionShape.HollowCircle ? s.D : s.H,
+                   to = s.Shape == SectionShape.HollowCircle ? s.D : s.B;
+            if (s.Shape == SectionShape.HollowCircle)
                 g.DrawEllipse(hot, X(-mo / 2), Y(mo / 2), (float)(mo * k), (float)(mo * k));
             else
                 g.DrawRectangle(hot, X(-mo / 2), Y(to / 2), (float)(mo * k), (float)(to * k));
@@ -352,7 +352,7 @@ public sealed class BasePlatePreview : Control
 
         // Column depth in the section is D for circular sections, otherwise H; without a shape a
         // nominal 0.6 N is used.
-        double colH = _shape != null ? (_shape.Shape == SectionShape.HollowCircular ? _shape.D : _shape.H) : plate.N * 0.6;
+        double colH = _shape != null ? (_shape.Shape == SectionShape.HollowCircle ? _shape.D : _shape.H) : plate.N * 0.6;
         double pw = Math.Max(plate.N, plate.PedestalN) * 1.0;     // pedestal width that fits the sheet
         // Vertical extent: the column above, then plate, grout and pedestal.
         double zTop = 0.45 * plate.N, grout = 0.05 * plate.N, showSlab = 0.65 * plate.N;
@@ -387,7 +387,7 @@ public sealed class BasePlatePreview : Control
         // Anchor rods, one per row, in embedment: the nut above the plate, the plate washer
         // near the bottom of the pedestal.
         string layoutNote = "";
-        var rows = BasePlateDesigner.RodLayout(plate, ref layoutNote);
+        var rows = BasePlateDesigner.RodLayout(plate, out layoutNote);
         // Offset of the last row, used for the centre-to-row dimension at the end.
         double maxOffset = rows.Count > 0 ? rows[^1].X : 0;
         bool hotRod = Hl("RodDiameter", "Grade", "RodRows", "RowSpacing");
@@ -426,7 +426,7 @@ public sealed class BasePlatePreview : Control
             g.DrawRectangle(sp2, colLeft, top, webW, slabTop - top);
             g.FillRectangle(sp, colRight - webW, top, webW, slabTop - top);
             g.DrawRectangle(sp2, colRight - webW, top, webW, slabTop - top);
-            if (_shape == null || _shape.Shape == SectionShape.IShape)
+            if (_shape == null || _shape.Shape == SectionShape.WideFlange)
             {
                 using var web = new Pen(System.Drawing.Color.FromArgb(120, Ink), 1) { DashStyle = DashStyle.Dash };
                 g.DrawLine(web, cx, top, cx, slabTop);                                 // web of the I

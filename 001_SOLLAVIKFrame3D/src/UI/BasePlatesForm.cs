@@ -177,7 +177,7 @@ public class BasePlatesForm : Form
     /// </summary>
     private static string CodeText(DrawingModel m) => m.SteelCode switch
     {
-        SteelDesignCode.Ecp205_2026 => "ECP 205-2026, AISC Design Guide 1",
+        SteelDesignCode.Ecp205 => "ECP 205-2026, AISC Design Guide 1",
         SteelDesignCode.Ecp205_2007 => "ECP 205-2007, AISC Design Guide 1",
         SteelDesignCode.Ecp205_2001 => "ECP 205-2001, AISC Design Guide 1",
         _ => "AISC 360-22 and Design Guide 1"

@@ -90,7 +90,7 @@ public sealed class BraceConnectionsForm : Form
         _hint.Text = "Brace ends (HSS, angles, channels, I-sections) that meet a steel beam or column. The " +
                      "gusset is welded to that member; HSS braces have a knife plate in a slot, the others are " +
                      "bolted to the gusset. Add a connection, then edit it on the right – select several to edit " +
-                     "them together. " + (model.SteelCode != SteelDesignCode.None
+                     "them together. " + (model.SteelCode != SteelDesignCode.Aisc360
                          ? "Brace connections are checked by AISC 360-22: choose it in Design → Codes."
                          : design != null ? "They are checked at once with the axial forces of the last design analysis."
                          : (_analysis != null ? "They are checked at once with the axial forces of the analysis (F5)."
@@ -128,7 +128,7 @@ public sealed class BraceConnectionsForm : Form
         _hint.Height = 52;
         _hint.Padding = new Padding(8, 6, 8, 4);
 
-        _list.View = View.Details;
+        _list.View = System.Windows.Forms.View.Details;
         _list.FullRowSelect = true;
         _list.HideSelection = false;
         _list.Dock = DockStyle.Fill;

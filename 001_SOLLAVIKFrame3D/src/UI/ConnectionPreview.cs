@@ -63,7 +63,7 @@ public sealed class ConnectionPreview : Control
     public bool Apex { get; set; }
 
     /// <summary>Whether the column it is set against is a box section.</summary>
-    private bool Box => _col != null && _col.Shape == Sections.SectionShape.Box;
+    private bool Box => _col != null && _col.Shape == Sections.SectionShape.HollowRect;
 
     public ConnectionPreview()
     {
@@ -138,7 +138,7 @@ public sealed class ConnectionPreview : Control
         var right = new Rectangle(left.Right + 8, 4, W - left.Right - 12, H - 8);
         // Only the moment type gets the side view and front plate view; every other type is drawn
         // as an elevation and a plan.
-        if (_c.Type == ShearConnectionType.Moment)
+        if (_c.Type == ShearConnectionType.MomentEndPlate)
         {
             DrawMomentSide(g, left);
             DrawMomentFront(g, right);
@@ -183,7 +183,7 @@ public sealed class ConnectionPreview : Control
         double lx = Math.Max(tc * 3, 0.25 * beam.H);                   // column drawn to the left
         // Only an end plate counts as located: the beam then starts behind the plate's thickness
         // instead of at the entered setback.
-        bool located = c.Type == ShearConnectionType.EndPlate;
+        bool located = c.Type == ShearConnectionType.ShearEndPlate;
         double setback = located ? c.Thickness : c.Setback;
         // How far right of the face the view reaches. For an end plate it is the thickness plus
         // 0.6 of the depth (t = 10, H = 400 gives 250); for other types it is the leg on the beam
@@ -243,7 +243,7 @@ public sealed class ConnectionPreview : Control
         // plus its edge distance, or an end plate's thickness.
         double plateAt = c.Type switch
         {
-            ShearConnectionType.ClipAngles => c.LegBeam,
+            ShearConnectionType.DoubleAngle => c.LegBeam,
             ShearConnectionType.ShearTab => c.LegBeam + c.EdgeH,
             _ => c.Thickness,
         };
@@ -266,8 +266,8 @@ public sealed class ConnectionPreview : Control
         // The first flag means there are bolts through the beam web (a shear tab, or angles bolted
         // to the beam); the second means there are bolts into the column (an end plate, or angles
         // bolted to the column).
-        bool plateHasAngles = c.Type == ShearConnectionType.ShearTab || (c.Type == ShearConnectionType.ClipAngles && c.BeamSide == AngleFastening.Bolted);
-        bool angleHasAngles = c.Type == ShearConnectionType.EndPlate || (c.Type == ShearConnectionType.ClipAngles && c.ColumnSide == AngleFastening.Bolted);
+        bool plateHasAngles = c.Type == ShearConnectionType.ShearTab || (c.Type == ShearConnectionType.DoubleAngle && c.BeamSide == AngleFastening.Bolted);
+        bool angleHasAngles = c.Type == ShearConnectionType.ShearEndPlate || (c.Type == ShearConnectionType.DoubleAngle && c.ColumnSide == AngleFastening.Bolted);
         // The x of the holes through the web. A tab uses its leg; angles hold the hole EdgeH in
         // from the leg's toe, so LegBeam 90 with EdgeH 35 puts it at 55.
         double attachAt = c.Type == ShearConnectionType.ShearTab ? c.LegBeam : c.LegBeam - c.EdgeH;
@@ -290,7 +290,7 @@ public sealed class ConnectionPreview : Control
                 }
                 if (angleHasAngles)
                 {
-                    double half = c.Type == ShearConnectionType.EndPlate ? c.Thickness : c.Thickness;
+                    double half = c.Type == ShearConnectionType.ShearEndPlate ? c.Thickness : c.Thickness;
                     // A column-side bolt is seen edge-on as a line from behind the column face to
                     // past the fitting, with a tick at each end; dividing 4 by the scale keeps the
                     // overhang at 4 px at any zoom.
@@ -305,11 +305,11 @@ public sealed class ConnectionPreview : Control
         {
             // Welds along the column face are offset 1.5 px right, so they show beside the face
             // line instead of covering it.
-            if (c.Type == ShearConnectionType.ShearTab || (c.Type == ShearConnectionType.ClipAngles && c.ColumnSide == AngleFastening.Welded))
+            if (c.Type == ShearConnectionType.ShearTab || (c.Type == ShearConnectionType.DoubleAngle && c.ColumnSide == AngleFastening.Welded))
                 g.DrawLine(pen, X(0) + 1.5f, Y(q), X(0) + 1.5f, Y(-q));                       // to the column face
-            if (c.Type == ShearConnectionType.ClipAngles && c.BeamSide == AngleFastening.Welded)
+            if (c.Type == ShearConnectionType.DoubleAngle && c.BeamSide == AngleFastening.Welded)
                 g.DrawLine(pen, X(c.LegBeam), Y(q), X(c.LegBeam), Y(-q));                     // to the beam web
-            if (c.Type == ShearConnectionType.EndPlate)
+            if (c.Type == ShearConnectionType.ShearEndPlate)
                 g.DrawLine(pen, X(c.Thickness) + 1.5f, Y(q), X(c.Thickness) + 1.5f, Y(-q));    // the end plate to the beam
         }
 
@@ -339,26 +339,26 @@ public sealed class ConnectionPreview : Control
         if (!located && c.Setback > 0) DimH(g, X(0), X(c.Setback), Y(beam.H / 2) - 10, -8f, F(c.Setback) ?? "", Hl("Setback"));
 
         // The parts, in one line.
-        int legCount = c.Angles == AngleCount.Two ? 2 : 1;
+        int legCount = c.Angles == AngleCount.Double ? 2 : 1;
         // The one-line parts label. For an end plate the width comes from ConnectionDesigner and
         // the height is shown as the beam's depth.
         string got = c.Type switch
         {
-            ShearConnectionType.ClipAngles => $"{(legCount == 2 ? "2L" : "L")} {F(c.LegBeam)}×{F(c.LegColumn)}×{F(c.Thickness)}",
+            ShearConnectionType.DoubleAngle => $"{(legCount == 2 ? "2L" : "L")} {F(c.LegBeam)}×{F(c.LegColumn)}×{F(c.Thickness)}",
             ShearConnectionType.ShearTab => "PL " + F(c.LegBeam + c.EdgeH) + "×" + F(c.Thickness),
             _ => $"PL {F(ConnectionDesigner.PlateWidth(c, beam))}×{F(beam.H)}×{F(c.Thickness)} (covers the beam end)",
         };
         // Bolts per row are 1 for a tab and 2 for an end plate; for angles there is one through
         // the web when bolted to the beam plus one per angle when bolted to the column. Three rows
         // with two angles bolted on both sides give 3 × (1 + 2) = 9.
-        int bolts = rows1 * (c.Type == ShearConnectionType.ShearTab ? 1 : c.Type == ShearConnectionType.EndPlate ? 2 : (plateHasAngles ? 1 : 0) + (angleHasAngles ? legCount : 0));
+        int bolts = rows1 * (c.Type == ShearConnectionType.ShearTab ? 1 : c.Type == ShearConnectionType.ShearEndPlate ? 2 : (plateHasAngles ? 1 : 0) + (angleHasAngles ? legCount : 0));
         // The weld suffix is left off only for clip angles bolted on both sides; a tab with a
         // complete-joint column weld reads "CJP weld", and any other type gives the weld size. The
         // label turns Hot if the plate, the bolts or the welds are highlighted.
         Text(g,
-            $"{got},  {bolts} × M{F(c.BoltDiameter)}" + (c.Type == ShearConnectionType.ClipAngles && c.BeamSide != AngleFastening.Welded && c.ColumnSide != AngleFastening.Welded
+            $"{got},  {bolts} × M{F(c.BoltDiameter)}" + (c.Type == ShearConnectionType.DoubleAngle && c.BeamSide != AngleFastening.Welded && c.ColumnSide != AngleFastening.Welded
                 ? ""
-                : (c.Type == ShearConnectionType.ShearTab && c.ColumnWeldKind == WeldKind.CompleteJoint ? ",  CJP weld" : ",  weld " + F(c.Weld))),
+                : (c.Type == ShearConnectionType.ShearTab && c.ColumnWeldKind == WeldKind.CJP ? ",  CJP weld" : ",  weld " + F(c.Weld))),
             r.Left + r.Width / 2f, r.Bottom, PlateHot || BoltsHot || WeldHot ? Hot : Dim,
             ContentAlignment.BottomCenter);
     }
@@ -378,17 +378,17 @@ public sealed class ConnectionPreview : Control
         double B = _col != null ? (Box ? (_toFlange ? _col.B : _col.H) : _toFlange ? _col.B : _col.HWeb) : 200;
         // The beam length shown covers the longest fitting or the setback, plus 60 more, so the
         // beam clearly runs on past the connection.
-        double lx = c.Type == ShearConnectionType.EndPlate ? c.Thickness : Math.Max(c.LegBeam + (c.Type == ShearConnectionType.ShearTab ? c.EdgeH : 0), c.Setback);
+        double lx = c.Type == ShearConnectionType.ShearEndPlate ? c.Thickness : Math.Max(c.LegBeam + (c.Type == ShearConnectionType.ShearTab ? c.EdgeH : 0), c.Setback);
         lx += 60;                                                      // column to its left, beam to its right
         // A box wall or a column web needs a 60-unit band behind the face, for the side walls or
         // the flanges drawn there.
         bool compBand = Box || !_toFlange;
         // The widest part across the view sets the vertical extent: the end plate's width, the two
         // column legs either side of the web, or twice the web thickness.
-        double maxPack = c.Type == ShearConnectionType.EndPlate ? ConnectionDesigner.PlateWidth(c, beam)
-                       : c.Type == ShearConnectionType.ClipAngles ? 2 * (c.LegColumn + beam.Tw / 2)   // the angles' legs either side of the web
+        double maxPack = c.Type == ShearConnectionType.ShearEndPlate ? ConnectionDesigner.PlateWidth(c, beam)
+                       : c.Type == ShearConnectionType.DoubleAngle ? 2 * (c.LegColumn + beam.Tw / 2)   // the angles' legs either side of the web
                        : 2 * beam.Tw;
-        double col = tc + (compBand ? 60 : 0) + lx + (c.Type == ShearConnectionType.EndPlate ? 30 : 0);
+        double col = tc + (compBand ? 60 : 0) + lx + (c.Type == ShearConnectionType.ShearEndPlate ? 30 : 0);
         double wV = Math.Max(B, maxPack) + 30;
         double scale = Math.Min((r.Width - 72) / col, (r.Height - 72 - 14) / wV);
         if (scale <= 0) return;
@@ -432,7 +432,7 @@ public sealed class ConnectionPreview : Control
 
         // The beam web is drawn from its start to the end of the view, one web thickness wide
         // (never under 1.5 px) and centred on y = 0.
-        double setback = c.Type == ShearConnectionType.EndPlate ? c.Thickness : c.Setback;
+        double setback = c.Type == ShearConnectionType.ShearEndPlate ? c.Thickness : c.Setback;
         using (var fill = new SolidBrush(SteelFill))
             g.FillRectangle(fill, X(setback), Y(beam.Tw / 2), (float)((lx - setback) * scale), (float)Math.Max(1.5, beam.Tw * scale));
 
@@ -445,10 +445,10 @@ public sealed class ConnectionPreview : Control
             double F = c.Thickness, bw = beam.Tw / 2;
             switch (c.Type)
             {
-                case ShearConnectionType.ClipAngles:
+                case ShearConnectionType.DoubleAngle:
                 {
                     // Each angle: the leg against the column and the leg along the beam web.
-                    foreach (int dir in c.Angles == AngleCount.Two ? new[] { -1, 1 } : new[] { 1 })
+                    foreach (int dir in c.Angles == AngleCount.Double ? new[] { -1, 1 } : new[] { 1 })
                     {
                         // The upper angle's column leg spans bw to bw + LegColumn and its beam leg
                         // spans bw to bw + F; the lower angle mirrors both below -bw. The top edge
@@ -486,15 +486,15 @@ public sealed class ConnectionPreview : Control
 
         using (var pen = new Pen(BoltsHot ? Hot : BoltColor, BoltsHot ? 2.4f : 1.8f))
         {
-            bool plateHasAngles = c.Type == ShearConnectionType.ShearTab || (c.Type == ShearConnectionType.ClipAngles && c.BeamSide == AngleFastening.Bolted);
-            bool angleHasAngles = c.Type == ShearConnectionType.EndPlate || (c.Type == ShearConnectionType.ClipAngles && c.ColumnSide == AngleFastening.Bolted);
+            bool plateHasAngles = c.Type == ShearConnectionType.ShearTab || (c.Type == ShearConnectionType.DoubleAngle && c.BeamSide == AngleFastening.Bolted);
+            bool angleHasAngles = c.Type == ShearConnectionType.ShearEndPlate || (c.Type == ShearConnectionType.DoubleAngle && c.ColumnSide == AngleFastening.Bolted);
             double F = c.Thickness, bw = beam.Tw / 2;
             if (plateHasAngles)
             {
                 // The hole line through the web is placed as in the elevation.
                 double attachSeen = c.Type == ShearConnectionType.ShearTab ? c.LegBeam : c.LegBeam - c.EdgeH;
                 // The bolt through the fitting and the beam web.
-                bool openLegs = c.Type == ShearConnectionType.ShearTab || c.Angles == AngleCount.One;
+                bool openLegs = c.Type == ShearConnectionType.ShearTab || c.Angles == AngleCount.Single;
                 // The web bolt runs from 5 px above the outer face of the upper fitting to 5 px
                 // below the web's far face, or below the lower angle's face when there are two
                 // angles.
@@ -504,7 +504,7 @@ public sealed class ConnectionPreview : Control
             if (angleHasAngles)
             {
                 // Column-side bolts sit at ±Gage/2; a single angle has only the +Gage/2 line.
-                foreach (int s in c.Type == ShearConnectionType.ClipAngles && c.Angles == AngleCount.One ? new[] { 1 } : new[] { -1, 1 })
+                foreach (int s in c.Type == ShearConnectionType.DoubleAngle && c.Angles == AngleCount.Single ? new[] { 1 } : new[] { -1, 1 })
                     g.DrawLine(pen, X(-tc) - 5, Y(s * c.Gage / 2), X(F) + 5, Y(s * c.Gage / 2));
             }
         }
@@ -522,39 +522,39 @@ public sealed class ConnectionPreview : Control
             }
             // The end plate's welds are short ticks just outside each web face, 1 to 5 px right of
             // the plate.
-            if (c.Type == ShearConnectionType.EndPlate)                                     // the plate to the web, both sides
+            if (c.Type == ShearConnectionType.ShearEndPlate)                                     // the plate to the web, both sides
                 foreach (int s in new[] { -1, 1 })
                     g.DrawLine(pen, X(F) + 1, Y(s * bw) - s * 3, X(F) + 5, Y(s * bw) - s * 3);
             // Welded angles are joined at the toe of the leg against the column; welds to the beam
             // are at the toe of the leg along the web.
-            if (c.Type == ShearConnectionType.ClipAngles && c.ColumnSide == AngleFastening.Welded)
-                foreach (int s in c.Angles == AngleCount.Two ? new[] { -1, 1 } : new[] { 1 })
+            if (c.Type == ShearConnectionType.DoubleAngle && c.ColumnSide == AngleFastening.Welded)
+                foreach (int s in c.Angles == AngleCount.Double ? new[] { -1, 1 } : new[] { 1 })
                     g.DrawLine(pen, X(0) + 1, Y(s * (bw + c.LegColumn)), X(0) + 5, Y(s * (bw + c.LegColumn)));   // the leg's toe to the column
-            if (c.Type == ShearConnectionType.ClipAngles && c.BeamSide == AngleFastening.Welded)
-                foreach (int s in c.Angles == AngleCount.Two ? new[] { -1, 1 } : new[] { 1 })
+            if (c.Type == ShearConnectionType.DoubleAngle && c.BeamSide == AngleFastening.Welded)
+                foreach (int s in c.Angles == AngleCount.Double ? new[] { -1, 1 } : new[] { 1 })
                     g.DrawLine(pen, X(c.LegBeam), Y(s * (bw + F)), X(c.LegBeam) + 4, Y(s * (bw + F)));          // the leg's toe to the beam web
         }
 
         // Dimensions: across, with the gage.
-        bool legHoles = c.Type == ShearConnectionType.EndPlate || (c.Type == ShearConnectionType.ClipAngles && c.ColumnSide == AngleFastening.Bolted);
+        bool legHoles = c.Type == ShearConnectionType.ShearEndPlate || (c.Type == ShearConnectionType.DoubleAngle && c.ColumnSide == AngleFastening.Bolted);
         if (legHoles)
         {
             // A single angle has one line of holes, so the dimension runs from the web's centre to
             // that line and is labelled g/2.
-            if (c.Type == ShearConnectionType.ClipAngles && c.Angles == AngleCount.One)
+            if (c.Type == ShearConnectionType.DoubleAngle && c.Angles == AngleCount.Single)
                 DimV(g, X(-tc) - 14, Y(c.Gage / 2), Y(0), -10f, "g/2 = " + F(c.Gage / 2), Hl("Gage"));   // one line of holes
             else
                 DimV(g, X(-tc) - 14, Y(c.Gage / 2), Y(-c.Gage / 2), -10f, "g = " + F(c.Gage), Hl("Gage"));
         }
         // When LegColumn is narrower than the plate width (within 1e-6), the label reports the
         // width used as bf and names the entered value as too narrow.
-        if (c.Type == ShearConnectionType.EndPlate)
+        if (c.Type == ShearConnectionType.ShearEndPlate)
         {
             double Apw = ConnectionDesigner.PlateWidth(c, beam);
             DimV(g, X(lx) + 8, Y(Apw / 2), Y(-Apw / 2), 8f, c.LegColumn < Apw - 1e-6 ? $"B = {F(Apw)} (= bf; {F(c.LegColumn)} is too narrow)" : "B = " + F(Apw), Hl("LegColumn"));
         }
         // For angles, the column leg is dimensioned from the web face to its toe.
-        if (c.Type == ShearConnectionType.ClipAngles) DimV(g, X(c.Thickness) + 12, Y(beam.Tw / 2 + c.LegColumn), Y(beam.Tw / 2), 8f, F(c.LegColumn) ?? "", Hl("LegColumn"));
+        if (c.Type == ShearConnectionType.DoubleAngle) DimV(g, X(c.Thickness) + 12, Y(beam.Tw / 2 + c.LegColumn), Y(beam.Tw / 2), 8f, F(c.LegColumn) ?? "", Hl("LegColumn"));
 
         // The thickness label goes at the bottom left of the fittings and the web thickness at the
         // bottom right, both just inside the view's lower edge.

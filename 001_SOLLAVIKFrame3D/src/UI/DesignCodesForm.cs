@@ -28,8 +28,8 @@ namespace SOLLAVIK.Frame3D.UI
         /// all three lists.
         /// </summary>
         private static readonly SteelDesignCode[] Codes =
-            { SteelDesignCode.Aisc360, SteelDesignCode.Aisc360, SteelDesignCode.Ecp205_2026,
-              SteelDesignCode.Ecp205_2026, SteelDesignCode.Ecp205_2007, SteelDesignCode.Ecp205_2001 };
+            { SteelDesignCode.Aisc360, SteelDesignCode.Aisc360, SteelDesignCode.Ecp205,
+              SteelDesignCode.Ecp205, SteelDesignCode.Ecp205_2007, SteelDesignCode.Ecp205_2001 };
         private static readonly SteelDesignMethod[] Methods =
             { SteelDesignMethod.Lrfd, SteelDesignMethod.Asd, SteelDesignMethod.Lrfd,
               SteelDesignMethod.Asd, SteelDesignMethod.Lrfd, SteelDesignMethod.Asd };
@@ -161,11 +161,11 @@ namespace SOLLAVIK.Frame3D.UI
                 + (_composite.AllFactorsOne ? " – factors not set (all 1.0)" : "");
             // The stability chooser applies only to AISC 360 and ECP 205-2026.
             cboStability.Enabled = lblStability.Enabled =
-                Codes[i] == SteelDesignCode.Aisc360 || Codes[i] == SteelDesignCode.Ecp205_2026;
+                Codes[i] == SteelDesignCode.Aisc360 || Codes[i] == SteelDesignCode.Ecp205;
 
             // These flags choose between the four steel note texts and the combination code names
             // below.
-            bool ecp2026 = Codes[i] == SteelDesignCode.Ecp205_2026;
+            bool ecp2026 = Codes[i] == SteelDesignCode.Ecp205;
             bool ecp2007 = Codes[i] == SteelDesignCode.Ecp205_2007;
             bool ecp2001 = Codes[i] == SteelDesignCode.Ecp205_2001;
             bool asd = Methods[i] == SteelDesignMethod.Asd;
@@ -175,7 +175,7 @@ namespace SOLLAVIK.Frame3D.UI
             // Only AISC 360 and ECP 205-2026 add stability guidance to the method note; the older
             // ECP codes get none.
             if (Codes[i] == SteelDesignCode.Aisc360) methodNote += ". Design needs a P-Δ analysis (Analysis tab); Stability below: Direct Analysis or Effective Length Method";
-            else if (Codes[i] == SteelDesignCode.Ecp205_2026) methodNote += ". With P-Δ on, Stability below: Direct Analysis (§3.5.1) or Effective Length Method (§3.5.2); with P-Δ off the multiplier A of §3.6.2.1";
+            else if (Codes[i] == SteelDesignCode.Ecp205) methodNote += ". With P-Δ on, Stability below: Direct Analysis (§3.5.1) or Effective Length Method (§3.5.2); with P-Δ off the multiplier A of §3.6.2.1";
             lblSteelNote.Text = ecp2001
                 ? "Egyptian Code of Practice for Steel Construction, Allowable Stress Design, Ministerial Decree 279-2001 (2008 edition). Actual stresses against the allowable stresses: Ft = 0.58Fy, qall = 0.35Fy, Fc of Eq. 2.11/2.15, Fb = 0.64 / 0.72 / 0.58Fy with lateral torsional buckling; Case II (wind, earthquake) + 20%. Analysis at the working loads. ASD only."
                 : ecp2007

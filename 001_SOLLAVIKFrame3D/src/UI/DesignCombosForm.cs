@@ -16,7 +16,7 @@ namespace SOLLAVIK.Frame3D.UI
     /// deflection checks. Every combination is still analysed with F5; this
     /// only says which are checked.
     /// </summary>
-    public class DesignCombosForm : Form
+    public partial class DesignCombosForm : Form
     {
         /// <summary>
         /// Kept in the same order as the list items, so index i in both refers to the same
@@ -37,7 +37,7 @@ namespace SOLLAVIK.Frame3D.UI
             {
                 // Any type other than Strength or Asd is shown as Service.
                 string kind = c.Type == CombinationType.Strength ? "Strength"
-                    : c.Type == CombinationType.Asd ? "ASD" : "Service";
+                    : c.Type == CombinationType.Allowable ? "ASD" : "Service";
                 lstCombos.Items.Add($"{kind,-9}  {c.Label(cases)}",
                     c.UseInDesign);
             }
@@ -115,8 +115,8 @@ namespace SOLLAVIK.Frame3D.UI
                 if (term.Factor == 0) continue;
                 foreach (var case_ in _cases)
                     if (case_.Id == term.CaseId
-                        && (case_.Type == LoadCaseType.LateralWind
-                            || case_.Type == LoadCaseType.Earthquake))
+                        && (case_.Type == LoadCaseType.Wind
+                            || case_.Type == LoadCaseType.Seismic))
                         return true;
             }
             return false;

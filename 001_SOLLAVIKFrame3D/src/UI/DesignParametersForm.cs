@@ -192,7 +192,7 @@ public partial class DesignParametersForm : Form
 	public DesignParametersForm()
 	{
 		InitializeComponent();
-		FormHelp.Attach(this, lblHint, constrain: false);
+		FormHelp.Attach(this, lblHint, false);
 	}
 
 	private DesignParametersForm(DrawingModel model, IEnumerable<Member> selected) : this()

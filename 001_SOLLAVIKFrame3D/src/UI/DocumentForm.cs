@@ -8,8 +8,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
-using SOLLAVIK.Frame3D.Input;
-using SOLLAVIK.Frame3D.Rendering;
+using SOLLAVIK.Frame3D.Model;
+using SOLLAVIK.Frame3D.View;
 using SOLLAVIK.Frame3D.Tools;
 
 namespace SOLLAVIK.Frame3D.UI;

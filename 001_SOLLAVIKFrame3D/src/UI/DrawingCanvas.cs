@@ -496,7 +496,7 @@ namespace SOLLAVIK.Frame3D.UI
         /// The shell stress component passed to ResultRenderer for area results.
         /// </summary>
         [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        public ShellForce ShellComponent { get; set; } = ShellForce.Sxx;
+        public ShellForce ShellComponent { get; set; } = ShellForce.Mxx;
         /// <summary>Items hidden in this window: they stay in the model but are neither drawn nor picked.</summary>
         [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)] public HiddenItems Hidden { get; } = new HiddenItems();
 
@@ -869,7 +869,7 @@ namespace SOLLAVIK.Frame3D.UI
             _loadsUntil = DateTime.UtcNow.AddMilliseconds(milliseconds);
             if (_loadsTimer == null)
             {
-                _loadsTimer = new Timer();
+                _loadsTimer = new System.Windows.Forms.Timer();
                 // The timer is created once and polls every 250 ms; once the deadline has passed
                 // it stops and repaints so the glyphs disappear.
                 _loadsTimer.Tick += (s, e) => { if (DateTime.UtcNow >= _loadsUntil) { _loadsTimer.Stop(); Invalidate(); } };
@@ -879,7 +879,7 @@ namespace SOLLAVIK.Frame3D.UI
             Invalidate();
         }
         private DateTime _loadsUntil = DateTime.MinValue;
-        private Timer _loadsTimer;
+        private System.Windows.Forms.Timer _loadsTimer;
 
         /// <summary>
         /// Load glyphs are on while a load tool is active, while any load is selected, or until the
@@ -1957,7 +1957,7 @@ namespace SOLLAVIK.Frame3D.UI
                 // factor when not zero.
                 Renderer.Title(model, cam, $"Load case {lc.Name} – {lc.Type}" +
                     (lc.SelfWeight != 0 ? $" (+ {lc.SelfWeight:0.##} × self-weight)" : ""), Color.FromArgb(150, 200, 255));
-                if (lc.Spectrum != DynamicSpectrum.None)
+                if (lc.Spectrum != SpectrumDirection.None)
                     Renderer.Subtitle(model, cam, $"Response spectrum in {lc.Spectrum}: no applied loads – the seismic forces come from the modal analysis (Analysis → Spectrum). " +
                         "Press F5 and pick this case on the Results tab.");
             }
@@ -2087,4 +2087,7 @@ namespace SOLLAVIK.Frame3D.UI
             }
         }
     }
+
+    /// <summary>A key the canvas did not handle itself, offered to the host; true when the host used it.</summary>
+    public delegate bool HotKeyHandler(Keys keyData);
 }

@@ -45,14 +45,14 @@ public partial class ElfForm : Form
         dlg._massIds = massIds;
         dlg.noteLabel.Text = note;
         FormHelp.Attach(dlg, dlg.noteLabel, false);
-        dlg.sdsBox.Text = DialogText.Num(s.SDS, UnitKind.Plain);
-        dlg.sd1Box.Text = DialogText.Num(s.SD1, UnitKind.Plain);
-        dlg.s1Box.Text = DialogText.Num(s.S1, UnitKind.Plain);
-        dlg.tlBox.Text = DialogText.Num(s.TL, UnitKind.Plain);
-        dlg.rBox.Text = DialogText.Num(s.R, UnitKind.Plain);
-        dlg.cdBox.Text = DialogText.Num(s.Cd, UnitKind.Plain);
-        dlg.ieBox.Text = DialogText.Num(s.Ie, UnitKind.Plain);
-        dlg.rhoBox.Text = DialogText.Num(s.Rho, UnitKind.Plain);
+        dlg.sdsBox.Text = DialogText.Num(s.SDS, UnitKind.None);
+        dlg.sd1Box.Text = DialogText.Num(s.SD1, UnitKind.None);
+        dlg.s1Box.Text = DialogText.Num(s.S1, UnitKind.None);
+        dlg.tlBox.Text = DialogText.Num(s.TL, UnitKind.None);
+        dlg.rBox.Text = DialogText.Num(s.R, UnitKind.None);
+        dlg.cdBox.Text = DialogText.Num(s.Cd, UnitKind.None);
+        dlg.ieBox.Text = DialogText.Num(s.Ie, UnitKind.None);
+        dlg.rhoBox.Text = DialogText.Num(s.Rho, UnitKind.None);
 
         // Items in the order of PeriodSystem's values.
         dlg.periodCombo.Items.AddRange(["Steel Moment Frame", "Concrete Moment Frame",
@@ -66,7 +66,7 @@ public partial class ElfForm : Form
         // first item.
         dlg.massCombo.SelectedIndex = Math.Max(0, massIds.IndexOf(s.MassSource));
 
-        dlg.driftBox.Text = DialogText.Num(s.DriftLimit, UnitKind.Plain);
+        dlg.driftBox.Text = DialogText.Num(s.DriftLimit, UnitKind.None);
         dlg.torsionCheck.Checked = s.AccidentalTorsion;
         dlg.modalCheck.Checked = modal;
 
@@ -104,15 +104,15 @@ public partial class ElfForm : Form
     {
         // A failed Read returns without setting DialogResult, so the dialog stays open and no
         // setting is changed.
-        if (!DialogText.Read(this, this.sdsBox, UnitKind.Plain, 0.01, 5.0, out double sds)) return;
-        if (!DialogText.Read(this, this.sd1Box, UnitKind.Plain, 0.01, 5.0, out double sd1)) return;
-        if (!DialogText.Read(this, this.s1Box, UnitKind.Plain, 0.00, 5.0, out double s1)) return;
-        if (!DialogText.Read(this, this.tlBox, UnitKind.Plain, 1.0, 20.0, out double tl)) return;
-        if (!DialogText.Read(this, this.rBox, UnitKind.Plain, 1.0, 10.0, out double r)) return;
-        if (!DialogText.Read(this, this.cdBox, UnitKind.Plain, 1.0, 10.0, out double cd)) return;
-        if (!DialogText.Read(this, this.ieBox, UnitKind.Plain, 1.0, 1.5, out double ie)) return;
-        if (!DialogText.Read(this, this.rhoBox, UnitKind.Plain, 1.0, 1.3, out double rho)) return;
-        if (!DialogText.Read(this, this.driftBox, UnitKind.Plain, 0.001, 0.100, out double drift)) return;
+        if (!DialogText.Read(this, this.sdsBox, UnitKind.None, 0.01, 5.0, out double sds)) return;
+        if (!DialogText.Read(this, this.sd1Box, UnitKind.None, 0.01, 5.0, out double sd1)) return;
+        if (!DialogText.Read(this, this.s1Box, UnitKind.None, 0.00, 5.0, out double s1)) return;
+        if (!DialogText.Read(this, this.tlBox, UnitKind.None, 1.0, 20.0, out double tl)) return;
+        if (!DialogText.Read(this, this.rBox, UnitKind.None, 1.0, 10.0, out double r)) return;
+        if (!DialogText.Read(this, this.cdBox, UnitKind.None, 1.0, 10.0, out double cd)) return;
+        if (!DialogText.Read(this, this.ieBox, UnitKind.None, 1.0, 1.5, out double ie)) return;
+        if (!DialogText.Read(this, this.rhoBox, UnitKind.None, 1.0, 1.3, out double rho)) return;
+        if (!DialogText.Read(this, this.driftBox, UnitKind.None, 0.001, 0.100, out double drift)) return;
 
         // Assignments start only after all nine reads succeed, so a rejected field never leaves
         // the settings partly updated.

@@ -67,10 +67,10 @@ namespace SOLLAVIK.Frame3D.UI
             Add(responseCombo);
             // Member and support numbers start at 1 with no upper limit. The null means no unit
             // label is shown.
-            Add(memberBox, UnitKind.Number, 1, double.PositiveInfinity, null);
+            Add(memberBox, UnitKind.None, 1, double.PositiveInfinity, null);
             // Position is a fraction of the member length, so 0 to 1 inclusive.
-            Add(positionBox, UnitKind.Number, 0, 1, null);
-            Add(supportBox, UnitKind.Number, 1, double.PositiveInfinity, null);
+            Add(positionBox, UnitKind.None, 0, 1, null);
+            Add(supportBox, UnitKind.None, 1, double.PositiveInfinity, null);
             // The lower bound of 0 allows every axle to be zero, which is the influence-line-only
             // case.
             Add(axle1Box, UnitKind.Force, 0, double.PositiveInfinity, axle1Unit);
@@ -78,7 +78,7 @@ namespace SOLLAVIK.Frame3D.UI
             Add(axle3Box, UnitKind.Force, 0, double.PositiveInfinity, axle3Unit);
             Add(gap1Box, UnitKind.Length, 0, double.PositiveInfinity, gap1Unit);
             Add(gap2Box, UnitKind.Length, 0, double.PositiveInfinity, gap2Unit);
-            Add(laneBox, UnitKind.Line, 0, double.PositiveInfinity, laneUnit);
+            Add(laneBox, UnitKind.LineLoad, 0, double.PositiveInfinity, laneUnit);
             responseCombo.SelectedIndexChanged += (o, e) => ShowTarget();
             Tip("A member force at a point, or a support reaction.", responseLabel, responseCombo);
             Tip("The member (number) where the force is wanted.", memberLabel, memberBox);

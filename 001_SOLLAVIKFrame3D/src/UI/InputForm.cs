@@ -18,7 +18,7 @@ namespace SOLLAVIK.Frame3D.UI;
 /// Modal prompt for direct value entry: a label and an input per field, OK and
 /// Cancel. Enter accepts, Escape cancels.
 /// </summary>
-public class InputForm : Form
+public partial class InputForm : Form
 {
     /// Fixed widths for the label and box columns, so every field lines up. The
     /// label width is the *unzoomed* size — the layout scales it by the monitor's

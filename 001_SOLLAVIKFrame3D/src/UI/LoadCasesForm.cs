@@ -111,16 +111,16 @@ public class LoadCasesForm : Form
     }
 
     /// <summary>
-    /// Picks the cboGenerateFor index: 6 for concrete, 7 for ECP 2001 ASD, otherwise a base of 0
-    /// (ASCE) or 3 (ECP 2026) plus an offset. The offset is 0 unless the method is Both; then it is
-    /// 2 when ForDesignHasLrfd holds, else 1. Example: Ecp2026, Both, with LRFD gives 3 + 2 = 5,
+    /// Picks the cboGenerateFor index: 6 for ECP 205-2007 (LRFD), 7 for ECP 205-2001 (ASD), otherwise a base of 0
+    /// (ASCE) or 3 (ECP 2026) plus an offset. The offset is 0 unless the method is Asd; then it is
+    /// 2 when ForDesignHasLrfd holds, else 1. Example: Ecp205 (2026), Asd, with LRFD gives 3 + 2 = 5,
     /// the "LRFD + ASD + service" entry.
     /// </summary>
     private static int DefaultGenerate(SOLLAVIK.Frame3D.Model.DrawingModel model) =>
-        model.SteelCode == SOLLAVIK.Frame3D.Model.SteelDesignCode.ReinforcedConcrete ? 6
-        : model.SteelCode == SOLLAVIK.Frame3D.Model.SteelDesignCode.Ecp2001Asd ? 7
-        : (model.SteelCode == SOLLAVIK.Frame3D.Model.SteelDesignCode.Ecp2026 ? 3 : 0)
-          + (model.SteelMethod == SOLLAVIK.Frame3D.Model.SteelDesignMethod.Both
+        model.SteelCode == SOLLAVIK.Frame3D.Model.SteelDesignCode.Ecp205_2007 ? 6
+        : model.SteelCode == SOLLAVIK.Frame3D.Model.SteelDesignCode.Ecp205_2001 ? 7
+        : (model.SteelCode == SOLLAVIK.Frame3D.Model.SteelDesignCode.Ecp205 ? 3 : 0)
+          + (model.SteelMethod == SOLLAVIK.Frame3D.Model.SteelDesignMethod.Asd
              ? (SOLLAVIK.Frame3D.Model.LoadCases.ForDesignHasLrfd(model) ? 2 : 1)
              : 0);
 
@@ -129,11 +129,11 @@ public class LoadCasesForm : Form
     /// the two must be changed together.
     /// </summary>
     internal static string GenerateText(SOLLAVIK.Frame3D.Model.DrawingModel model) =>
-        model.SteelCode == SOLLAVIK.Frame3D.Model.SteelDesignCode.ReinforcedConcrete ? "ECP 205-2007 LRFD + service"
-        : model.SteelCode == SOLLAVIK.Frame3D.Model.SteelDesignCode.Ecp2001Asd
+        model.SteelCode == SOLLAVIK.Frame3D.Model.SteelDesignCode.Ecp205_2007 ? "ECP 205-2007 LRFD + service"
+        : model.SteelCode == SOLLAVIK.Frame3D.Model.SteelDesignCode.Ecp205_2001
           ? (SOLLAVIK.Frame3D.Model.LoadCases.ForDesignHasLrfd(model) ? "ECP 205-2001 ASD + ECP 205-2007 LRFD + service" : "ECP 205-2001 ASD + service")
-        : (model.SteelCode == SOLLAVIK.Frame3D.Model.SteelDesignCode.Ecp2026 ? "ECP 205-2026" : "ASCE 7-22")
-          + (model.SteelMethod != SOLLAVIK.Frame3D.Model.SteelDesignMethod.Both ? " LRFD + service"
+        : (model.SteelCode == SOLLAVIK.Frame3D.Model.SteelDesignCode.Ecp205 ? "ECP 205-2026" : "ASCE 7-22")
+          + (model.SteelMethod != SOLLAVIK.Frame3D.Model.SteelDesignMethod.Asd ? " LRFD + service"
              : SOLLAVIK.Frame3D.Model.LoadCases.ForDesignHasLrfd(model) ? " LRFD + ASD + service" : " ASD + service");
 
     /// <summary>
@@ -244,10 +244,10 @@ public class LoadCasesForm : Form
         foreach (string n in new[] { "L", "Lr", "S", "W", "E", "R" })
             if (!used.Contains(n)) { name = n; break; }
 
-        LoadCaseType type = name == "L" ? LoadCaseType.LiveFloor
-            : name == "Lr" ? LoadCaseType.LiveRoof
+        LoadCaseType type = name == "L" ? LoadCaseType.Live
+            : name == "Lr" ? LoadCaseType.RoofLive
             : name == "S" ? LoadCaseType.Snow
-            : name == "W" ? LoadCaseType.WindX
+            : name == "W" ? LoadCaseType.Wind
             : name == "E" ? LoadCaseType.Seismic
             : name == "R" ? LoadCaseType.Rain
             : LoadCaseType.Other;

@@ -161,7 +161,7 @@ internal static class LoadCommands
         foreach (var c2 in model.LoadCases)
         {
             // The active case is left out because the loads already lie there.
-            if (c2.Id == model.ActiveLoadCaseId || c2.Spectrum != SpectrumMethod.None) continue;
+            if (c2.Id == model.ActiveLoadCaseId || c2.Spectrum != SpectrumDirection.None) continue;
             // The id is copied into a local so each lambda keeps the id of its own case.
             int id = c2.Id;
             string label = c2.Name + " (" + LoadCases.ShortName(c2.Type) + ")";
@@ -272,7 +272,7 @@ internal static class LoadCommands
             ShowCase = false };
         switch (r.Part)
         {
-            case LoadPart.NodeForce:
+            case LoadPart.Nodal:
             {
                 // F holds six values: forces at 0 to 2 and moments at 3 to 5.
                 NodalLoad nl = r.Node!.Loads[r.CaseId];
@@ -288,13 +288,13 @@ internal static class LoadCommands
                 if (nl.IsZero) r.Node.Loads.Remove(r.CaseId);
                 break;
             }
-            case LoadPart.AreaLoad:
+            case LoadPart.Area:
             {
                 AreaLoad al = r.Area!.Loads[r.CaseId];
                 spec.Note = "Per unit area: pressure along the area's local z, and components in global X, Y, Z (Z negative = downward).";
                 spec.HeadA = "Global";
                 spec.RowsA = new[] { "X", "Y", "Z" };
-                spec.KindA = UnitKind.Pressure;
+                spec.KindA = UnitKind.Stress;
                 spec.A = new[] { al.Gx, al.Gy, al.Gz };
                 spec.TipsA = new[]
                 {
@@ -305,7 +305,7 @@ internal static class LoadCommands
                 // The pressure column has a single row; the two null rows and the padding zeros in
                 // B keep it three entries long like column A, and only B[0] is written back.
                 spec.RowsB = new[] { "Local z", null, null };
-                spec.KindB = UnitKind.Pressure;
+                spec.KindB = UnitKind.Stress;
                 spec.B = new[] { al.Pressure, 0, 0 };
                 spec.TipsB = new[] { "Along the area's normal (blue z axis); positive = +z.",
                     null, null };
@@ -315,7 +315,7 @@ internal static class LoadCommands
                 if (al.IsZero) r.Area.Loads.Remove(r.CaseId);
                 break;
             }
-            case LoadPart.MemberLoad:
+            case LoadPart.Uniform:
             {
                 MemberLoad ml = r.Member!.Loads[r.CaseId];
                 spec.Note = "Load per unit length over the whole member.";
@@ -377,7 +377,7 @@ internal static class LoadCommands
                 if (p.IsZero) ml.Patches.RemoveAt(r.Index);
                 break;
             }
-            case LoadPart.PointLoad:
+            case LoadPart.Point:
             {
                 MemberLoad ml = r.Member!.Loads[r.CaseId];
                 MemberPointLoad p = ml.Points[r.Index];
@@ -418,7 +418,7 @@ internal static class LoadCommands
                 spec.Note = "Temperature changes in °C: uniform, and the difference between the +y and −y faces and between the +z and −z faces.";
                 spec.HeadA = "Temperature";
                 spec.RowsA = new[] { "Uniform", "Gradient y", "Gradient z" };
-                spec.KindA = UnitKind.Temperature;
+                spec.KindA = UnitKind.None;
                 spec.UnitA = "°C";
                 spec.A = new[] { ml.DeltaT, ml.DeltaTGradient, ml.DeltaTGradientZ };
                 spec.TipsA = new[] { "Change of the whole section.", "+y face minus −y face.",

@@ -241,6 +241,53 @@ namespace SOLLAVIK.Frame3D.UI
             }
         }
 
+        /// <summary>
+        /// Lines up the shown rows of a group: they take the row places from the top in order, so
+        /// hidden rows leave no gap, and the boxes and units start after the widest shown caption.
+        /// The group shrinks to its rows and widens to its units; the B group is kept to the right
+        /// of the A group, and the form to the right of both.
+        /// </summary>
+        private void AlignRows(string[] rows, Label[] lab, TextBox[] box, Label[] unit)
+        {
+            int[] labTop = { lab[0].Top, lab[1].Top, lab[2].Top };
+            int[] boxTop = { box[0].Top, box[1].Top, box[2].Top };
+            int[] unitTop = { unit[0].Top, unit[1].Top, unit[2].Top };
+            int labelRight = 0;
+            for (int i = 0; i < 3; i++) if (Shown(rows, i)) labelRight = Math.Max(labelRight, lab[i].Right);
+            int shift = Math.Max(0, labelRight + Gap(6) - box[0].Left);
+            int k = 0, bottom = 0, right = 0;
+            for (int i = 0; i < 3; i++)
+            {
+                if (!Shown(rows, i)) continue;
+                lab[i].Top = labTop[k]; box[i].Top = boxTop[k]; unit[i].Top = unitTop[k];
+                box[i].Left += shift; unit[i].Left += shift;
+                bottom = box[i].Bottom; right = unit[i].Right;
+                k++;
+            }
+            if (k == 0) return;
+            var g = (GroupBox)box[0].Parent;
+            g.Height = bottom + Gap(12);
+            g.Width = Math.Max(g.Width, right + Gap(10));
+            if (bGroup.Left < aGroup.Right + Gap(10)) bGroup.Left = aGroup.Right + Gap(10);
+            int need = Math.Max(posGroup.Right, bGroup.Visible ? bGroup.Right : aGroup.Right) + Gap(12);
+            if (ClientSize.Width < need) ClientSize = new Size(need, ClientSize.Height);
+        }
+
+        /// <summary>
+        /// Reads the shown boxes of a group into v, converted from the display units of the kind; an
+        /// empty box counts as 0. False (with a warning) at the first box that is not a number.
+        /// </summary>
+        private bool ReadGroup(string[] rows, UnitKind kind, TextBox[] box, double[] v)
+        {
+            for (int i = 0; i < 3; i++)
+            {
+                if (!Shown(rows, i)) continue;
+                if (!TryNum(box[i].Text, out double x)) { Bad(box[i], "Type a number."); return false; }
+                v[i] = DisplayUnits.In(x, kind);
+            }
+            return true;
+        }
+
         private void ShowPositionUnits()
         {
             string u = relCheck.Checked ? "(0–1)" : DisplayUnits.Sym(UnitKind.Length);

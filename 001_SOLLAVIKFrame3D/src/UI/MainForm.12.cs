@@ -11,13 +11,12 @@
 using System.Drawing;
 using SOLLAVIK.Frame3D.Analysis;
 using SOLLAVIK.Frame3D.Design;
-using SOLLAVIK.Frame3D.Domain;
-using SOLLAVIK.Frame3D.IO;
 using SOLLAVIK.Frame3D.Model;
+using SOLLAVIK.Frame3D.IO;
 using SOLLAVIK.Frame3D.View;
 using Microsoft.Web.WebView2.WinForms;
-using XCanvas = SOLLAVIK.Frame3D.Model.Canvas;
-using ReferenceLine = SOLLAVIK.Frame3D.Domain.ReferenceLine;
+using XCanvas = SOLLAVIK.Frame3D.UI.DrawingCanvas;
+using ReferenceLine = SOLLAVIK.Frame3D.Model.GridLine;
 
 namespace SOLLAVIK.Frame3D.UI
 {

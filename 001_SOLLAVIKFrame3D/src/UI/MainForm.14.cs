@@ -1,9 +1,9 @@
 /*
  * Lays out the last ribbon groups and the status bar panes, then resumes every control's layout.
  */
-using SOLLAVIK.Frame3D.Core.FEM.Solvers;
-using SOLLAVIK.Frame3D.Core.FEM;
-using SOLLAVIK.Frame3D.UI.Localization;
+using SOLLAVIK.Frame3D.Analysis;
+using SOLLAVIK.Frame3D.Model;
+using SOLLAVIK.Frame3D.View;
 using OpenTK.GLControl;
 using OpenTK.Graphics.OpenGL;
 

@@ -42,11 +42,11 @@ namespace SOLLAVIK.Frame3D.UI {
             new ToolDef("release", "Member release", Keys.H, "Member end moment releases / hinges  (H)"),
         };
         /// <summary>
-        /// None comes first, so index 0 is the "no support" choice.
+        /// Free comes first, so index 0 is the "no support" choice; Custom last opens the restraint grid.
         /// </summary>
         private static readonly SupportType[] SupportChoices = {
-            SupportType.None, SupportType.Pinned, SupportType.Fixed, SupportType.Free, SupportType.Roller,
-            SupportType.FixedFixed, SupportType.FixedPinned, SupportType.PinnedFixed,
+            SupportType.Free, SupportType.Pinned, SupportType.Fixed, SupportType.RollerZ, SupportType.RollerX,
+            SupportType.RollerY, SupportType.PinnedNoTwist, SupportType.RotationsFixed, SupportType.Custom,
         };
         /// <summary>
         /// Parallel to ResultViews: the name at index i selects the view at index i, so both arrays
@@ -77,18 +77,18 @@ namespace SOLLAVIK.Frame3D.UI {
         /// Two numbers separated by a space, the first for u and the second for v.
         /// </summary>
         private static string s_divideLengths = "2 3";              // target lengths along u / v
-        private static DivideFrom s_divideFrom = DivideFrom.Global;
+        private static DivideFrom s_divideFrom = DivideFrom.Start;
         /// <summary>
-        /// Kilonewton is first, so it is index 0 of this list.
+        /// In the order of the force unit combos' rows (N, kN, kip, lbf), so a row index is an index here.
         /// </summary>
         private static readonly ForceUnit[] ForceChoices = {
-            ForceUnit.Kilonewton, ForceUnit.Newton, ForceUnit.Kip, ForceUnit.Pound,
+            ForceUnit.N, ForceUnit.kN, ForceUnit.kip, ForceUnit.lbf,
         };
         /// <summary>
-        /// Metre is first, so it is index 0 of this list.
+        /// In the order of the length unit combos' rows (mm, m, in, ft), so a row index is an index here.
         /// </summary>
         private static readonly LengthUnit[] LengthChoices = {
-            LengthUnit.Metre, LengthUnit.Centimetre, LengthUnit.Millimetre, LengthUnit.Foot,
+            LengthUnit.mm, LengthUnit.m, LengthUnit.inch, LengthUnit.ft,
         };
         /// <summary>
         /// These three views are also in ResultViews, where they come after Reactions.
@@ -98,7 +98,7 @@ namespace SOLLAVIK.Frame3D.UI {
         /// Parallel to DxfUnitNames: index 0 is millimetres in both, so the two arrays must change
         /// together.
         /// </summary>
-        private static readonly DxfUnit[] DxfUnits = { DxfUnit.Millimetre, DxfUnit.Centimetre, DxfUnit.Metre, DxfUnit.Inch, DxfUnit.Foot };
+        private static readonly DxfUnit[] DxfUnits = { DxfUnit.Millimetres, DxfUnit.Centimetres, DxfUnit.Metres, DxfUnit.Inches, DxfUnit.Feet };
         private static readonly string[] DxfUnitNames = { "Millimetres", "Centimetres", "Metres", "Inches", "Feet" };
         /// <summary>
         /// Sorted ascending, with 1.0 as the third entry.

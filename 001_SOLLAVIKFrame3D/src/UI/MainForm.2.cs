@@ -301,7 +301,7 @@ public partial class MainForm : Form, IRibbonCommandHost
                 return c != null && c.ResultSets.Exists(c.ResultSets.IsModeShape);
             case "design.run":
                 // needs a design mode for the checked members
-                return c != null && DesignCheckFor(c).Mode != SOLLAVIK.Frame3D.Design.DesignMode.None;
+                return c != null && DesignCheckFor(c).Mode != DesignCheckMode.Disabled;
             case "design.membersheet":
                 // a base plate column qualifies as well
                 return c != null && (c.SelectedMembers().Count == 1 || SelectedBasePlate(c) != null);
@@ -623,8 +623,8 @@ public partial class MainForm : Form, IRibbonCommandHost
         c.Undo.Push(before);
         c.OnModelEdited(false);
         // AISC 360-22 design needs P-Δ: warn at the moment the user turns it off.
-        bool steel = c.Model.SteelCode == SteelDesignCode.Aisc360_22;
-        // FirstOrderDesign fills this through ref; when it returns false, the text it leaves is
+        bool steel = c.Model.SteelCode == SteelDesignCode.Aisc360;
+        // FirstOrderDesign fills this through out; when it returns false, the text it leaves is
         // appended after "Sway (P-Δ) not included for:".
         string? missing = null;
         promptLabel.Text = c.Model.PDelta
@@ -635,7 +635,7 @@ public partial class MainForm : Form, IRibbonCommandHost
             : steel ? "P-Δ off: first-order analysis. AISC 360-22 design needs P-Δ: Check (F6) warns, and designs only with the first-order forces as they are if you choose so. Press F5."
                     : "P-Δ off: first-order analysis, also for the design – " +
                       SOLLAVIK.Frame3D.Design.DesignEngine.MethodTitle(c.Model, AnalysisMethod.FirstOrder) +
-                      (SOLLAVIK.Frame3D.Design.DesignEngine.FirstOrderDesign(c.Model, ref missing)
+                      (SOLLAVIK.Frame3D.Design.DesignEngine.FirstOrderDesign(c.Model, out missing)
                           ? "" : ". Sway (P-Δ) not included for: " + missing) + ". Press F5.";
     }
 

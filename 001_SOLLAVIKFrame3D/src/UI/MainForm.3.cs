@@ -444,7 +444,7 @@ public partial class MainForm : Form, IRibbonCommandHost
         string fmt = "0.###";                // general notation; fewer decimals for finer units.
         // Decimals depend on the unit: millimetres get "0.#", inches "0.##" and every other unit
         // "0.###".
-        if (u.Length == LengthUnit.Millimeters) fmt = "0.#"; else if (u.Length == LengthUnit.Inches) fmt = "0.##";
+        if (u.Length == LengthUnit.mm) fmt = "0.#"; else if (u.Length == LengthUnit.inch) fmt = "0.##";
         // The pointer's world point is projected into the plane's own u, v coordinates.
         PointD pt = c.Plane.ToPlane(world);
         coordLabel!.Text = $"X = {Coordinate(world.X, fmt)}   Y = {Coordinate(world.Y, fmt)}   Z = {Coordinate(world.Z, fmt)} {u.LengthName}      "
@@ -589,13 +589,13 @@ public partial class MainForm : Form, IRibbonCommandHost
         if (sets.Count == 0)
             return;
         int defaultIdx = 0;
-        // Walking backwards lets the lowest-index match win. Buckling looks for a dead-type
+        // Walking backwards lets the lowest-index match win. Buckling looks for a strength
         // combination and modal analysis for a dead-type load case; with no match, index 0 is
         // used.
-        for (int i = sets.Count - 1; i >= 0; i--) // prefer a dead-load case / combination as the default.
+        for (int i = sets.Count - 1; i >= 0; i--) // prefer a strength combination / dead-load case as the default.
         {
             LoadSet t = sets[i];
-            if (buckling ? t.Combination is { Type: CombinationType.Dead } : t.Case is { Type: LoadCaseType.Dead })
+            if (buckling ? t.Combination is { Type: CombinationType.Strength } : t.Case is { Type: LoadCaseType.Dead })
                 defaultIdx = i;
         }
 
@@ -707,7 +707,7 @@ public partial class MainForm : Form, IRibbonCommandHost
                 {
                     Id = id,
                     Name = name,
-                    Type = LoadCaseType.Spectrum,
+                    Type = LoadCaseType.Seismic,
                     Spectrum = dir,
                     Description = $"Response spectrum in {dir} (ASCE 7-22 §12.9.1)",
                 });

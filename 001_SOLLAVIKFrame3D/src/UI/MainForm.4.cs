@@ -14,7 +14,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using SOLLAVIK.Frame3D.Analysis;
-using SOLLAVIK.Frame3D.Core;
+using SOLLAVIK.Frame3D.Design;
 using SOLLAVIK.Frame3D.Model;
 using SOLLAVIK.Frame3D.View;
 
@@ -43,7 +43,7 @@ namespace SOLLAVIK.Frame3D.UI
             // Response-spectrum cases and cases carrying the ELF description are not offered, so
             // the generator's own earlier output is never listed as a source.
             foreach (LoadCase lc in m.LoadCases)
-                if (lc.Spectrum == SpectrumKind.None && lc.Description != "Equivalent lateral force (ASCE 7-22 §12.8)")
+                if (lc.Spectrum == SpectrumDirection.None && lc.Description != "Equivalent lateral force (ASCE 7-22 §12.8)")
                 {
                     ids.Add("Load Case " + lc.Name);
                     refs.Add(lc.Id);

@@ -54,7 +54,7 @@ namespace SOLLAVIK.Frame3D.UI {
                         // nothing for any other type), a load case row by "Load case ", and any
                         // other set shows its bare title.
                         if (lc != null)
-                            cboResultSet.Items.Add((lc.Type == CombinationType.Service ? "Service " : lc.Type == CombinationType.Asd ? "ASD " : "") + title);
+                            cboResultSet.Items.Add((lc.Type == CombinationType.Service ? "Service " : lc.Type == CombinationType.Allowable ? "ASD " : "") + title);
                         else if (e.Loads?.Case != null)
                             cboResultSet.Items.Add("Load case " + title);
                         else cboResultSet.Items.Add(title);
@@ -114,7 +114,7 @@ namespace SOLLAVIK.Frame3D.UI {
             var views = SlabComponents.Available(c?.Design);
             // A slab component the new design does not offer is reset to None and redrawn, so the
             // canvas never keeps a component that the list cannot show.
-            if (c != null && !views.Contains(c.SlabComponent)) { c.SlabComponent = SlabComponent.None; c.Invalidate(); }
+            if (c != null && !views.Contains(c.SlabComponent)) { c.SlabComponent = SlabComponent.Ratio; c.Invalidate(); }
             // Same count and the same entries in the same positions mean the combo's items are
             // already right. They are left untouched, which keeps the current selection.
             bool same = views.Count == _areaViews.Count && views.TrueForAll(v => _areaViews[views.IndexOf(v)] == v);
@@ -221,13 +221,13 @@ namespace SOLLAVIK.Frame3D.UI {
             UpdatePropertyGrid();
             RefreshRibbon();
             // Any code not matched here is labelled AISC 360-22.
-            string codeName = r.Code == SteelDesignCode.ECP205_26 ? "ECP 205-2026" : r.Code == SteelDesignCode.ECP205_07 ? "ECP 205-2007" : r.Code == SteelDesignCode.ECP205_01 ? "ECP 205-2001" : "AISC 360-22";
-            string nameC = codeName + (r.Method == SteelDesignMethod.ASD ? " (ASD)" : " (LRFD)");
+            string codeName = r.Code == SteelDesignCode.Ecp205 ? "ECP 205-2026" : r.Code == SteelDesignCode.Ecp205_2007 ? "ECP 205-2007" : r.Code == SteelDesignCode.Ecp205_2001 ? "ECP 205-2001" : "AISC 360-22";
+            string nameC = codeName + (r.Method == SteelDesignMethod.Asd ? " (ASD)" : " (LRFD)");
             // ASD is checked with the ASD combinations: none yet means there is nothing to check with, so offer them.
-            var asd = m.Combinations.Exists(k => k.Type == CombinationType.Asd);
+            var asd = m.Combinations.Exists(k => k.Type == CombinationType.Allowable);
             // The notice appears only when ASD is chosen and the model has no ASD combination;
             // OfferCombinations may add them.
-            if (r.Method == SteelDesignMethod.ASD && !asd) {
+            if (r.Method == SteelDesignMethod.Asd && !asd) {
                 MessageBox.Show(this, "Steel by " + nameC + " is checked with the ASD load combinations, and there are none yet.", "Design codes", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 OfferCombinations(c);
             }
@@ -237,7 +237,7 @@ namespace SOLLAVIK.Frame3D.UI {
             // count, the total and live limits, and the live-load-only note when LiveOnly is true.
             promptLabel.Text = "Steel design code: " + nameC + ". "
                 + (meth ? "LRFD / ASD changed: run the analysis (F5), then Check (F6). " : "Check (F6) checks the steel members with it. ")
-                + (stab && r.Code == SteelDesignCode.AISC360_22 ? "Stability: " + StabilityName(r.Stability) + ". " : "")
+                + (stab && r.Code == SteelDesignCode.Aisc360 ? "Stability: " + StabilityName(r.Stability) + ". " : "")
                 + "Load cases → Generate makes the " + LoadCasesForm.GenerateText(m) + " combinations."
                 + (limits > 0 ? $" Deflection limits of {limits} steel member(s) set to the code's: L/{ServiceLimits.Total(r.Code):0} total, L/{ServiceLimits.Live(r.Code):0} live." : "")
                 + (ServiceLimits.LiveOnly(r.Code) ? " ECP 205-2001 §9.1.3: beam deflection under live load only." : "");
@@ -593,7 +593,7 @@ namespace SOLLAVIK.Frame3D.UI {
             var m = c.Model;
             // Only ECP205_26 gets its own clause labels; every other code is offered the AISC
             // 360-22 wording.
-            bool cur = m.SteelCode == SteelDesignCode.ECP205_26;
+            bool cur = m.SteelCode == SteelDesignCode.Ecp205;
             var res = StabilityForm.Pick(this, m.SteelStability, cur ? "ECP 205-2026: design for stability" : "AISC 360-22: design for stability",
                 new[] { "Direct Analysis Method (" + (cur ? "§3.5.1" : "Chapter C") + ") – recommended", "Effective Length Method (" + (cur ? "§3.5.2" : "Appendix 7.2") + ") – K as entered" },
                 StabilityText(m, SteelStabilityMethod.DirectAnalysis), StabilityText(m, SteelStabilityMethod.EffectiveLength));

@@ -18,7 +18,6 @@ using System.Linq;
 using System.Windows.Forms;
 using SOLLAVIK.Frame3D.Analysis;
 using SOLLAVIK.Frame3D.Design;
-using SOLLAVIK.Frame3D.Formats;
 using SOLLAVIK.Frame3D.IO;
 using SOLLAVIK.Frame3D.Model;
 using SOLLAVIK.Frame3D.View;
@@ -54,7 +53,7 @@ public partial class MainForm : Form, IRibbonCommandHost
 			// A combination counts only if it is marked for design and is either Strength, or ASD
 			// while steel design is ASD. For example, an ASD combination is skipped when steelAsd
 			// is false.
-			if (!combination.UseInDesign || (combination.Type != CombinationType.Strength && (combination.Type != CombinationType.ASD || !steelAsd)))
+			if (!combination.UseInDesign || (combination.Type != CombinationType.Strength && (combination.Type != CombinationType.Allowable || !steelAsd)))
 			{
 				continue;
 			}
@@ -66,7 +65,7 @@ public partial class MainForm : Form, IRibbonCommandHost
 				gravityOnly = true;
 			}
 		}
-		bool effectiveLength = method == SteelStabilityMethod.ElasticEffectiveLength;
+		bool effectiveLength = method == SteelStabilityMethod.EffectiveLength;
 		System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
 		stringBuilder.Append("The following analyses are required by " + (effectiveLength ? DesignEngine.EffectiveLengthClause(m.SteelCode) + " (Effective Length Method):" : DesignEngine.DirectAnalysisClause(m.SteelCode) + " (Direct Analysis Method):") + "\n\n");
 		stringBuilder.Append("• Second-order (P-Δ) analysis of each combination " + (effectiveLength ? "with the full stiffness" : "with 0.8·EA and 0.8·τb·EI") + "\n");

@@ -147,7 +147,7 @@ namespace SOLLAVIK.Frame3D.UI
             {
                 Title = "Save picture",
                 Filter = "PNG image (*.png)|*.png|JPEG image (*.jpg)|*.jpg|Bitmap (*.bmp)|*.bmp",
-                FileName = AppInfo.BaseName(ActiveDoc.DisplayName) + " " + (c.ResultView == ResultView.Model ? "model" : c.ResultView.ToString().ToLowerInvariant()) + ".png"
+                FileName = AppInfo.BaseName(ActiveDoc.DisplayName) + " " + (c.ResultView == ResultView.None ? "model" : c.ResultView.ToString().ToLowerInvariant()) + ".png"
             })
             {
                 if (sfd.ShowDialog(this) != DialogResult.OK) return;
@@ -175,7 +175,7 @@ namespace SOLLAVIK.Frame3D.UI
         {
             DrawingCanvas c = Canvas; if (c == null) return;
             c.ResultView = v; c.Influence = null; RefreshRibbon();
-            if (v != ResultView.Model && c.Results == null && !c.HasRunAnalysis) RunAnalysis();
+            if (v != ResultView.None && c.Results == null && !c.HasRunAnalysis) RunAnalysis();
             c.Invalidate();
         }
         /// <summary>

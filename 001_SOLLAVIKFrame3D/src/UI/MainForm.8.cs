@@ -13,8 +13,7 @@ using SOLLAVIK.Frame3D.Analysis;
 using SOLLAVIK.Frame3D.Design;
 using SOLLAVIK.Frame3D.Model;
 using SOLLAVIK.Frame3D.Sections;
-using SOLLAVIK.Frame3D.Story;
-using SOLLAVIK.Frame3D.Dxf;
+using SOLLAVIK.Frame3D.IO;
 using SOLLAVIK.Frame3D.View;
 
 namespace SOLLAVIK.Frame3D.UI;
@@ -50,7 +49,7 @@ public partial class MainForm : Form, IRibbonCommandHost
             // A negative index, from a missing or unknown selected title, falls back to the first
             // set: for example -1 becomes 0.
             int at = Math.Max(0, set.IndexOf(selected));
-            c.SetResultStore(set, at, keepView: false);
+            c.SetResultStore(set, at, sameModel: false);
             // No diagram is drawn after opening; the prompt tells the user to pick one on the
             // Results tab.
             c.ResultView = ResultView.None;
@@ -267,7 +266,7 @@ public partial class MainForm : Form, IRibbonCommandHost
         // version, developer and contact values from AppInfo.
         MessageBox.Show(this,
             AppInfo.Name + " " + AppInfo.Version + " – 3D frame and shell modelling, analysis and design\n" +
-            AppInfo.Developer + ". Contact: " + AppInfo.Email + "\n\n" +
+            AppInfo.Author + ". Contact: " + AppInfo.Email + "\n\n" +
             "3D VIEW  (global Z is up)\n" +
             "  Right-drag or Alt+left-drag (off the items) = orbit.  Middle-drag, Space+drag or Shift+arrows = pan.  Wheel = zoom at the cursor.  F = zoom extents.\n" +
             "  View tab → Isometric / Top / Front / Right, Perspective.  Annotate tab → Local axes (x red, y green, z blue), Extruded sections.\n\n" +

@@ -38,7 +38,7 @@ public partial class MainForm : Form, IRibbonCommandHost
         double[]? f;
         if (k.Value == 0)
         {
-            t.Kind = TemplateKind.BuildingFrame;
+            t.Kind = TemplateKind.Building;
             // The values passed here are the dialog defaults. The dialog returns null on cancel,
             // or an array in the same order, which the lines below read by position.
             using (var bf = new BuildingForm())
@@ -52,7 +52,7 @@ public partial class MainForm : Form, IRibbonCommandHost
         }
         else if (k.Value == 1)
         {
-            t.Kind = TemplateKind.PortalFrames;
+            t.Kind = TemplateKind.PortalShed;
             using (var pf = new PortalForm())
                 f = pf.Ask(this, "Portal frames in planes parallel to XZ, repeated along Y, tied by eave beams (and a ridge beam), with X-bracing in the end bays of both side walls. Apex rise 0 = flat roof.", 5, 6.0, 12.0, 6.0, 1.5, 1.0);
             if (f == null) return;
@@ -208,14 +208,15 @@ public partial class MainForm : Form, IRibbonCommandHost
     void OfferCombinations(DrawingCanvas c)
     {
         var m = c.Model;
-        // Only these three codes change how omega is asked below; any other code uses 1.0.
-        bool aisc = m.SteelCode == SteelDesignCode.Aisc360_22;
-        bool canAdm = m.SteelCode == SteelDesignCode.CanAdmCsaS16_19;
+        // Only AISC 360 changes how omega is asked below (CAN ADM and Eurocode 3 are no codes of
+        // this program); any other code uses 1.0.
+        bool aisc = m.SteelCode == SteelDesignCode.Aisc360;
+        bool canAdm = false;
         var r = MessageBox.Show(this, ((m.Combinations.Count > 0 ? "Replace the load combinations with" : "Generate") +
             " the " + LoadCasesForm.GenerateText(m) + " combinations for the load cases now (including the new ones)?"),
             "Load combinations", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
         if (r != DialogResult.Yes) return;
-        bool euro = m.SteelCode == SteelDesignCode.Eurocode3EnName1993_1_1;
+        bool euro = false;
         // Omega is always asked for CAN ADM, and for Eurocode 3 and AISC 360-22 only when the
         // design combinations include LRFD. The true or false argument separates the first two
         // cases from AISC. A null result means the user cancelled.
@@ -404,7 +405,7 @@ public partial class MainForm : Form, IRibbonCommandHost
         if (m.Members().Count == 0) { MessageBox.Show(this, "There are no members.", "Auto Size"); return; }
         bool anyInput = false;
         // Any combination that is not Serviceability counts as strength or ASD input.
-        foreach (var lc in m.Combinations) if (lc.Type != CombinationType.Serviceability) anyInput = true;
+        foreach (var lc in m.Combinations) if (lc.Type != CombinationType.Service) anyInput = true;
         if (!anyInput) { MessageBox.Show(this, "Auto-size needs strength (LRFD) or ASD load combinations. Generate them on Loads & BCs → Combinations.", "Auto Size"); return; }
 
         // the current or last design; its cached forces are the strength input for the analysis-free mode
@@ -478,9 +479,9 @@ public partial class MainForm : Form, IRibbonCommandHost
                 // analysis-free: the sections are chosen by the strength checks with the cached forces of
                 // the last design check
                 DesignResults updated = default;
-                // RunOnResults fills updated through ref with the design results for the chosen
+                // RunOnResults fills updated through out with the design results for the chosen
                 // sections. They replace the canvas design and are saved.
-                var res = SOLLAVIK.Frame3D.Design.AutoSize.RunOnResults(m, groups, opt, prevDesign!, ref updated, Progress, DesignProgress);
+                var res = SOLLAVIK.Frame3D.Design.AutoSize.RunOnResults(m, groups, opt, prevDesign!, out updated, Progress, DesignProgress);
                 EndChange(c, before);
                 c.Design = updated; SaveDesignAfterRun(c, updated);
                 c.ResultView = ResultView.Design;

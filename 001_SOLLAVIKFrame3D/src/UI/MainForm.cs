@@ -59,8 +59,6 @@ namespace SOLLAVIK.Frame3D.UI
 
         // Tool-activating keyboard shortcuts and their tool ids, built from ToolDefs
         private readonly Dictionary<Keys, string> _toolKeys = new Dictionary<Keys, string>();
-        // Command-launching keyboard shortcut table
-        private readonly Dictionary<Keys, string> _shortcuts = new Dictionary<Keys, string>();
 
         // Snap/display flags live here, not in the canvas
         private bool _showGrid = true;
@@ -118,7 +116,7 @@ namespace SOLLAVIK.Frame3D.UI
         /// </summary>
         private static bool s_divideRepeat;
         // Slab views for the design display; entry 0 is beams only
-        private readonly List<SlabComponent> _areaViews = new List<SlabComponent> { SlabComponent.None };
+        private readonly List<SlabComponent> _areaViews = new List<SlabComponent> { SlabComponent.Ratio };
         // Tooltips for the slab view selector
         private readonly ToolTip _areaViewTip = new ToolTip();
         private readonly ToolTip _areaViewHint = new ToolTip();
@@ -595,7 +593,7 @@ namespace SOLLAVIK.Frame3D.UI
             // Items are added in SupportChoices order, so a combo index and an array index name
             // the same support type. The Other choice gets fixed text, and every other choice gets
             // its name from SupportTypes.Text.
-            foreach (SupportType st in SupportChoices) supportCombo.Items.Add(st == SupportType.Other ? "Other…" : SupportTypes.Text(st));
+            foreach (SupportType st in SupportChoices) supportCombo.Items.Add(st == SupportType.Custom ? "Other…" : SupportTypes.Text(st));
             _syncingSupport = true;
             // Array.IndexOf returns -1 when the current AssignSettings.Support is not one of
             // SupportChoices, and index -1 leaves the combo with no selection.

@@ -73,7 +73,7 @@ public class MaterialEditor : Form
             _units = units;
 
         var lengthUnit = DisplayUnits.Shown.Length;
-        _us = lengthUnit == LengthUnit.In || lengthUnit == LengthUnit.Ft;
+        _us = lengthUnit == LengthUnit.inch || lengthUnit == LengthUnit.ft;
 
         preview.Us = _us;
         FormHelp.Attach(this, noteLabel, false);

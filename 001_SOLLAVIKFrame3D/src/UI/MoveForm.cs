@@ -371,8 +371,8 @@ namespace SOLLAVIK.Frame3D.UI
             Add(distanceBox, UnitKind.Length, double.NegativeInfinity, double.PositiveInfinity, distanceUnit);
             // No unit label is passed for either turn; their "°" text comes only from
             // InitializeComponent.
-            Add(turnUBox, UnitKind.Number, double.NegativeInfinity, double.PositiveInfinity, null);
-            Add(turnVBox, UnitKind.Number, double.NegativeInfinity, double.PositiveInfinity, null);
+            Add(turnUBox, UnitKind.None, double.NegativeInfinity, double.PositiveInfinity, null);
+            Add(turnVBox, UnitKind.None, double.NegativeInfinity, double.PositiveInfinity, null);
             Tip("Along the plane's normal; negative = the other side.", distanceLabel, distanceBox);
             Tip("Turns the new plane about its u axis (0 = parallel).", turnULabel, turnUBox);
             Tip("Turns the new plane about its v axis (0 = parallel).", turnVLabel, turnVBox);

@@ -18,11 +18,11 @@ namespace SOLLAVIK.Frame3D.UI
             Setup(noteLabel, tips);
 
             Add(framesBox);
-            Add(spacingBox, UnitKind.Meter, 0.1, double.PositiveInfinity, spacingUnit);
-            Add(spanBox, UnitKind.Meter, 0.1, double.PositiveInfinity, spanUnit);
-            Add(eaveBox, UnitKind.Meter, 0.1, double.PositiveInfinity, eaveUnit);
+            Add(spacingBox, UnitKind.Length, 0.1, double.PositiveInfinity, spacingUnit);
+            Add(spanBox, UnitKind.Length, 0.1, double.PositiveInfinity, spanUnit);
+            Add(eaveBox, UnitKind.Length, 0.1, double.PositiveInfinity, eaveUnit);
             // Passes 0.0 where the other lengths pass 0.1, matching the tooltip's "0 = flat roof".
-            Add(apexBox, UnitKind.Meter, 0.0, double.PositiveInfinity, apexUnit);
+            Add(apexBox, UnitKind.Length, 0.0, double.PositiveInfinity, apexUnit);
             Add(fixedCheck);
 
             Tip("Number of portal frames.", framesLabel, framesBox);

@@ -89,7 +89,7 @@ public class RestraintsForm : Form
     }
 
     // DOF 0-2 translation, 3-5 rotation.
-    private static UnitKind Kind(int dof) => dof < 3 ? UnitKind.Stiffness : UnitKind.Moment;
+    private static UnitKind Kind(int dof) => dof < 3 ? UnitKind.LineLoad : UnitKind.Moment;
 
     /// <summary>Show the form filled with the current restraints of the selection (fix + spring).</summary>
     public void Setup(bool[] fix, double[] spring)
@@ -123,7 +123,7 @@ public class RestraintsForm : Form
 
     private void BtnFixed_Click(object? sender, EventArgs e) => Preset(SupportType.Fixed);
     private void BtnPinned_Click(object? sender, EventArgs e) => Preset(SupportType.Pinned);
-    private void BtnRoller_Click(object? sender, EventArgs e) => Preset(SupportType.Roller);
+    private void BtnRoller_Click(object? sender, EventArgs e) => Preset(SupportType.RollerZ);
     private void BtnFree_Click(object? sender, EventArgs e)
     {
         Preset(SupportType.Free);

@@ -67,7 +67,7 @@ public class RotateForm : Form
         f.noteLabel.Text = note;
         FormHelp.Attach(f, f.noteLabel, false);                   // info note, no help link
 
-        f.angleBox.Text = DialogText.Num(angle, UnitKind.Angle);
+        f.angleBox.Text = DialogText.Num(angle, UnitKind.None);
         f.tips.SetToolTip(f.angleBox, "Degrees, counterclockwise about the axis (right-hand rule).");
 
         f.axisCombo.Items.AddRange(new object[]
@@ -100,7 +100,7 @@ public class RotateForm : Form
     private void OkButton_Click(object sender, EventArgs e)
     {
         // When Read returns false, DialogResult stays unset and the form remains open.
-        if (!DialogText.Read(this, angleBox, UnitKind.Angle, out double a)) return;
+        if (!DialogText.Read(this, angleBox, UnitKind.None, out double a)) return;
 
         var pv = new double[3];
         for (int i = 0; i < 3; i++)

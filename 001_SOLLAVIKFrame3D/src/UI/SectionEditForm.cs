@@ -120,7 +120,7 @@ namespace SOLLAVIK.Frame3D.UI
    rbTapered.Image=TaperIcon();rbColdFormed.Image=ColdFormedIcon();
    var unit=SOLLAVIK.Frame3D.Model.DisplayUnits.Shown.Length;
    // Index 3 is "in" and 0 is "mm" in Units; the choice is made once per session.
-   if(LastUnit<0)LastUnit=(SOLLAVIK.Frame3D.Model.DisplayUnits.Shown.IsUS||unit==SOLLAVIK.Frame3D.Model.LengthUnit.Inch||unit==SOLLAVIK.Frame3D.Model.LengthUnit.Foot)?3:0;   // US model: sections usually in inches
+   if(LastUnit<0)LastUnit=(SOLLAVIK.Frame3D.Model.DisplayUnits.Shown.IsUS||unit==SOLLAVIK.Frame3D.Model.LengthUnit.inch||unit==SOLLAVIK.Frame3D.Model.LengthUnit.ft)?3:0;   // US model: sections usually in inches
    // Setting the index raises UnitsCombo_SelectedIndexChanged; with no draft yet, LoadDims and
    // RefreshPreview return at their null check.
    unitsCombo.SelectedIndex=LastUnit;
@@ -394,11 +394,11 @@ namespace SOLLAVIK.Frame3D.UI
     // the code falls through and converts it.
     _draft=s=n;LoadCurrent();SetDirty(true);if(s.Shape==shape)return;
    }
-  // The same shape is a no-op, except Custom on a cold-formed section: then WithShape runs, so
+  // The same shape is a no-op, except General on a cold-formed section: then ConvertTo runs, so
   // choosing General leaves the cold-formed form.
-  if(s.Shape==shape && !(shape==SOLLAVIK.Frame3D.Sections.SectionShape.Custom && SOLLAVIK.Frame3D.Design.ColdFormedGeometry.IsColdFormed(s)))return;
-  // WithShape returns the section that becomes the new draft.
-  _draft=s=s.WithShape(shape);
+  if(s.Shape==shape && !(shape==SOLLAVIK.Frame3D.Sections.SectionShape.General && SOLLAVIK.Frame3D.Design.ColdFormedGeometry.IsColdFormed(s)))return;
+  // ConvertTo returns the section that becomes the new draft.
+  _draft=s=s.ConvertTo(shape);
   // When the new shape cannot have the current arrangement, it falls back to Single and BaseName
   // strips the built-up part of the name.
   if(!s.Allows(s.Arrangement)){s.Arrangement=SOLLAVIK.Frame3D.Sections.SectionArrangement.Single;
@@ -498,7 +498,7 @@ namespace SOLLAVIK.Frame3D.UI
   private void MakeColdFormed(){var s=Current;if(s==null||SOLLAVIK.Frame3D.Design.ColdFormedGeometry.IsCustom(s))return;
    // A tapered draft is first turned into a single section; s is re-read because ChangeShape
    // replaces _draft.
-   if(s.IsTapered){ChangeShape(SOLLAVIK.Frame3D.Sections.SectionShape.Custom);s=Current;}
+   if(s.IsTapered){ChangeShape(SOLLAVIK.Frame3D.Sections.SectionShape.General);s=Current;}
    // The generated name replaces the old one, and LoadCurrent re-checks the cold-formed button and
    // builds its rows.
    _draft=s=SOLLAVIK.Frame3D.Design.ColdFormedGeometry.MakeCustom(s);s.Name=CfName(s);SetDirty(true);LoadCurrent();}
@@ -782,7 +782,7 @@ namespace SOLLAVIK.Frame3D.UI
     $"A       = {jl(props.A,2,factor,name),-14} {jk(2,name)}",
     $"Ix      = {jl(props.Ix,4,factor,name),-14} {jk(4,name)}     Iy = {jl(props.Iy,4,factor,name)} {jk(4,name)}"};
    // Custom shapes skip Ixy, centroid and section moduli.
-   if(s.Shape!=SOLLAVIK.Frame3D.Sections.SectionShape.Custom)
+   if(s.Shape!=SOLLAVIK.Frame3D.Sections.SectionShape.General)
    {
     // Ixy is listed only when it exceeds 1e-9 of the larger of Ix and Iy; the same test adds the
     // closing note.
@@ -824,7 +824,7 @@ namespace SOLLAVIK.Frame3D.UI
     using(var fill=new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(90,140,210)))using(var pen=new System.Drawing.Pen(System.Drawing.Color.FromArgb(30,70,140),1.2f))
     {
      // General has no outline to draw, so it shows the text "A, I" instead.
-     if(shape==SOLLAVIK.Frame3D.Sections.SectionShape.Custom){using(var f=new System.Drawing.Font("Segoe UI",9,System.Drawing.FontStyle.Bold))g.DrawString("A, I",f,System.Drawing.Brushes.SteelBlue,6,8);return bmp;}
+     if(shape==SOLLAVIK.Frame3D.Sections.SectionShape.General){using(var f=new System.Drawing.Font("Segoe UI",9,System.Drawing.FontStyle.Bold))g.DrawString("A, I",f,System.Drawing.Brushes.SteelBlue,6,8);return bmp;}
      // Starts from typical dimensions, then thickens thin parts so they stay visible at icon size.
      var probe=SOLLAVIK.Frame3D.Sections.Section.Create(shape);probe.ApplyTypicalDimensions();
      // Fixed angle legs and thickness, in model units, chosen for the icon.

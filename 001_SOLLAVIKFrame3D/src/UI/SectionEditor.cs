@@ -342,7 +342,7 @@ public class SectionEditor : Form
     private static int DefaultUnit()
     {
         LengthUnit u = DisplayUnits.Shown.Length;
-        return (DisplayUnits.Shown.IsUS || u == LengthUnit.Foot || u == LengthUnit.Inch) ? 3 : 0;
+        return (DisplayUnits.Shown.IsUS || u == LengthUnit.ft || u == LengthUnit.inch) ? 3 : 0;
     }
 
     private void SectionList_SelectedIndexChanged(object sender, EventArgs e) { ShowSelected(); ShowMembers(); }
@@ -403,7 +403,7 @@ public class SectionEditor : Form
         {
             // Id 0 is only provisional; a real id is given below if the shape is added.
             var s = ls.ToSection(0, mat);
-            if (arr != SectionArrangement.None && s.Allows(arr))   // a built-up pair: same name + material means the same pair
+            if (arr != SectionArrangement.Single && s.Allows(arr))   // a built-up pair: same name + material means the same pair
             {
                 s.Arrangement = arr;
                 // The gap is divided by the model's length-to-mm factor to give model length

@@ -141,7 +141,7 @@ partial class SectionLibraryForm
         sectionView.Size = new Size(1048, 474);
         sectionView.TabIndex = 1;
         sectionView.UseCompatibleStateImageBehavior = false;
-        sectionView.View = View.Details;
+        sectionView.View = System.Windows.Forms.View.Details;
         sectionView.SelectedIndexChanged += SectionView_SelectedIndexChanged;
         sectionView.DoubleClick += SectionView_DoubleClick;
         // 

@@ -93,7 +93,7 @@ public partial class SectionLibraryForm : Form
             LibrarySection s = _shown[i];
             // A throw-away Section is built only to ask which arrangements it allows.
             Section sec = s.ToSection(0, 1);
-            anyDouble |= sec.Allows(SectionArrangement.Double);
+            anyDouble |= sec.Allows(SectionArrangement.BackToBack);
             anyStar |= sec.Allows(SectionArrangement.Star);
             // An angle counts as unequal when H and B differ by more than 1e-9, e.g. 100 x 50; a
             // 100 x 100 angle does not count.
@@ -219,7 +219,7 @@ public partial class SectionLibraryForm : Form
         if (steel.Count > 0) materialId = steel[Math.Max(0, form.materialCombo.SelectedIndex)].Id;
         arrangement = form.arrangementCombo.SelectedIndex switch
         {
-            1 => SectionArrangement.Double,   // back to back
+            1 => SectionArrangement.BackToBack,   // back to back
             2 => SectionArrangement.Star,     // two angles, crossed in an X
             _ => SectionArrangement.Single
         };
@@ -328,11 +328,10 @@ public partial class SectionLibraryForm : Form
         sectionView.Items.Clear();
         foreach (LibrarySection s in _shown)
         {
-            // no constant width for a latticed channel
             ListViewItem item = new(new[] {
                 s.Name,
                 N(s.Depth * len),
-                N(s.Shape == SectionShape.LatticedChannel ? 0 : s.B * len),
+                N(s.B * len),
                 N(s.Thickness * len),
                 N(s.Tf * len),
                 N(s.R * len),

@@ -33,7 +33,7 @@ public class SectionPreview : Panel
         // Round and tube sections fit by their diameter in both directions, and other shapes by B
         // and H.
         var shape = s.Outline();
-        bool round = s.Shape == SectionShape.Round || s.Shape == SectionShape.Tube;
+        bool round = s.Shape == SectionShape.Circle || s.Shape == SectionShape.HollowCircle;
         double w = round ? RoundSection.Of(s).D : Section.BOf(s);
         double h = round ? RoundSection.Of(s).D : Section.HOf(s);
         // For built-up sections the overall width and height come from the computed properties and
@@ -220,7 +220,7 @@ public class SectionPreview : Panel
             dd.Vertical(bg.Top, bg.Bottom, right, D(pr.Height));
             // Principal radii are added only for the star-back arrangement.
             string txt = Section.ArrangementText(s.Arrangement) + ", gusset " + D(s.Gap)
-                + (s.Arrangement == SectionArrangement.StarBack ? StarRadii(s) : "");
+                + (s.Arrangement == SectionArrangement.Star ? StarRadii(s) : "");
             g.DrawString(txt, font, Brushes.DimGray, 10, ClientSize.Height - 24);
             return;
         }
@@ -229,32 +229,32 @@ public class SectionPreview : Panel
         switch (s.Shape)
         {
             // Shapes not listed here get a drawing and axes but no dimensions.
-            case SectionShape.Round:
+            case SectionShape.Circle:
                 dd.Horizontal(bg.Left, bg.Right, bg.Bottom + 22, "D = " + D(RoundSection.Of(s).D));
                 break;
-            case SectionShape.Tube:
+            case SectionShape.HollowCircle:
                 dd.Horizontal(bg.Left, bg.Right, bg.Bottom + 22, "D = " + D(RoundSection.Of(s).D));
                 // The leader point is the middle of the right wall at half height, (D − t/2, D/2).
                 // With D = 0.2 and t = 0.01 it is (0.195, 0.1).
                 dd.Note(toS.ToScreen(new PointD(RoundSection.Of(s).D - Section.TOf(s) / 2, RoundSection.Of(s).D / 2)),
                     new PointF(right, bg.Top + bg.Height * 0.25f), "t = " + D(Section.TOf(s)));
                 break;
-            case SectionShape.Rectangular:
+            case SectionShape.Rectangle:
                 dd.Horizontal(bg.Left, bg.Right, bg.Bottom + 22, "b = " + D(Section.BOf(s)));
                 dd.Vertical(bg.Top, bg.Bottom, bg.Left - 22, "h = " + D(Section.HOf(s)));
                 break;
-            case SectionShape.BoxTube:
+            case SectionShape.HollowRect:
                 dd.Horizontal(bg.Left, bg.Right, bg.Bottom + 22, "b = " + D(Section.BOf(s)));
                 dd.Vertical(bg.Top, bg.Bottom, bg.Left - 22, "h = " + D(Section.HOf(s)));
                 // The leader point is the middle of the right wall, at 70 % of the height.
                 dd.Note(toS.ToScreen(new PointD(Section.BOf(s) - Section.TOf(s) / 2, Section.HOf(s) * 0.7)),
                     new PointF(right, bg.Top + bg.Height * 0.2f), "t = " + D(Section.TOf(s)));
                 break;
-            case SectionShape.Wide:
+            case SectionShape.WideFlange:
             case SectionShape.Channel:
             case SectionShape.Tee:
             {
-                bool wide = s.Shape == SectionShape.Wide;
+                bool wide = s.Shape == SectionShape.WideFlange;
                 bool tee = s.Shape == SectionShape.Tee;
                 dd.Horizontal(bg.Left, bg.Right, bg.Bottom + 22, "bf = " + D(Section.BOf(s)));
                 dd.Vertical(bg.Top, bg.Bottom, bg.Left - 22, "h = " + D(Section.HOf(s)));

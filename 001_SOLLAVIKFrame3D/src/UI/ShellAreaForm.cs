@@ -31,7 +31,7 @@ public partial class ShellAreaForm : ValuesForm
         InitializeComponent();
         Setup(noteLabel, tips);
         Add(sectionCombo);
-        Add(thicknessBox, UnitKind.Displacement, 0, double.PositiveInfinity, thicknessUnit);
+        Add(thicknessBox, UnitKind.Length, 0, double.PositiveInfinity, thicknessUnit);
         Add(materialCombo);
         // Keeps the field states in step with the selection as the user changes it.
         sectionCombo.SelectedIndexChanged += (o, e) => ShowNew();

@@ -221,7 +221,7 @@ namespace SOLLAVIK.Frame3D.UI
 			if (isNew) _autoName = section.Name;
 			// Works out the US flag here and again in PropertiesText.
 			var l = DisplayUnits.Shown.Length;
-			_us = l == LengthUnit.FtIn || l == LengthUnit.Inch;
+			_us = l == LengthUnit.ft || l == LengthUnit.inch;
 			Text = isNew ? "New shell section" : "Shell section – " + _s.Name;
 
 			preview.Model = model;
@@ -680,7 +680,7 @@ namespace SOLLAVIK.Frame3D.UI
 		public static string PropertiesText(DrawingModel model, ShellSection s, Func<int, Sections.Section> sectionOf = null)
 		{
 			var l = DisplayUnits.Shown.Length;
-			var us = l == LengthUnit.FtIn || l == LengthUnit.Inch;
+			var us = l == LengthUnit.ft || l == LengthUnit.inch;
 			// Lengths in metres become mm (×1000) or in (÷Inch); moduli in kN/m² become MPa
 			// (÷1000) or ksi (÷Ksi).
 			Func<double, string> len = (v) => Num(us ? v / Inch : v * 1000) + (us ? " in" : " mm");
@@ -698,10 +698,10 @@ namespace SOLLAVIK.Frame3D.UI
 					double t = s.Thickness;
 					row(s.TypeOf(mat) == ShellSectionType.ReinforcedConcrete ? "Concrete" : "Material", mat.Name);
 					row("E, ν", mod(mat.E) + ", " + mat.Nu.ToString("0.###", CultureInfo.InvariantCulture));
-					row("Weight per area", DisplayUnits.Text(mat.UnitWeight * t, UnitKind.Load, "0.###"));
+					row("Weight per area", DisplayUnits.Text(mat.UnitWeight * t, UnitKind.Stress, "0.###"));
 					// D = E·t³ / (12·(1 − ν²)); for E = 30 000 000 kN/m², t = 0.2 m and ν = 0.2
 					// this gives 240 000 / 11.52 ≈ 20 833 per unit width.
-					row("Bending D", DisplayUnits.Text(mat.E * t * t * t / (12 * (1 - mat.Nu * mat.Nu)), UnitKind.Stiffness, "0.###") + " /width");
+					row("Bending D", DisplayUnits.Text(mat.E * t * t * t / (12 * (1 - mat.Nu * mat.Nu)), UnitKind.Moment, "0.###") + " /width");
 					if (s.TypeOf(mat) == ShellSectionType.ReinforcedConcrete)
 					{
 						if (!s.Reinforced) row("Bars", $"not given (d = h − {s.CoverFor(mat):0.#} mm)");
@@ -723,7 +723,7 @@ namespace SOLLAVIK.Frame3D.UI
 					if (s.Plies == null || s.Plies.Count == 0) break;
 					var k = LaminateStiffness.Of(model, s.Plies);
 					row("Plies", $"{s.Plies.Count}, {(k.Symmetric ? "symmetric" : "NOT symmetric")}");
-					row("Weight per area", DisplayUnits.Text(k.WeightPerArea, UnitKind.Load, "0.###"));
+					row("Weight per area", DisplayUnits.Text(k.WeightPerArea, UnitKind.Stress, "0.###"));
 					row("In-plane Ex, Ey", mod(k.MembraneEx) + ", " + mod(k.MembraneEy));
 					row("In-plane Gxy, νxy", mod(k.MembraneGxy) + ", " + k.MembraneNuxy.ToString("0.###", CultureInfo.InvariantCulture));
 					row("Bending Ex, Ey", mod(k.BendingEx) + ", " + mod(k.BendingEy));
@@ -751,7 +751,7 @@ namespace SOLLAVIK.Frame3D.UI
 						? (us ? Num(s.NominalShearSeismic / Plf) + " / " + Num(s.NominalShearWind / Plf) + " plf"
 							: Num(s.NominalShearSeismic) + " / " + Num(s.NominalShearWind) + " kN/m")
 						: "not given (in-plane shear not checked)");
-					if (mat != null) row("Weight per area", DisplayUnits.Text(mat.UnitWeight * s.Thickness, UnitKind.Load, "0.###"));
+					if (mat != null) row("Weight per area", DisplayUnits.Text(mat.UnitWeight * s.Thickness, UnitKind.Stress, "0.###"));
 					if (stud != null)
 					{
 						row("Stud", stud.Name + " @ " + len(s.StudSpacing));
@@ -949,7 +949,7 @@ namespace SOLLAVIK.Frame3D.UI
 			var k = LaminateStiffness.Of(_model, _s.Plies);
 			lamSummary.Text = $"{_s.Plies.Count} {(_s.Plies.Count == 1 ? "Ply" : "Plies")}" +
 				$"  ·  {Num(Small(k.Thickness))} {(_us ? "in" : "mm")}" +
-				$"  ·  {DisplayUnits.Text(k.WeightPerArea, UnitKind.Load, "0.###")}" +
+				$"  ·  {DisplayUnits.Text(k.WeightPerArea, UnitKind.Stress, "0.###")}" +
 				"  ·  " + (k.Symmetric ? "Symmetric (B = 0)" : "Not Symmetric (B ≠ 0)");
 			tips.SetToolTip(lamSummary, k.Symmetric
 				? "Symmetric laminate: stretching and bending are not coupled (B = 0)."

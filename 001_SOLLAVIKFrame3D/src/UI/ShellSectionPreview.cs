@@ -9,6 +9,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
+using SOLLAVIK.Frame3D.Materials;
 using SOLLAVIK.Frame3D.Model;
 using SOLLAVIK.Frame3D.Sections;
 
@@ -61,9 +62,9 @@ namespace SOLLAVIK.Frame3D.UI
             var box = new Rectangle(20, 16, Math.Max(10, Width - 40), Math.Max(10, Height - 32));
             switch (shell.TypeOf(Model.GetMaterial(shell.MaterialId)))
             {
-                case ShellSectionType.Laminate: DrawLaminate(g, shell, box); break;
+                case ShellSectionType.Laminated: DrawLaminate(g, shell, box); break;
                 case ShellSectionType.StudWall: DrawStudWall(g, shell, box); break;
-                case ShellSectionType.Concrete: DrawSlab(g, shell, box, true); break;
+                case ShellSectionType.ReinforcedConcrete: DrawSlab(g, shell, box, true); break;
                 // Any type other than laminate, wall or concrete is drawn as a plain strip without
                 // bars and captioned isotropic.
                 default: DrawSlab(g, shell, box, false); break;
@@ -169,7 +170,7 @@ namespace SOLLAVIK.Frame3D.UI
                 g.DrawRectangle(Pens.DimGray, slice.X, slice.Y, slice.Width, slice.Height);
                 // The label uses inches when feet or inches are the display unit, and millimetres
                 // otherwise. A 0.003 m ply reads 3 mm or 0.118 in.
-                string mat = DisplayUnits.Shown.Length == LengthUnit.Foot || DisplayUnits.Shown.Length == LengthUnit.Inch
+                string mat = DisplayUnits.Shown.Length == LengthUnit.ft || DisplayUnits.Shown.Length == LengthUnit.inch
                     ? (p.Thickness / 0.0254).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) + " in"
                     : (p.Thickness * 1000).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) + " mm";
                 using (var small = new Font(Font.FontFamily, 8f))
@@ -233,7 +234,7 @@ namespace SOLLAVIK.Frame3D.UI
                     g.FillRectangle(fill, x, y0 + t, wd, d); g.DrawRectangle(Pens.SaddleBrown, x, y0 + t, wd, d);
                 }
             }
-            string spText = DisplayUnits.Shown.Length == LengthUnit.Foot || DisplayUnits.Shown.Length == LengthUnit.Inch
+            string spText = DisplayUnits.Shown.Length == LengthUnit.ft || DisplayUnits.Shown.Length == LengthUnit.inch
                 ? (sp / 0.0254).ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) + " in"
                 : (sp * 1000).ToString("0", System.Globalization.CultureInfo.InvariantCulture) + " mm";
             using (var small = new Font(Font.FontFamily, 8.5f))

@@ -137,7 +137,7 @@ namespace SOLLAVIK.Frame3D.UI
         private string ItemText(ShellSection s)
         {
             _usage.TryGetValue(s.Id, out int uses);
-            return $"{s.Id}: {s.Name} – {TypeName(s)}, {DisplayUnits.Text(s.Thickness, UnitKind.Thickness)}"
+            return $"{s.Id}: {s.Name} – {TypeName(s)}, {DisplayUnits.Text(s.Thickness, UnitKind.Length)}"
                  + (uses > 0 ? $" ({uses} area{(uses == 1 ? "" : "s")})" : "");
         }
 
@@ -149,7 +149,7 @@ namespace SOLLAVIK.Frame3D.UI
             {
                 case ShellSectionType.Laminated: return "Laminated";
                 case ShellSectionType.ReinforcedConcrete: return "Reinforced Concrete";
-                case ShellSectionType.TimberStudWall: return "Timber Stud Wall";
+                case ShellSectionType.StudWall: return "Timber Stud Wall";
                 default: return "Isotropic";
             }
         }
@@ -209,7 +209,7 @@ namespace SOLLAVIK.Frame3D.UI
             if (s == null) return;
             // The editor works on the list element itself, so Fill is called only to redraw its
             // row text and keep it selected.
-            if (ShellSectionEditForm.Edit(this, _model, s)) Fill(s);
+            if (ShellSectionEditForm.Edit(this, _model, s, false)) Fill(s);
         }
 
         private void AddNew(ShellSectionType type)
@@ -225,11 +225,11 @@ namespace SOLLAVIK.Frame3D.UI
                 // types keep the ShellSection default.
                 case ShellSectionType.ReinforcedConcrete: s.Name = "Slab 200"; s.Thickness = 0.2; break;
                 case ShellSectionType.Laminated: s.Name = "CLT 105"; break;
-                case ShellSectionType.TimberStudWall: s.Name = "Stud Wall"; break;
+                case ShellSectionType.StudWall: s.Name = "Stud Wall"; break;
                 case ShellSectionType.Isotropic: s.Name = "Plate " + id; s.Thickness = 0.01; break;
             }
             // A cancelled editor discards the new section, so it never enters the list.
-            if (!ShellSectionEditForm.Edit(this, _model, s, focusThickness: true)) return;
+            if (!ShellSectionEditForm.Edit(this, _model, s, isNew: true)) return;
             _list.Add(s);
             Fill(s);
         }
@@ -239,7 +239,7 @@ namespace SOLLAVIK.Frame3D.UI
             // Concrete for reinforced concrete, wood for stud walls, and steel for laminated and
             // isotropic sections.
             var want = type == ShellSectionType.ReinforcedConcrete ? MaterialType.Concrete
-                     : type == ShellSectionType.TimberStudWall ? MaterialType.Wood
+                     : type == ShellSectionType.StudWall ? MaterialType.Timber
                      : MaterialType.Steel;
             foreach (var m in _model.Materials) if (m.Type == want) return m.Id;
             // Falls back to the first material when none has the wanted type, and to id 1 when the

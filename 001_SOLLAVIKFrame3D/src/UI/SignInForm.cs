@@ -65,7 +65,7 @@ public class SignInForm : Form
             $"internet it keeps working for {7} " +
             "days after the last successful check; after that it asks you to " +
             "sign in again.";
-        FormHelp.Attach(form, form.noteLabel, addShortcuts: false);
+        FormHelp.Attach(form, form.noteLabel, false);
         form.tips.SetToolTip(form.emailBox,
             "The email address of your SOLLAVIK.Frame 3D account.");
         form.tips.SetToolTip(form.passwordBox,

@@ -3,7 +3,7 @@
  */
 using SOLLAVIK.Frame3D.Geometry;
 using SOLLAVIK.Frame3D.Model;
-using SOLLAVIK.Frame3D.Rendering;
+using SOLLAVIK.Frame3D.View;
 
 namespace SOLLAVIK.Frame3D.UI;
 
@@ -33,4 +33,17 @@ public struct SnapResult
 
     /// <summary>Optional label shown with the snap.</summary>
     public string? GridLabel => _label;
+}
+
+/// <summary>What a snap caught; None (the default) means the pointer snapped to nothing.</summary>
+public enum SnapKind
+{
+    None,
+    Node,
+    Midpoint,
+    GridIntersection,
+    GridLine,
+    OnMember,
+    Grid,
+    Plane,
 }

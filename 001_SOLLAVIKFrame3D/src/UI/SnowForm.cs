@@ -75,8 +75,8 @@ namespace SOLLAVIK.Frame3D.UI
                 string s = Model.DisplayUnits.Sym(Model.UnitKind.Stress);
                 dlg.pgBox.Text = DialogText.Num(v.Pg, Model.UnitKind.Stress);
                 dlg.pgUnit.Text = s;
-                dlg.ceBox.Text = DialogText.Num(v.Ce, Model.UnitKind.Ratio);
-                dlg.ctBox.Text = DialogText.Num(v.Ct, Model.UnitKind.Ratio);
+                dlg.ceBox.Text = DialogText.Num(v.Ce, Model.UnitKind.None);
+                dlg.ctBox.Text = DialogText.Num(v.Ct, Model.UnitKind.None);
                 dlg.pmBox.Text = DialogText.Num(v.PmMax, Model.UnitKind.Stress);
                 dlg.pmUnit.Text = s;
                 dlg.widthBox.Text = DialogText.Num(v.Width, Model.UnitKind.Length);
@@ -119,8 +119,8 @@ namespace SOLLAVIK.Frame3D.UI
             // up.
             if (!DialogText.Read(this, pgBox, Model.UnitKind.Stress, 0.0, double.PositiveInfinity,
                     out double pg)) return;
-            if (!DialogText.Read(this, ceBox, Model.UnitKind.Ratio, 0.5, 1.5, out double ce)) return;
-            if (!DialogText.Read(this, ctBox, Model.UnitKind.Ratio, 0.5, 1.5, out double ct)) return;
+            if (!DialogText.Read(this, ceBox, Model.UnitKind.None, 0.5, 1.5, out double ce)) return;
+            if (!DialogText.Read(this, ctBox, Model.UnitKind.None, 0.5, 1.5, out double ct)) return;
             if (!DialogText.Read(this, pmBox, Model.UnitKind.Stress, 0.0, double.PositiveInfinity,
                     out double pm)) return;
             if (!DialogText.Read(this, widthBox, Model.UnitKind.Length, 0.0, double.PositiveInfinity,

@@ -42,7 +42,7 @@ namespace SOLLAVIK.Frame3D.UI
             // get moment per radian.
             for (int k = 0; k < nodeUnits.Length; k++) nodeUnits[k].Text = k < 3 ? fU : rU;
             foreach (var l in new[] { lblStartMyUnit, lblStartMzUnit, lblEndMyUnit, lblEndMzUnit }) l.Text = rU;
-            FormHelp.Attach(this, lblNote, enter: false);
+            FormHelp.Attach(this, lblNote, false);
         }
 
         public void Setup(IEnumerable<Node> nodes, IEnumerable<Member> members)

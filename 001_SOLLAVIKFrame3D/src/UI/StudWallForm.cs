@@ -57,7 +57,7 @@ namespace SOLLAVIK.Frame3D.UI
             _section = section;
             var unit = DisplayUnits.Shown.Length;
             // A feet display counts as US too, so its small unit is inches.
-            _us = unit == LengthUnit.Inch || unit == LengthUnit.Feet;
+            _us = unit == LengthUnit.inch || unit == LengthUnit.ft;
             // Every control set below fires Field_Changed; this flag keeps UpdateState from
             // running on half-filled fields until the single call at the end.
             _loading = true;
@@ -68,7 +68,7 @@ namespace SOLLAVIK.Frame3D.UI
                 var m = model.GetMaterial(s.MaterialId);
                 // Sections whose material cannot be found are skipped, as are names starting with
                 // "2-" or "3-".
-                if (s.Shape == SectionShape.Rectangular && m != null && m.Type == MaterialType.Timber && !IsBuiltUpName(s.Name))
+                if (s.Shape == SectionShape.Rectangle && m != null && m.Type == MaterialType.Timber && !IsBuiltUpName(s.Name))
                 {
                     _studs.Add(s);
                     cboStud.Items.Add(s.Name);

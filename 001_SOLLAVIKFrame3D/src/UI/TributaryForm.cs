@@ -34,8 +34,8 @@ public partial class TributaryForm : Form
         f._v = v;
         f.noteLabel.Text = note;
         FormHelp.Attach(f, f.noteLabel, false);
-        f.qBox.Text = DialogText.Num(v.Q, UnitKind.UniformLoad);
-        f.qUnit.Text = DisplayUnits.Sym(UnitKind.UniformLoad);
+        f.qBox.Text = DialogText.Num(v.Q, UnitKind.Stress);
+        f.qUnit.Text = DisplayUnits.Sym(UnitKind.Stress);
         f.widthBox.Text = DialogText.Num(v.Width, UnitKind.Length);
         f.widthUnit.Text = DisplayUnits.Sym(UnitKind.Length);
         f.twoWayCheck.Checked = v.TwoWay;
@@ -59,7 +59,7 @@ public partial class TributaryForm : Form
     {
         // A failed read returns without setting DialogResult, which keeps the dialog open for
         // correction; the width is limited to zero or more, while no range is given here for q.
-        if (!DialogText.Read(this, qBox, UnitKind.UniformLoad, out double q)) return;
+        if (!DialogText.Read(this, qBox, UnitKind.Stress, out double q)) return;
         if (!DialogText.Read(this, widthBox, UnitKind.Length, 0, double.PositiveInfinity,
                 out double width)) return;
         // Nothing is copied until both reads have succeeded, so a rejected entry leaves the

@@ -86,15 +86,15 @@ public class WindForm : Form
     {
         // Each read returns early on failure, so no field of Values changes unless all eight pass;
         // V must be at least 1 in whichever unit is chosen.
-        if (!DialogText.Read(this, vBox,     UnitKind.None,   min: 1,   max: double.PositiveInfinity, value: out var v))      return;
-        if (!DialogText.Read(this, kztBox,   UnitKind.None,   min: 0.5, max: 5,   value: out var kzt))    return;
-        if (!DialogText.Read(this, keBox,    UnitKind.None,   min: 0.5, max: 1,   value: out var ke))     return;
-        if (!DialogText.Read(this, kdBox,    UnitKind.None,   min: 0.5, max: 1,   value: out var kd))     return;
-        if (!DialogText.Read(this, gBox,     UnitKind.None,   min: 0.5, max: 2,   value: out var g))      return;
-        if (!DialogText.Read(this, gcpiBox,  UnitKind.None,   min: 0,   max: 1,   value: out var gcpi))   return;
+        if (!DialogText.Read(this, vBox,     UnitKind.None,   min: 1,   max: double.PositiveInfinity, v: out var v))      return;
+        if (!DialogText.Read(this, kztBox,   UnitKind.None,   min: 0.5, max: 5,   v: out var kzt))    return;
+        if (!DialogText.Read(this, keBox,    UnitKind.None,   min: 0.5, max: 1,   v: out var ke))     return;
+        if (!DialogText.Read(this, kdBox,    UnitKind.None,   min: 0.5, max: 1,   v: out var kd))     return;
+        if (!DialogText.Read(this, gBox,     UnitKind.None,   min: 0.5, max: 2,   v: out var g))      return;
+        if (!DialogText.Read(this, gcpiBox,  UnitKind.None,   min: 0,   max: 1,   v: out var gcpi))   return;
         // Width may be zero, while Length must be at least 0.1.
-        if (!DialogText.Read(this, widthBox, UnitKind.Length, min: 0,   max: double.PositiveInfinity, value: out var w))      return;
-        if (!DialogText.Read(this, lengthBox,UnitKind.Length, min: 0.1, max: double.PositiveInfinity, value: out var l))      return;
+        if (!DialogText.Read(this, widthBox, UnitKind.Length, min: 0,   max: double.PositiveInfinity, v: out var w))      return;
+        if (!DialogText.Read(this, lengthBox,UnitKind.Length, min: 0.1, max: double.PositiveInfinity, v: out var l))      return;
         // Only the unit choice is stored; V is not converted, so it keeps the number as typed.
         _v.V = v; _v.Mph = vUnitCombo.SelectedIndex == 1; _v.Exposure = exposureCombo.SelectedIndex;
         _v.Kzt = kzt; _v.Ke = ke; _v.Kd = kd; _v.G = g; _v.GCpi = gcpi;

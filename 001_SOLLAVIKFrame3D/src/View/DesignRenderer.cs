@@ -70,9 +70,9 @@ public static class DesignRenderer
         // With a blank clause and no model, the result stays empty. A blank clause with a model
         // takes the model's SteelCode, and any code not listed reads as AISC 360-22.
         if (q.Length == 0 && model is not null)
-            q = model.SteelCode == SteelDesignCode.Ecp2001 ? "ECP 205-2001"
-              : model.SteelCode == SteelDesignCode.Ecp2007 ? "ECP 205-2007"
-              : model.SteelCode == SteelDesignCode.Ecp2026 ? "ECP 205-2026" : "AISC 360-22";
+            q = model.SteelCode == SteelDesignCode.Ecp205_2001 ? "ECP 205-2001"
+              : model.SteelCode == SteelDesignCode.Ecp205_2007 ? "ECP 205-2007"
+              : model.SteelCode == SteelDesignCode.Ecp205 ? "ECP 205-2026" : "AISC 360-22";
         // only AISC/ECP get the strength method appended
         if (model is not null && (q.StartsWith("AISC 360", StringComparison.Ordinal)
             || q.StartsWith("ECP 205", StringComparison.Ordinal)))
@@ -206,7 +206,7 @@ public static class DesignRenderer
                 Add("Composite panels", 5,
                     SOLLAVIK.Frame3D.Model.CompositeDesignFactors.CriterionName(
                         model?.CompositeFactors?.Criterion ??
-                        SOLLAVIK.Frame3D.Model.CompositeCriterion.ReclassifyAsMetal) + " " + meth,
+                        SOLLAVIK.Frame3D.Model.CompositeCriterion.Hashin) + " " + meth,
                     a.MaxRatio, comboOf);
             else if (a.IsStudWall)
             {
@@ -290,7 +290,7 @@ public static class DesignRenderer
     /// <summary>Draws the design view over the dimmed model. Deflection ratios are excluded from the
     /// strength coloring; in serviceability mode they color instead, shown as the drift vs its limit.</summary>
     public static void Draw(DrawLayer d, Camera3D cam, DrawingModel model, DesignResults res, bool showValues)
-        => Draw(d, cam, model, res, showValues, SlabComponent.UnitDemand, null, null);
+        => Draw(d, cam, model, res, showValues, SlabComponent.Ratio, null, null);
 
     public static void Draw(DrawLayer d, Camera3D cam, DrawingModel model, DesignResults res,
         bool showValues, SlabComponent slab, ISet<IModelItem> selection = null, IModelItem hover = null)
@@ -395,12 +395,12 @@ public static class DesignRenderer
     /// <summary>A named shell component as words.</summary>
     public static string SlabName(SlabComponent c) => c switch
     {
-        SlabComponent.TopFaceMomentX => "+z face along local x",
-        SlabComponent.TopFaceMomentY => "+z face along local y",
-        SlabComponent.BottomFaceMomentX => "−z face along local x",
-        SlabComponent.BottomFaceMomentY => "−z face along local y",
-        SlabComponent.OneWayShearRatio => "one-way shear ratio",
-        SlabComponent.RequiredOverProvided => "required / provided reinforcement",
+        SlabComponent.AsTopX => "+z face along local x",
+        SlabComponent.AsTopY => "+z face along local y",
+        SlabComponent.AsBottomX => "−z face along local x",
+        SlabComponent.AsBottomY => "−z face along local y",
+        SlabComponent.Shear => "one-way shear ratio",
+        SlabComponent.Reinforcement => "required / provided reinforcement",
         _ => "highest ratio",
     };
 

@@ -66,7 +66,7 @@ internal sealed class LoadGlyph
         LoadGlyph g = new();
         switch (r.Part)
         {
-            case M.LoadPart.Node:
+            case M.LoadPart.Nodal:
                 g.Nodal(r.Node!, r.Node!.LoadOf(r.CaseId), cam);
                 break;
             case M.LoadPart.Area:
@@ -184,7 +184,7 @@ internal sealed class LoadGlyph
         M.MemberLoad patch = new();
         // A direction block takes the uniform components; any other part takes only the patch at
         // r.Index.
-        if (r.Part == M.LoadPart.Direction)
+        if (r.Part == M.LoadPart.Uniform)
         {
             patch.Wx = whole.Wx;
             patch.Wy = whole.Wy;
@@ -213,7 +213,7 @@ internal sealed class LoadGlyph
         double scale = span / peak;
         List<double> ts = new();
         for (int k = 0; k <= 24; k++) ts.Add(k / 24.0);
-        if (r.Part == M.LoadPart.Rect)
+        if (r.Part == M.LoadPart.Patch)
         {
             // the samples inside the patch, plus the patch's own bounds
             M.DistributedPatch rp = whole.Patches[r.Index];
@@ -345,10 +345,10 @@ internal sealed class LoadGlyph
     /// </summary>
     public static int Priority(M.LoadPart p) => p switch
     {
-        M.LoadPart.Node or M.LoadPart.Point => 4,
+        M.LoadPart.Nodal or M.LoadPart.Point => 4,
         M.LoadPart.Temperature => 3,
-        M.LoadPart.Rect => 2,
-        M.LoadPart.Direction => 1,
+        M.LoadPart.Patch => 2,
+        M.LoadPart.Uniform => 1,
         _ => 0,
     };
 

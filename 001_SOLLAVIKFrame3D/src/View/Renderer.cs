@@ -89,7 +89,7 @@ namespace SOLLAVIK.Frame3D.View
                 case "DesignRole":
                     // Auto resolves at design time (a horizontal member is a beam,
                     // a vertical one a column), so the auto value is worth saying.
-                    return m.DesignRole != MemberDesignRole.Auto ? m.DesignRole.ToString()
+                    return m.DesignRole != MemberRole.Auto ? m.DesignRole.ToString()
                         : m.Kind == LineElementKind.Truss && m is LineElement ? "Auto → truss"
                         : "Auto → " + (Design.DesignEngine.IsColumn(m) ? "column" : "beam");
                 // Any other key has no text, and the member label then carries only the id,
@@ -843,10 +843,10 @@ namespace SOLLAVIK.Frame3D.View
                         // The label lists the pressure and the global part, joined by " + " when
                         // both are present.
                         if (load.Pressure != 0)
-                            loadLines.Add("p " + DisplayUnits.Text(load.Pressure, UnitKind.Pressure));
+                            loadLines.Add("p " + DisplayUnits.Text(load.Pressure, UnitKind.Stress));
                         if (load.Global.Length > 0)
-                            loadLines.Add(LoadText(load.Global, UnitKind.Pressure) + " "
-                                + DisplayUnits.Sym(UnitKind.Pressure));
+                            loadLines.Add(LoadText(load.Global, UnitKind.Stress) + " "
+                                + DisplayUnits.Sym(UnitKind.Stress));
                         d.Text(centre - dir * tail, string.Join(" + ", loadLines), DistLoadColor, 6, -16);
                     }
                 }
@@ -920,7 +920,7 @@ namespace SOLLAVIK.Frame3D.View
         /// elements share it.
         /// </summary>
         public static void DrawMesh(DrawLayer d, IReadOnlyList<Point3D> pos,
-            IEnumerable<int[]> quads, Color c, double[]? u, double scale,
+            IEnumerable<int[]> quads, Color c, double[]? u = null, double scale = 0,
             float width = 1f)
         {
             // Holds one key per edge already drawn.
@@ -963,8 +963,8 @@ namespace SOLLAVIK.Frame3D.View
             switch (mat.Type)
             {
                 case Materials.MaterialType.Timber: return Color.FromArgb(190, 145, 95);
-                case Materials.MaterialType.Aluminium: return Color.FromArgb(185, 195, 205);
-                case Materials.MaterialType.ArmedConcrete:
+                case Materials.MaterialType.Aluminum: return Color.FromArgb(185, 195, 205);
+                case Materials.MaterialType.Concrete:
                     return Color.FromArgb(160, 160, 155);
                 // Any type not listed here shares this default colour.
                 default: return Color.FromArgb(120, 150, 190);
@@ -999,7 +999,7 @@ namespace SOLLAVIK.Frame3D.View
         {
             // This shape is only extruded when tapered, cold-formed or built up;
             // otherwise the member stays a line.
-            if (sec.Shape == SectionShape.Rectangular && !sec.IsTapered
+            if (sec.Shape == SectionShape.General && !sec.IsTapered
                 && !IsColdFormed(sec) && !sec.IsBuiltUp) return false;
 
             // A line element is exactly straight: one slice. A curve is sampled
@@ -1027,7 +1027,7 @@ namespace SOLLAVIK.Frame3D.View
                 // A rectangular, not built-up section reaches this point only when tapered or
                 // cold-formed. Its outline comes from ColdFormedSection, centred on bt and ht
                 // rather than on the centroid.
-                if (secAt.Shape == SectionShape.Rectangular && !secAt.IsBuiltUp)
+                if (secAt.Shape == SectionShape.General && !secAt.IsBuiltUp)
                 {
                     PointD[]? cffOutline = ColdFormedSection.OutlineOf(secAt, out _, out _, out double bt, out double ht);
                     // Without an outline the member falls back to a line.
@@ -1439,17 +1439,17 @@ namespace SOLLAVIK.Frame3D.View
                     // The start and end values label the ends of the diagram.
                     Point3D ltail = samplesAt[0];
                     Point3D rtail = samplesAt[samples];
-                    string u = DisplayUnits.Sym(UnitKind.LinearForce);
+                    string u = DisplayUnits.Sym(UnitKind.LineLoad);
                     if (ltail.Length > 0)
-                        d.Text(m.PointAtFraction(0) - ltail * maxLen, LoadText(ltail, UnitKind.LinearForce) + " " + u,
+                        d.Text(m.PointAtFraction(0) - ltail * maxLen, LoadText(ltail, UnitKind.LineLoad) + " " + u,
                             DistLoadColor, 4, -16);
                     // The end label is added only when the end value differs from the start by
                     // more than 1e-9 of the peak, so a uniform load is labelled once.
                     if (rtail.Length > 0 && (rtail - ltail).Length > 1e-9 * maxMag)
-                        d.Text(m.PointAtFraction(1) - rtail * maxLen, LoadText(rtail, UnitKind.LinearForce) + " " + u,
+                        d.Text(m.PointAtFraction(1) - rtail * maxLen, LoadText(rtail, UnitKind.LineLoad) + " " + u,
                             DistLoadColor, 4, -16);
                     else if (ltail.Length == 0 && rtail.Length > 0)
-                        d.Text(m.PointAtFraction(1) - rtail * maxLen, LoadText(rtail, UnitKind.LinearForce) + " " + u,
+                        d.Text(m.PointAtFraction(1) - rtail * maxLen, LoadText(rtail, UnitKind.LineLoad) + " " + u,
                             DistLoadColor, 4, -16);
                 }
             }

@@ -93,11 +93,11 @@ public static class ResultRenderer
     /// <summary>The end force of a diagram view.</summary>
     public static EndForce ForceOf(ResultView v) => v switch
     {
-        ResultView.ShearY => EndForce.ShearY,
-        ResultView.ShearZ => EndForce.ShearZ,
-        ResultView.Torsion => EndForce.Torsion,
-        ResultView.MomentY => EndForce.MomentY,
-        ResultView.MomentZ => EndForce.MomentZ,
+        ResultView.ShearY => EndForce.Vy,
+        ResultView.ShearZ => EndForce.Vz,
+        ResultView.Torsion => EndForce.T,
+        ResultView.MomentY => EndForce.My,
+        ResultView.MomentZ => EndForce.Mz,
         _ => EndForce.N,
     };
 
@@ -116,14 +116,14 @@ public static class ResultRenderer
     };
 
     /// <summary>The display-unit class of an end force (force/moment).</summary>
-    private static UnitKind UnitOf(EndForce f) => f is EndForce.Torsion or EndForce.MomentY or EndForce.MomentZ ? UnitKind.Moment : UnitKind.Force;
+    private static UnitKind UnitOf(EndForce f) => f is EndForce.T or EndForce.My or EndForce.Mz ? UnitKind.Moment : UnitKind.Force;
 
     /// <summary>The positive-direction vector of a diagram in local coords (plane xy or plane xz as the effect rides).</summary>
     private static Point3D DiagramDirection(EndForce f, Frame3 axes) => f switch
     {
-        EndForce.MomentZ => -axes.Ey, // Mz's plane is xy: ride local y, positive MINUS-y (so it flips like the analysis's shear Vy = dMz/dx)
-        EndForce.MomentY => axes.Ez,  // My's plane is xz: ride local z, positive +z (so it flips like Vz = −dMy/dx)
-        EndForce.ShearZ => axes.Ez,   // shear / axial / torsion ride their own axis
+        EndForce.Mz => -axes.Ey, // Mz's plane is xy: ride local y, positive MINUS-y (so it flips like the analysis's shear Vy = dMz/dx)
+        EndForce.My => axes.Ez,  // My's plane is xz: ride local z, positive +z (so it flips like Vz = −dMy/dx)
+        EndForce.Vz => axes.Ez,   // shear / axial / torsion ride their own axis
         _ => axes.Ey, // ShearY, Torsion, N: ordinate along the member's local y
     };
 
@@ -146,7 +146,7 @@ public static class ResultRenderer
     }
 
     /// <summary>−1 where a shear Vy or moment My is shown flipped at a reversed member; +1 for the rest.</summary>
-    private static double ShownSign(EndForce f, AnalysisElement e) => f is EndForce.ShearY or EndForce.MomentY && Reversed(e.Source) ? -1 : 1;
+    private static double ShownSign(EndForce f, AnalysisElement e) => f is EndForce.Vy or EndForce.My && Reversed(e.Source) ? -1 : 1;
 
     /// <summary>The actual direction of a diagram on screen: Vz and My diagrams flip with a reversed member.</summary>
     private static Point3D ShownDirection(EndForce f, AnalysisElement e)
@@ -155,7 +155,7 @@ public static class ResultRenderer
         // For MomentY both ShownSign and this flip apply, so the drawn tip (−v)·(−d) lands where
         // the analysis value puts it and only the label's sign changes; ShearZ flips only its
         // side, and ShearY flips only its value.
-        return f is EndForce.ShearZ or EndForce.MomentY && Reversed(e.Source) ? -d : d;
+        return f is EndForce.Vz or EndForce.My && Reversed(e.Source) ? -d : d;
     }
 
     /// <summary>The display-unit label of a shell output (force·length/length moments, force/length forces, stress for von Mises).</summary>
@@ -173,7 +173,7 @@ public static class ResultRenderer
     /// <summary>Converts a shell force output ('ShellForce.Mxx'..'vonMises2') to the shown units (moments /m, forces /m, stress).</summary>
     public static double ShellOut(double v, ShellForce f)
         => (int)f <= 2 ? DisplayUnits.Out(v, UnitKind.Force)
-         : (int)f <= 7 ? DisplayUnits.Out(v, UnitKind.ForcePerLength)
+         : (int)f <= 7 ? DisplayUnits.Out(v, UnitKind.LineLoad)
          : DisplayUnits.Out(v, UnitKind.Stress);
 
     /// <summary>A blue→cyan→green→yellow→red colour for t in [0,1].</summary>
@@ -440,7 +440,7 @@ public static class ResultRenderer
                 Point3D p = e.PointAt(x) + e.DisplacementAt(x) * scale;
                 // The thick highlight goes down first so that the thin deformed line is drawn on
                 // top of it along the same path.
-                if (selected || hover) d.Line(prev, p, selected ? Renderer.ResultSelectColor : Renderer.HoverColor, selected ? 7 : 6, onTop: false);
+                if (selected || hover) d.Line(prev, p, selected ? Renderer.ResultSelectColor : Renderer.HoverColor, selected ? 7 : 6, dashed: false);
                 d.Line(prev, p, DeformColor, 2f);
                 prev = p;
             }

@@ -271,7 +271,7 @@ namespace SOLLAVIK.Frame3D.Analysis {
                 if (sec.IsTapered) model.SectionAt(m, 0);
                 string? taperErr = Sections.TaperedSection.Of(sec).TaperError;
                 if (taperErr != null) throw new AnalysisException($"Tapered section {sec.Id} ({sec.Name}): {taperErr} (Analysis → Sections)");
-                string? sErr = sec.Shape != SteelShape.General && !sec.IsTapered ? sec.Properties.Error : null;
+                string? sErr = sec.Shape != SectionShape.General && !sec.IsTapered ? sec.Properties.Error : null;
                 if (sErr != null) throw new AnalysisException($"Section {sec.Id} ({sec.Name}): {sErr} (Analysis → Sections)");
                 if (sec.A <= 0) throw new AnalysisException($"Section {sec.Id} ({sec.Name}) needs A > 0.");
                 // A truss bar has no bending in it, so it is usable without Ix, Iy and J.

@@ -445,7 +445,7 @@ public static class ResponseSpectrum
 			row.Rigid = rigid;
 			if (!rigid || level.Count < 2) continue;
 			int dir = row.Direction;
-			var drive = dir == 0 ? SpectrumDirection.DirUX : SpectrumDirection.DirUY;
+			var drive = dir == 0 ? SpectrumDirection.X : SpectrumDirection.Y;
 			// maxPos ends as the smallest and maxNeg as the largest coordinate across the
 			// direction of motion, so they mark the two edges of the level.
 			double maxPos = double.MaxValue, maxNeg = double.MinValue;
@@ -536,7 +536,7 @@ public static class ResponseSpectrum
 		}
 		for (int dir = 0; dir < 2; dir++)
 		{
-			var drive = dir == 0 ? SpectrumDirection.DirUX : SpectrumDirection.DirUY;
+			var drive = dir == 0 ? SpectrumDirection.X : SpectrumDirection.Y;
 			double above = 0; // the story shear of the story above
 			var levelDown = new List<StoryRow>();
 			for (int k = z.Count - 1; k >= 1; k--) // top story down: levels z[k] over z[k-1]

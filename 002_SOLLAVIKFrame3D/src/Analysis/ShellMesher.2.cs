@@ -116,7 +116,7 @@ public static class ShellMesher
         {
             // Walls, members that are not line elements, and members whose two ends are the same
             // node never cut an area.
-            if (b is not LineElement || b.Kind == MemberKind.Wall || b.N1 == b.N2) continue;
+            if (b is not LineElement || b.IsGenerated || b.N1 == b.N2) continue;
             Point3D p = b.N1.Position, q = b.N2.Position;
             foreach (AreaElement a in ordered)
             {

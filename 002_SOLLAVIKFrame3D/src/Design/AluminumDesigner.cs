@@ -119,7 +119,7 @@ public sealed class AluminumDesigner : IMemberDesigner
         Constants k = Buckling(mat, E);
         // Only line elements of kind Beam count here; they get the axial checks and return before
         // flexure, shear, torsion and interaction.
-        bool beam = c.Member.Kind == MemberKind.Beam && c.Member is LineElement;
+        bool beam = c.Member.Kind == LineElementKind.Truss && c.Member is LineElement;
         var list = new List<DesignCheck>();
 
         // §D tension — Ae = Ag, kt = 1 (yielding and rupture)

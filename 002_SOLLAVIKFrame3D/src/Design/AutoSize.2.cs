@@ -352,7 +352,7 @@ namespace SOLLAVIK.Frame3D.Design
                 if (family != null)
                 {
                     foreach (var ent in all)
-                        if (ent.Family == family && ent.Shape != LibraryShape.Pipe) cands.Add(ent);
+                        if (ent.Family == family && ent.Shape != SectionShape.HollowCircle) cands.Add(ent);
                     // Sorted lightest first by CompareWeight, the order every search walks.
                     ListUtil.StableSort(cands, CompareWeight);
                 }

@@ -9,7 +9,7 @@
  */
 using System;
 using System.Collections.Generic;
-using SOLLAVIK.Frame3D.Loads;
+using SOLLAVIK.Frame3D.Analysis;
 using SOLLAVIK.Frame3D.Model;
 using SOLLAVIK.Frame3D.Sections;
 

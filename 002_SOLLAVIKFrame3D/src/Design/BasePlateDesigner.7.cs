@@ -175,7 +175,7 @@ public static partial class BasePlateDesigner
             d.Notes.Add("ECP 205-2007: Fc' is the concrete strength of Eq. 8.41/8.42; the plate bending uses φb = 0.85 on Z = tp²/4; grades 8.8 and 10.9 in tension as pretensioned rods (Eq. 8.14).");
         // Relies on the enum's declaration order: every grade declared at or after F1554Gr36 gets
         // this note, and only under an ECP code.
-        if (P.Grade >= RodGrade.F1554Gr36 && c.Code != Code.Aisc)
+        if (P.Grade >= AnchorGrade.F1554_36 && c.Code != Code.Aisc)
             d.Notes.Add("ASTM F1554 rods with an ECP code: Fub of the grade with the ECP rules of grade 4.6 (Gr. 36, 55) or 10.9 (Gr. 105).");
         // With no rods off the minor axis, the lever arm for My is zero.
         if (N.Rods == 0)

@@ -90,7 +90,7 @@ namespace SOLLAVIK.Frame3D.Design
                 // compared by reference, not by position.
                 if (!ReferenceEquals(m.N1, n) && !ReferenceEquals(m.N2, n)) continue;
                 Material mat = model.MaterialOf(m);
-                if (mat == null || mat.Type != StructMatType.Steel) continue; // the plate model is bare-steel
+                if (mat == null || mat.Type != MaterialType.Steel) continue; // the plate model is bare-steel
                 // a Column wins; otherwise the first bare-steel member at the node
                 if (best == null || (!DesignEngine.IsColumn(best) && DesignEngine.IsColumn(m))) best = m;
             }
@@ -218,7 +218,7 @@ namespace SOLLAVIK.Frame3D.Design
         private static bool Usable(AnalysisResult r, bool asd)
         {
             return r != null && r.Envelope == null && r.Loads != null && r.Loads.Combination != null
-                && r.Loads.Combination.Type == (asd ? Frame3D.Model.CombinationKind.Asd : Frame3D.Model.CombinationKind.Strength);
+                && r.Loads.Combination.Type == (asd ? Frame3D.Model.CombinationType.Allowable : Frame3D.Model.CombinationType.Strength);
         }
 
         private static BasePlateDesign Design(DrawingModel model, IReadOnlyList<AnalysisResult> all, bool fromDesign,

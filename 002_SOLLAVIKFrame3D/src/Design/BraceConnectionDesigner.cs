@@ -266,7 +266,7 @@ namespace SOLLAVIK.Frame3D.Design
             bool ecp = model.SteelCode == SteelDesignCode.Ecp205_2001;
             // Only AISC 360-22 and ECP 205-2001 are handled; any other steel code returns
             // unsupported, naming that code.
-            if (model.SteelCode != SteelDesignCode.Aisc360_22 && !ecp)
+            if (model.SteelCode != SteelDesignCode.Aisc360 && !ecp)
             {
                 d.Supported = false;
                 d.NotSupportedReason = DescribedEnumConverter.Text(model.SteelCode) + ": brace connections are checked by AISC 360-22 and ECP 205-2001 for now – choose one in Design → Codes.";

@@ -94,7 +94,7 @@ public sealed class ColdFormedDesigner : IMemberDesigner
         double Fu = SteelMaterial.Of(c.Material).Fu;
         // Frame members that are line elements only get the axial checks and the connector check;
         // the early return below skips bending, shear and the interactions for them.
-        bool frame = c.Member.Kind == MemberKind.Frame && c.Member is LineElement;
+        bool frame = c.Member.Kind == LineElementKind.Truss && c.Member is LineElement;
         var list = new List<DesignCheck>();
 
         // ---------------------------------------------------------- tension (D2/D3, An = Ag)

@@ -131,7 +131,7 @@ internal static int Duration(LoadCombination? c, IReadOnlyList<LoadCase> cases)
             if (cs.Id == t.CaseId) { ty = cs.Type; break; }
         // Wind or seismic ends the scan at once: short-term wins over every other term.
         if (ty == LoadCaseType.Wind || ty == LoadCaseType.Seismic) return 2;
-        if (ty != LoadCaseType.Permanent) any = true;
+        if (ty != LoadCaseType.Dead) any = true;
     }
     // Only permanent cases, or no nonzero term at all, give 0 (permanent).
     return any ? 1 : 0;

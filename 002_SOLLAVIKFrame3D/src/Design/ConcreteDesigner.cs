@@ -10,7 +10,7 @@
  */
 using SOLLAVIK.Frame3D.Materials;
 using SOLLAVIK.Frame3D.Model;
-using SOLLAVIK.Frame3D.Results;
+using SOLLAVIK.Frame3D.Analysis;
 using SOLLAVIK.Frame3D.Sections;
 
 namespace SOLLAVIK.Frame3D.Design;
@@ -119,7 +119,7 @@ public sealed class ConcreteDesigner : IMemberDesigner
         var list = new List<DesignCheck>();
         // When this is true, the shear and torsion checks below are skipped. BeamFlexure also
         // returns early on the same condition.
-        bool isBeam = c.Member.Kind == MemberKind.Line && c.Member is LineElement;
+        bool isBeam = c.Member.Kind == LineElementKind.Truss && c.Member is LineElement;
         // The context and forces for the other bending axis. They are used for every y-y diagram,
         // magnifier, flexure and shear step.
         var minor = c.Other();
@@ -336,7 +336,7 @@ public sealed class ConcreteDesigner : IMemberDesigner
         // The larger of the two face moments is used as the demand for the ratio.
         double mu = Math.Max(f.MaxPositiveM, f.MaxNegativeM);   // governing moment for this axis
         // Without moment, no flexure check is added for this axis.
-        if ((c.Member.Kind == MemberKind.Line && c.Member is LineElement) || mu <= 0) return;
+        if ((c.Member.Kind == LineElementKind.Truss && c.Member is LineElement) || mu <= 0) return;
 
         var steps = new List<string>
         {

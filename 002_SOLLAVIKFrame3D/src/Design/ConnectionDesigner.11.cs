@@ -12,7 +12,7 @@ using System.Linq;
 using SOLLAVIK.Frame3D.Analysis;
 using SOLLAVIK.Frame3D.Model;
 using SOLLAVIK.Frame3D.Sections;
-using SOLLAVIK.Frame3D.Standards;
+using SOLLAVIK.Frame3D.Materials;
 
 namespace SOLLAVIK.Frame3D.Design
 {

@@ -519,13 +519,17 @@ public static partial class ConnectionDesigner
         public DesignFormat F;
     }
 
+    /// <summary>
+    /// Per-bolt fitting result of a moment connection (Fitting26); Q stays zero whenever the prying
+    /// branch is skipped.
+    /// </summary>
     private sealed class Fit26
     {
-        public double B;
+        public double B;           // distance from the bolt to the supporting element
 
-        public double A;
+        public double A;           // distance from the bolt to the free edge, limited to 1.25b
 
-        public double P;
+        public double P;           // plate width p (loaded bolt line to each edge, ≤ min(1.75b, s/2) per side)
 
         public double Tmin;
 

@@ -6,9 +6,9 @@
  * end plates are handed off whole to MomentChecks. For a box column, the wall checks from BoxWall
  * are added after the branch.
  */
-using SOLLAVIK.Frame3D.Core.Materials;
-using SOLLAVIK.Frame3D.Core.Sections;
-using SOLLAVIK.Frame3D.Core.Units;
+using SOLLAVIK.Frame3D.Materials;
+using SOLLAVIK.Frame3D.Sections;
+using SOLLAVIK.Frame3D.Analysis;
 using SOLLAVIK.Frame3D.Model;
 
 namespace SOLLAVIK.Frame3D.Design;

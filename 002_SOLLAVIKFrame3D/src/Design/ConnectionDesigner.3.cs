@@ -95,15 +95,15 @@ public static partial class ConnectionDesigner
             // Steel on a box column is placed on its wall – a flange of it or the side of the
             // tube; bolts on a closed side need through-bolts or blind bolts.
             var bolted = a.Type == ShearConnectionType.ShearEndPlate
-                         || (a.Type == ShearConnectionType.SimpleShear && a.ColumnSide == AngleFastening.Bolted);
+                         || (a.Type == ShearConnectionType.DoubleAngle && a.ColumnSide == AngleFastening.Bolted);
             d.Notes.Add($"Box column: the connection is on a wall {Num(x.C.T)} mm thick (flat width b − 3t = {Num(WallFlat(x.C, x.Flange))} mm); the welds' base metal and the bolt bearing use the wall."
                 + (bolted ? " Bolts into a closed box need through-bolts or blind bolts (e.g. flow-drill or expansion types): their strengths here are those of standard bolts – use the bolt maker's values for blind bolts." : ""));
         }
         if (a.Type == ShearConnectionType.ShearTab)
             d.Notes.Add("Shear tab: conventional configuration (one vertical line of bolts, a ≤ 89 mm (3½ in) as the Manual); the bolt group is taken with e = a/2 by the elastic method (conservative against the instantaneous centre of rotation).");
-        if (a.Type == ShearConnectionType.SimpleShear && a.Angles == AngleCount.Single)
+        if (a.Type == ShearConnectionType.DoubleAngle && a.Angles == AngleCount.Single)
             d.Notes.Add("Single angle: the bolts to the beam are taken with the eccentricity from the column face (elastic method) and the angle's beam leg in bending with shear (Manual Eq. 10-5); the twist of the beam is not checked.");
-        if (a.Type == ShearConnectionType.SimpleShear
+        if (a.Type == ShearConnectionType.DoubleAngle
                 && (a.BeamSide == AngleFastening.Welded || a.ColumnSide == AngleFastening.Welded))
             d.Notes.Add("Welded angles: elastic method, conservative against the instantaneous centre of rotation tables of the Manual (Table 10-2).");
         // The small margin over 89 keeps a leg of exactly 89 mm, entered as 3½ in, from being
@@ -227,7 +227,7 @@ public static partial class ConnectionDesigner
             k.Group = k.Name.StartsWith("Bolt") ? "Bolts"
                     : k.Name.Contains("Weld") ? "Welds"
                     : k.Name.StartsWith("Beam") ? "Beam"
-                    : a.Type == ShearConnectionType.SimpleShear ? "Angles"
+                    : a.Type == ShearConnectionType.DoubleAngle ? "Angles"
                     : a.Type == ShearConnectionType.ShearTab ? "Plate" : "End Plate";
         }
 

@@ -7,24 +7,12 @@
  */
 using System;
 using SOLLAVIK.Frame3D.Model;
-using SOLLAVIK.Frame3D.SectionLibrary;
+using SOLLAVIK.Frame3D.Sections;
 
 namespace SOLLAVIK.Frame3D.Design;
 
 public static partial class ConnectionDesigner
 {
-   /// <summary>
-   /// Per-bolt result; Q stays zero whenever the prying branch is skipped.
-   /// </summary>
-   private struct Fit26
-   {
-      public double B;           // distance from the bolt to the supporting element
-      public double A;           // distance from the bolt to the free edge, limited to 1.25b
-      public double P;           // plate width p (loaded bolt line to each edge, ≤ min(1.75b, s/2) per side)
-      public double Tmin, Tnp, Tc, Q, Ratio;
-      public string How;
-   }
-
    /// <summary>
    /// Pitches are Rows[i-1].Y - row.Y and row.Y - Rows[i+1].Y, and a missing neighbour gives
    /// infinity.

@@ -311,7 +311,7 @@ public static partial class ConnectionDesigner
             // Each of the two fillets is taken no longer than the rib height or the rib length,
             // whichever is smaller.
             double rl = Math.Min(hs, P.RibLength);
-            L.Add(WeldCheck26(x, "Flange stiffener welds", frd / (2 * rl), $"Fr = the tension of the bolts on the extension / ribs = {x.F.Force(fr)}; Fd = max(Fr, 0.60 × the rib's available yield strength {x.F.Force(frLow)}) = {x.F.Force(frd)}; two fillets, L = {Mm(rl)}: f = Fd/(2L) = {Num(frd / (2 * rl))} N/mm", tss, b.Fu, 2, "the stiffener, a weld on each side", P.RibWeld, true));
+            L.Add(WeldCheck26(x, "Flange stiffener welds", frd / (2 * rl), $"Fr = the tension of the bolts on the extension / ribs = {x.F.Force(fr)}; Fd = max(Fr, 0.60 × the rib's available yield strength {x.F.Force(frLow)}) = {x.F.Force(frd)}; two fillets, L = {Mm(rl)}: f = Fd/(2L) = {Num(frd / (2 * rl))} N/mm", tss, P.Fu, 2, "the stiffener, a weld on each side", P.RibWeld, true));
          }
 
          if (P.WebRibs > 0)

@@ -7,7 +7,7 @@
  * section is present. Bolt grades that fail IsHsb skip the prying, slip and plate-bending checks
  * and go through BearingType01 instead.
  */
-using SOLLAVIK.Frame3D.Calculators.BeamDesign;
+using SOLLAVIK.Frame3D.Sections;
 using SOLLAVIK.Frame3D.Model;
 
 namespace SOLLAVIK.Frame3D.Design;
@@ -250,7 +250,7 @@ public static partial class ConnectionDesigner
         if (pried)
         {
             // 5. Flange plate bending (Eq. 4-30, 4-31)
-            var sp = c.FlangeWeldKind == SOLLAVIK.Frame3D.Model.FlangeWeld.Fillet ? c.FlangeWeld : 0.0;
+            var sp = c.FlangeWeldKind == SOLLAVIK.Frame3D.Model.WeldKind.Fillet ? c.FlangeWeld : 0.0;
             // This required thickness is only printed next to the thickness actually used.
             var w_ = 0.613 * Math.Sqrt(M * (2 * b1 + 2 * sp + tf) / (db * w * Fb));   // (4-30)
             var M1 = P * a;                                  // (4-31)

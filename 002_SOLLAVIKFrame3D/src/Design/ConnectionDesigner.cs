@@ -9,6 +9,9 @@
  */
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using SOLLAVIK.Frame3D.Analysis;
+using SOLLAVIK.Frame3D.Geometry;
+using SOLLAVIK.Frame3D.Materials;
 using SOLLAVIK.Frame3D.Model;
 using SOLLAVIK.Frame3D.Sections;
 
@@ -61,13 +64,13 @@ public static partial class ConnectionDesigner
             return $"The {(p.Type == ShearConnectionType.ShearEndPlate ? "end plate" : p.Type == ShearConnectionType.ShearTab ? "plate" : "angles")} ({Num(p.Length, 4)} mm long) must fit the beam web between the flanges ({Num(clearWeb, 4)} mm): fewer rows or a smaller pitch.";
         // A weld size is required for tabs and end plates, for angles welded to the beam, and for
         // angles welded to the column. Only angles bolted on both sides may have no weld.
-        if (p.Weld <= 0 && (!(p.Type == ShearConnectionType.ShearAngle && p.BeamSide != AngleFastening.Welded) || p.ColumnSide == AngleFastening.Welded))
+        if (p.Weld <= 0 && (!(p.Type == ShearConnectionType.DoubleAngle && p.BeamSide != AngleFastening.Welded) || p.ColumnSide == AngleFastening.Welded))
             return "Give the fillet weld size.";
 
         // For angles the footprint is 2·leg + tw whether there are one or two angles. A tab is
         // only as wide as its own thickness.
         double wide = p.Type == ShearConnectionType.ShearEndPlate ? PlateWidth(p, beam)
-            : p.Type == ShearConnectionType.ShearAngle ? (p.Angles == AngleCount.Double ? 2 * p.LegColumn + beam.Tw : p.LegColumn + beam.Tw / 2) * (p.Angles == AngleCount.Double ? 1 : 2)
+            : p.Type == ShearConnectionType.DoubleAngle ? (p.Angles == AngleCount.Double ? 2 * p.LegColumn + beam.Tw : p.LegColumn + beam.Tw / 2) * (p.Angles == AngleCount.Double ? 1 : 2)
             : p.Thickness;
         bool hss = column.Shape == SectionShape.HollowRect;
         // For a tube the usable face is the side less 3t. For an I-section it is the flange width
@@ -86,7 +89,7 @@ public static partial class ConnectionDesigner
             return $"The connection ({Num(wide, 4)} mm wide) does not fit the {face} ({Num(flat, 4)} mm).";
         // This branch applies only where bolts go through the column face, so it uses the gage g.
         if ((p.Type == ShearConnectionType.ShearEndPlate) ||
-            (p.Type == ShearConnectionType.ShearAngle && p.ColumnSide == AngleFastening.Bolted))
+            (p.Type == ShearConnectionType.DoubleAngle && p.ColumnSide == AngleFastening.Bolted))
         {
             double fg = p.Type == ShearConnectionType.ShearEndPlate ? p.Gage : p.Gage; // same gage as the angles
             // The end plate is at least as wide as the beam flange (see PlateWidth), so its edge
@@ -94,16 +97,16 @@ public static partial class ConnectionDesigner
             if (p.Type == ShearConnectionType.ShearEndPlate && (PlateWidth(p, beam) - p.Gage) / 2 < le - 1e-6)
                 return $"End plate: the edge distance (B − g)/2 = {Num((PlateWidth(p, beam) - p.Gage) / 2, 4)} mm is less than {Num(le, 4)} mm.";
             // the web must be clear of the bolt holes on both sides
-            if (fg < beam.Tw + 2 * (p.Type == ShearConnectionType.ShearAngle ? p.Thickness : 0) + 2 * p.BoltDiameter)
+            if (fg < beam.Tw + 2 * (p.Type == ShearConnectionType.DoubleAngle ? p.Thickness : 0) + 2 * p.BoltDiameter)
                 return $"The gage g = {Num(fg, 4)} mm leaves no room for the bolts beside the beam web.";
             // Each bolt sits (g − tw)/2 from the web face, and that distance must still leave the
             // minimum edge distance on the column leg.
-            if (p.Type == ShearConnectionType.ShearAngle && (fg - beam.Tw) / 2 > p.LegColumn - le + 1e-6)
+            if (p.Type == ShearConnectionType.DoubleAngle && (fg - beam.Tw) / 2 > p.LegColumn - le + 1e-6)
                 return $"Angles: the bolts at g/2 from the web do not fit the {Num(p.LegColumn, 4)} mm leg with the edge distance.";
         }
         // Bolted angle legs on the beam must hold two edge distances after the setback, for
         // example 2 × 26 = 52 mm for M20.
-        if (p.Type == ShearConnectionType.ShearAngle && p.BeamSide == AngleFastening.Bolted && (p.LegBeam - p.Setback) < 2 * le - 1e-6)
+        if (p.Type == ShearConnectionType.DoubleAngle && p.BeamSide == AngleFastening.Bolted && (p.LegBeam - p.Setback) < 2 * le - 1e-6)
             return $"Angles: the leg on the beam ({Num(p.LegBeam, 4)} mm) leaves too little room for the bolts after the setback.";
         // The tab's bolt line sits a − setback from the beam end, and that distance must be at
         // least the minimum edge distance.
@@ -357,5 +360,249 @@ public static partial class ConnectionDesigner
             Demand = Num(f, 4) + " N/mm", Capacity = Num(avail, 4) + " N/mm",
             Ratio = f / avail, Steps = steps
         };
+    }
+
+    // ---- the design run: every beam connection of the model -------------------
+
+    /// <summary>E of the steel in ECP 205-2026 (MPa).</summary>
+    private const double E26 = 205000;
+    /// <summary>E of the steel in ECP 205-2007, 2100 t/cm² (MPa).</summary>
+    private const double E07 = 210000;
+
+    /// <summary>Numbers in the steps: four significant figures unless asked for fewer.</summary>
+    private static string Num(double v, int sig = 4) => DesignFormat.Num(v, sig);
+    private static string Mm(double v) => DesignFormat.Mm(v);
+
+    /// <summary>The clear height between the beam flanges that a plate or angles must fit into.</summary>
+    private static double ClearWeb(ShapeData beam) => beam.HWeb;
+
+    /// <summary>Designs every beam connection of the model that still meets its beam end, with the
+    /// design's strength (and, for slip, service) analyses.</summary>
+    public static void Run(DrawingModel model, DesignResults res, Action<string>? progress = null, string prefix = "Design")
+    {
+        res.Connections.Clear();
+        int i = 0;
+        foreach (BeamConnection bc in model.Connections)
+        {
+            i++;
+            Member beam = model.MemberById(bc.MemberId);
+            Node n = model.NodeById(bc.NodeId);
+            // a connection whose beam or node was deleted, or no longer meet, is left out
+            if (beam == null || n == null || (beam.N1 != n && beam.N2 != n)) continue;
+            progress?.Invoke($"{prefix}: connection of beam {beam.Id} at node {n.Id} ({i} of {model.Connections.Count}) …");
+            res.Connections.Add(Design(model, res.StrengthSets, res.ServiceSets, beam, n, bc));
+        }
+    }
+
+    /// <summary>Whether an analysis has the combinations a connection is checked with: strength
+    /// combinations, or allowable ones when steel is designed by ASD.</summary>
+    public static bool HasCombinations(DrawingModel model, IReadOnlyList<AnalysisResult>? analysis)
+    {
+        if (analysis == null) return false;
+        bool asd = DesignEngine.SteelAsd(model);
+        foreach (AnalysisResult r in analysis)
+            if (r != null && r.Envelope == null && r.Loads?.Combination is { } c
+                && c.Type == (asd ? CombinationType.Allowable : CombinationType.Strength)) return true;
+        return false;
+    }
+
+    /// <summary>The design of one connection.</summary>
+    private static ConnectionDesign Design(DrawingModel model, IReadOnlyList<AnalysisResult> strength,
+        IReadOnlyList<AnalysisResult> service, Member beam, Node n, BeamConnection bc)
+    {
+        UnitSystem u = model.Units;
+        bool asd = DesignEngine.SteelAsd(model);
+        SteelDesignCode code = model.SteelCode;
+        var d = new ConnectionDesign { Beam = beam, Node = n, Connection = bc, BeamSection = BeamSectionAt(model, beam, n) };
+        Member? col = ColumnAt(model, beam, n);
+        d.Column = col;
+        if (col != null)
+        {
+            d.ColumnSection = EndSection(model, col, n);
+            d.ToFlange = FramesIntoFlange(beam, col, n);
+        }
+        else
+        {
+            d.Partner = ApexPartner(model, beam, n);
+            if (d.Partner != null) d.PlateCos = SlopeCos(beam, n);
+        }
+        bool moment = bc.Type == ShearConnectionType.MomentEndPlate;
+        d.Code = code switch
+        {
+            SteelDesignCode.Ecp205_2001 => "ECP 205-2001 (ASD)",
+            SteelDesignCode.Ecp205_2007 => "ECP 205-2007 (LRFD)",
+            SteelDesignCode.Ecp205 => "ECP 205-2026 " + (asd ? "(ASD)" : "(LRFD)"),
+            _ => "AISC 360-22 " + (asd ? "(ASD)" : "(LRFD)") + " + AISC Manual Part 10"
+        };
+        Material? bm = model.MaterialOf(beam);
+        Material? cm = col != null ? model.MaterialOf(col) : null;
+        if (bm == null || bm.Type != MaterialType.Steel || (cm != null && cm.Type != MaterialType.Steel))
+            return Refuse(d, "Connections are designed for steel beams and columns.");
+        if (col == null && d.Partner == null)
+            return Refuse(d, "No steel column (or, at an apex, no other beam) meets the beam at this node.");
+        if (d.Apex && !(moment && (code == SteelDesignCode.Ecp205_2001 || code == SteelDesignCode.Ecp205_2007)))
+            return Refuse(d, "Two beams without a column (apex or splice) are designed as moment end plates by ECP 205-2001 or 2007.");
+        if (!moment && (code == SteelDesignCode.Ecp205 || code == SteelDesignCode.Ecp205_2007))
+            return Refuse(d, (code == SteelDesignCode.Ecp205 ? "ECP 205-2026" : "ECP 205-2007") + ": shear connections are checked by AISC 360-22 and ECP 205-2001 for now – choose one in Design → Codes.");
+        ShapeData? b = d.BeamSection != null ? ShapeData.From(d.BeamSection, u) : null;
+        ShapeData? c = d.ColumnSection != null ? ShapeData.From(d.ColumnSection, u) : null;
+        if (b == null || b.Shape != SectionShape.WideFlange)
+            return Refuse(d, "The beam must be an I-section.");
+        if (col != null && c == null)
+            return Refuse(d, "The column has no section shape to connect to.");
+        // the plate of an apex joint is vertical: the beam is cut on it
+        ShapeData onPlate = d.Apex ? PlateShape(b, d.PlateCos) : b;
+        bool anyLayout = code == SteelDesignCode.Ecp205_2001 || code == SteelDesignCode.Ecp205_2007;
+        string? bad = c != null
+            ? Geometry(bc, b, c, d.ToFlange, anyLayout, code == SteelDesignCode.Ecp205_2001)
+            : MomentGeometry(bc, onPlate, null!, false, true);
+        if (bad != null) return Refuse(d, bad);
+        var sets = new List<AnalysisResult>();
+        foreach (AnalysisResult r in strength) if (DesignEngine.IsAsd(r) == asd) sets.Add(r);
+        if (sets.Count == 0)
+            return Refuse(d, "There is no " + (asd ? "ASD" : "strength (LRFD)") + " load combination chosen for the design.");
+        double scale = asd ? 1.0 / DesignEngine.AnalysisAlpha(model) : 1.0;
+        switch (code)
+        {
+            case SteelDesignCode.Ecp205_2001:
+                if (moment) EcpEndPlate(model, d, sets, beam, n, onPlate, c, cm, scale, u);
+                else EcpShear01(model, d, sets, beam, n, b, c!, bm, cm, scale, u);
+                return d;
+            case SteelDesignCode.Ecp205_2007:
+                EcpEndPlate07(model, d, sets, new List<AnalysisResult>(service), beam, n, onPlate, c, cm, col, u);
+                return d;
+            case SteelDesignCode.Ecp205:
+                EcpEndPlate26(model, d, sets, beam, n, b, c!, bm, cm, col!, asd, scale, u);
+                return d;
+        }
+        // AISC 360-22: the shear connection (or the moment end plate) for each end force
+        var x = new Ctx(asd, bc, b, bm, c!, cm, d.ToFlange, new DesignFormat(DisplayUnits.Shown));
+        double vMax = 0, nMax = 0, mMax = 0, voMax = 0;
+        string mCombo = "";
+        foreach (AnalysisResult r in sets)
+            foreach (MemberForces mf in MemberForces.AllFrom(r, beam, u))
+            {
+                int k = ReferenceEquals(beam.N1, n) ? 0 : mf.X.Count - 1;
+                if (k < 0) continue;
+                var f = new ConnectionForces { V = Math.Abs(mf.V[k]) * scale, N = mf.N[k] * scale, M = mf.M[k] * scale, Combination = mf.Combination };
+                vMax = Math.Max(vMax, f.V);
+                nMax = Math.Max(nMax, Math.Abs(f.N));
+                voMax = Math.Max(voMax, Math.Abs(mf.Vo[k]) * scale);
+                if (Math.Abs(f.M) > mMax) { mMax = Math.Abs(f.M); mCombo = f.Combination; }
+                foreach (DesignCheck k2 in Check(x, f)) { k2.Combination = f.Combination; d.Keep(k2); }
+            }
+        Finish(x, d, vMax, nMax, mMax, mCombo, voMax, beam, n);
+        return d;
+    }
+
+    private static ConnectionDesign Refuse(ConnectionDesign d, string why)
+    {
+        d.Supported = false;
+        d.NotSupportedReason = why;
+        return d;
+    }
+
+    /// <summary>The steel column at a node (an end there or passing through it), other than the beam.</summary>
+    private static Member? ColumnAt(DrawingModel model, Member beam, Node n)
+    {
+        foreach (Member o in model.Members())
+        {
+            if (ReferenceEquals(o, beam) || o.DesignRole == MemberRole.Brace || !DesignEngine.IsColumn(o)) continue;
+            if (o.N1 != n && o.N2 != n && !PassesThrough(model, o, n)) continue;
+            Material? mat = model.MaterialOf(o);
+            if (mat != null && mat.Type == MaterialType.Steel) return o;
+        }
+        return null;
+    }
+
+    /// <summary>True when the beam meets the column's flanges (along its depth, local y), false
+    /// when it meets the web.</summary>
+    private static bool FramesIntoFlange(Member beam, Member col, Node n)
+    {
+        Point3D along = (ReferenceEquals(beam.N1, n) ? beam.N2.Position - beam.N1.Position : beam.N1.Position - beam.N2.Position).Normalized();
+        Frame3 ax = col.ChordAxes;
+        return Math.Abs(Point3D.Dot(along, ax.Ey)) >= Math.Abs(Point3D.Dot(along, ax.Ez));
+    }
+
+    /// <summary>Whether a member runs through a node on its inside and connects there.</summary>
+    public static bool PassesThrough(DrawingModel model, Member m, Node n)
+    {
+        if (ReferenceEquals(m.N1, n) || ReferenceEquals(m.N2, n) || !DrawingModel.ConnectsInside(m)) return false;
+        return model.NodesOn(m).Exists(o => ReferenceEquals(o.Node, n));
+    }
+
+    /// <summary>The section of a member at the end (or inside node) that meets a node: the end
+    /// section of a tapered member there.</summary>
+    public static Section? EndSection(DrawingModel model, Member m, Node n)
+    {
+        Section? s = model.GetSection(m.SectionId);
+        if (s is not { IsTapered: true }) return s;
+        if (ReferenceEquals(m.N1, n)) return TaperedSection.Of(s).TaperStart;
+        if (ReferenceEquals(m.N2, n)) return TaperedSection.Of(s).TaperEnd;
+        return model.SectionAt(m, Math.Max(0, Fraction(model, m, n)));
+    }
+
+    /// <summary>The beam's section at the connected end.</summary>
+    public static Section? BeamSectionAt(DrawingModel model, Member beam, Node n) => EndSection(model, beam, n);
+
+    /// <summary>The other steel beam ending at the node of a joint without a column (an apex or a
+    /// splice), or null.</summary>
+    public static Member? ApexPartner(DrawingModel model, Member beam, Node n)
+    {
+        foreach (Member o in model.Members())
+        {
+            if (ReferenceEquals(o, beam) || (o.N1 != n && o.N2 != n)) continue;
+            if (o.DesignRole == MemberRole.Brace || DesignEngine.IsColumn(o)) continue;
+            Material? mat = model.MaterialOf(o);
+            if (mat != null && mat.Type == MaterialType.Steel) return o;
+        }
+        return null;
+    }
+
+    /// <summary>cos α of the beam's slope: 1 for a level beam.</summary>
+    public static double SlopeCos(Member beam, Node n)
+    {
+        Point3D d = beam.N2.Position - beam.N1.Position;
+        double len = d.Length;
+        return len > 0 ? Math.Sqrt(d.X * d.X + d.Y * d.Y) / len : 1;
+    }
+
+    /// <summary>A beam cut on a vertical plate at slope α: its depth and flanges d/cos α and tf/cos α.</summary>
+    public static ShapeData PlateShape(ShapeData b, double cos)
+    {
+        ShapeData s = b.OtherAxis().OtherAxis();
+        if (cos > 1e-6 && cos < 1)
+        {
+            s.H = b.H / cos;
+            s.Tf = b.Tf / cos;
+        }
+        return s;
+    }
+
+    /// <summary>The beam's end force (N along it, V across it) as the force normal to a vertical
+    /// plate and the vertical shear on it.</summary>
+    private static void PlateForces(Member beam, Node n, double N, double V, out double nPerp, out double vPlate)
+    {
+        Frame3 ax = beam.LocalAxesAt(ReferenceEquals(beam.N1, n) ? 0 : 1);
+        Point3D h = new Point3D(ax.Ex.X, ax.Ex.Y, 0);
+        if (h.Length < 1e-9) { nPerp = N; vPlate = V; return; }
+        h = h.Normalized();
+        nPerp = N * Point3D.Dot(ax.Ex, h) + V * Point3D.Dot(ax.Ey, h);
+        vPlate = N * ax.Ex.Z + V * ax.Ey.Z;
+    }
+
+    /// <summary>Where a node lies along a member (0 at N1, 1 at N2), −1 when it is not on it.</summary>
+    private static double Fraction(DrawingModel? model, Member m, Node n)
+    {
+        if (ReferenceEquals(m.N1, n)) return 0;
+        if (ReferenceEquals(m.N2, n)) return 1;
+        if (model != null)
+            foreach (NodeOnMember o in model.NodesOn(m))
+                if (ReferenceEquals(o.Node, n)) return o.Fraction;
+        Point3D a = m.N1.Position, d = m.N2.Position - a;
+        double l2 = d.LengthSquared;
+        if (l2 <= 0) return -1;
+        double t = Point3D.Dot(n.Position - a, d) / l2;
+        return t >= -1e-9 && t <= 1 + 1e-9 && (a + d * t).DistanceTo(n.Position) <= 1e-6 * Math.Sqrt(l2) ? t : -1;
     }
 }

@@ -1689,7 +1689,7 @@ namespace SOLLAVIK.Frame3D.Design
                 return d;
             }
             if (m is CurveMember) d.Notes.Add("Curved member: checked with the straight-member rules over its arc length (curvature effects are not included).");
-            if (m.Kind == MemberKind.Truss && m is LineElement) d.Notes.Add("Truss member: axial force only.");
+            if (m.Kind == LineElementKind.Truss && m is LineElement) d.Notes.Add("Truss member: axial force only.");
             var ctx = new MemberContext(m, mat, sec, shape, u, fmt, model);
             ctx.Method = res.Method;
             IMemberDesigner designer;

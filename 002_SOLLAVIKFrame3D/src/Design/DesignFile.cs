@@ -88,7 +88,7 @@ public static class DesignFile
         {
             // Without a count, ToJson takes the strength count from the design's own StrengthSets.
             d.Store.Extra = ToJson(d);
-            d.Store.SaveAs(path, modelJson);
+            d.Store.SaveAs(path, modelJson, null);
             return true;
         }
         IReadOnlyList<AnalysisResult> all = d.StrengthSets;
@@ -118,7 +118,7 @@ public static class DesignFile
             // Extra must be set before Finish so that the checks JSON is part of the finished
             // file, and the explicit count matches the sets just added.
             store.Extra = ToJson(d, strength);
-            store.Finish(modelJson);
+            store.Finish(modelJson, null);
             // The file must be the model's design file at the given path.
             if (!store.InModelFolder || store.FilePath is null
                 || !string.Equals(

@@ -67,7 +67,7 @@ public sealed class Ecp2001ColdFormedDesigner : IMemberDesigner
         double E = c.E, Fy = SteelMaterial.Of(c.Material).Fy;
         // Truss members get only the axial, slenderness and connector-spacing checks; the early
         // return below skips bending, shear and interaction for them.
-        bool truss = c.Member.Kind == MemberKind.Line && c.Member is LineElement;
+        bool truss = c.Member.Kind == LineElementKind.Truss && c.Member is LineElement;
         bool caseII = Ecp2001Designer.CaseII(c.Model, combo);
         // A single factor scales Ft, Fc, both Fb values, qall and the Euler stresses of the
         // interaction, so Case II is applied in one place per check.
@@ -170,7 +170,7 @@ public sealed class Ecp2001ColdFormedDesigner : IMemberDesigner
                 Name = "Axial + flexure", Clause = Cl("§11.8, §2.6.7.1, Eq. " + (usage >= end ? "2.35" : "2.37")),
                 Demand = $"fca/Fc = {DesignFormat.Num(fca_Fc, 3)}, fbcx/Fbcx = {DesignFormat.Num(fMajor, 3)}, fbcy/Fbcy = {DesignFormat.Num(fMinor, 3)}",
                 Capacity = "1.0", Ratio = governing,
-                Steps = new()
+                Steps = new List<string>
                 {
                     $"fca/Fc = {DesignFormat.Num(fca, 4)} / {DesignFormat.Num(Fc, 4)} = {DesignFormat.Num(fca_Fc, 3)}" + (small ? " < 0.15: A1 = A2 = 1" : ""),
                     small ? "" : $"FEx = 7500/λx² = {St(Fmy)}, FEy = 7500/λy² = {St(Fmz)} (Eq. 2.36{(caseII ? ", × 1.2" : "")}); Cmx = {DesignFormat.Num(Cmy, 4)}, Cmy = {DesignFormat.Num(Cmz, 4)}",

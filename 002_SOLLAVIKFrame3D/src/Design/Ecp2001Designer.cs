@@ -72,7 +72,7 @@ public sealed class Ecp2001Designer : IMemberDesigner
         double Fy = Materials.SteelMaterial.Of(c.Material).Fy;     // t/cm²
         // Members of this kind get only axial, slenderness and connector checks because of the
         // early return further down.
-        bool truss = c.Member.Kind == ElementKind.Line && c.Member is LineElement;
+        bool truss = c.Member.Kind == LineElementKind.Truss && c.Member is LineElement;
         bool caseII = CaseII(c.Model, combo);
         // inc scales every allowable stress: Ft, Fc, Fb, qall, the Euler stresses and the
         // equivalent-stress limit. It is 1.2 for Case II and 1.0 otherwise.

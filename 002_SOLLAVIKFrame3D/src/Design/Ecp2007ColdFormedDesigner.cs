@@ -89,7 +89,7 @@ public sealed class Ecp2007ColdFormedDesigner : IMemberDesigner
         double E = c.E, Fy = SteelMaterial.Of(c.Material).Fy, Fu = SteelMaterial.Of(c.Material).Fu;
         // A line member that is a LineElement counts as a truss bar: it gets only the axial,
         // slenderness and spacing checks, and the method returns before flexure and shear.
-        bool truss = c.Member.Kind == MemberKind.Line && c.Member is LineElement;
+        bool truss = c.Member.Kind == LineElementKind.Truss && c.Member is LineElement;
         // The width-thickness check is always added first, whatever the forces.
         var checks = new List<DesignCheck> { Limits(c, g) };
 
@@ -345,7 +345,7 @@ public sealed class Ecp2007ColdFormedDesigner : IMemberDesigner
         }
 
         // §4.2.2: Q = Ae/Ag with the effective widths at Fy (uniform compression, Chapter 2).
-        var eff = EcpEffectiveWidth.Compute(g, E, Fy, op: 0, sense: 1, usePlastic: true);
+        var eff = EcpEffectiveWidth.Compute(g, E, Fy, mode: 0, sign: 1, ecp2007: true);
         // Q is capped at 1, so the effective area never raises the stress above the gross-section
         // value.
         double q = Math.Min(1.0, eff.Area / Ag);
@@ -465,7 +465,7 @@ public sealed class Ecp2007ColdFormedDesigner : IMemberDesigner
         var steps = new List<string>();
         // Effective section under major-axis bending (op 1), with widths at Fy; eff.S is the
         // effective section modulus.
-        var eff = EcpEffectiveWidth.Compute(g, E, Fy, op: 1, sense: 1, usePlastic: true);
+        var eff = EcpEffectiveWidth.Compute(g, E, Fy, mode: 1, sign: 1, ecp2007: true);
         steps.Add("Effective section at Fy (§13.9, Chapter 2):");
         foreach (var s in eff.Steps) steps.Add("  " + s);
 
@@ -509,7 +509,7 @@ public sealed class Ecp2007ColdFormedDesigner : IMemberDesigner
         for (int i = 0; i < n; i++)
         {
             int sense = i == 0 ? 1 : -1;
-            var e = EcpEffectiveWidth.Compute(g, E, Fy, op: 2, sense: sense, usePlastic: true);
+            var e = EcpEffectiveWidth.Compute(g, E, Fy, mode: 2, sign: sense, ecp2007: true);
             // Keeps only the smaller effective modulus, and the working lines of that sense.
             if (e.S >= Seff) continue;
             Seff = e.S;

@@ -85,7 +85,7 @@ public sealed class Ecp2007Designer : IMemberDesigner
         double Fy = SteelMaterial.Of(c.Material).Fy, Fu = SteelMaterial.Of(c.Material).Fu;
         // A member counts as a truss only when its kind is Truss and it is a LineElement; only
         // those skip bending, shear, torsion and interaction.
-        bool truss = c.Member.Kind == ElementKind.Truss && c.Member is LineElement;
+        bool truss = c.Member.Kind == LineElementKind.Truss && c.Member is LineElement;
         var list = new List<DesignCheck>();
 
         // Axial forces are handled as positive magnitudes: a value of zero means this combination

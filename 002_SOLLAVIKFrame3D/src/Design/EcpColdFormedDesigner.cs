@@ -94,7 +94,7 @@ public sealed class EcpColdFormedDesigner : IMemberDesigner
         double Fu = SteelMaterial.Of(c.Material).Fu;
         // isTruss members get only the limits, axial and connector checks, because the early
         // return below skips flexure, shear and the interaction.
-        bool isTruss = c.Member.Kind == Model.ElementKind.Line && c.Member is Model.LineElement;
+        bool isTruss = c.Member.Kind == Model.LineElementKind.Truss && c.Member is Model.LineElement;
         var list = new List<DesignCheck>();
 
         // The width-thickness check is always added first, even when the member carries no force.

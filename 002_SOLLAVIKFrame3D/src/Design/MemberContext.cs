@@ -136,7 +136,7 @@ public sealed class MemberContext
         $"Kx·Lx = {F.Length(KLx)}, Ky·Ly = {F.Length(KLy)}, Lb = {F.Length(Lb)}"
         + (Dam ? " (Direct Analysis: K = 1)" : "");
 
-    /// <summary>Sets the analysis method from the run's switches: second-order inelastic
+    /// <summary>Sets the analysis method from the run's switches: second-order elastic
     /// when <see cref="DesignEngine.Ecp2007SecondOrder"/> holds, P-Δ without the effective
     /// length method ⇒ Direct Analysis, otherwise first-order.</summary>
     public MemberContext(Member m, Material mat, Section sec, ShapeData s, UnitSystem u, DesignFormat f, DrawingModel model)
@@ -149,7 +149,7 @@ public sealed class MemberContext
         // Ecp2007SecondOrder takes precedence over everything else. P-Δ without the
         // effective-length method gives Direct Analysis, and P-Δ with it still counts as
         // first-order.
-        Method = DesignEngine.Ecp2007SecondOrder(model) ? AnalysisMethod.SecondOrderInelastic
+        Method = DesignEngine.Ecp2007SecondOrder(model) ? AnalysisMethod.SecondOrderElastic
                : model.PDelta && !DesignEngine.EffectiveLengthMethod(model) ? AnalysisMethod.DirectAnalysis
                : AnalysisMethod.FirstOrder;
         // Lb is converted after the method is chosen, but neither depends on the other, so the

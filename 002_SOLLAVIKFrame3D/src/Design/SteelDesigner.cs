@@ -102,7 +102,7 @@ public sealed class SteelDesigner(SteelDesignCode code,
         ShapeData s = c.S; double E = c.E;
         double Fy = SteelMaterial.Of(c.Material).Fy, Fu = SteelMaterial.Of(c.Material).Fu;
         // Truss members: axial design only.
-        bool truss = c.Member.Kind == MemberKind.Line && c.Member is LineElement;
+        bool truss = c.Member.Kind == LineElementKind.Truss && c.Member is LineElement;
         var list = new List<DesignCheck>();
 
         // ---- Tension (governed by the code's yield / rupture limits) ----

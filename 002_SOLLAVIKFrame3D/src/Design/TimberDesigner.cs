@@ -102,7 +102,7 @@ namespace SOLLAVIK.Frame3D.Design
 
             // For a Line element only the tension and compression checks are produced; bending,
             // shear and both interaction checks are skipped.
-            bool line = c.Member.Kind == MemberKind.Line && c.Member is LineElement;
+            bool line = c.Member.Kind == LineElementKind.Truss && c.Member is LineElement;
             string lamLine = "λ = " + DesignFormat.Num(lam, 4) + " (time effect, NDS Table N3)";
             var majSteps = new List<string> { lamLine, "Major axis (Mz, depth d = H):" };
             var minSteps = new List<string> { lamLine, "Minor axis (My, depth d = B):" };

@@ -117,7 +117,7 @@ public static class Dxf
         // Group names pass through Clean so they become valid layer table names.
         if (g.Length > 0) return Clean(g);
         // With no group, areas go to "AREAS" and members go to "TRUSS" or "MEMBERS" by kind.
-        return m == null ? "AREAS" : m.Kind == MemberKind.Truss ? "TRUSS" : "MEMBERS";
+        return m == null ? "AREAS" : m.Kind == LineElementKind.Truss ? "TRUSS" : "MEMBERS";
     }
 
     /// <summary>Upper-case table name of A–Z, 0–9, '_', '-' and '$' (any other character becomes

@@ -429,7 +429,7 @@ public static class Saf
                 var combo = new LoadCombination
                 {
                     Id = ExchangeUtil.NextComboId(model), Name = combSh.Text(r, "Name"),
-                    Type = cat.StartsWith("sls") ? CombinationType.Service : CombinationType.Ultimate,
+                    Type = cat.StartsWith("sls") ? CombinationType.Service : CombinationType.Strength,
                 };
                 // Term columns are probed from 1 up to 99. A blank cell in an existing column
                 // moves on to the next index. The loop stops at the first index for which neither
@@ -878,7 +878,7 @@ public static class Saf
         foreach (var c in model.LoadCases)                                        // response spectrum cases are not exported
         {
             // Response-spectrum cases are left out of cases, combination terms and loads alike.
-            if (c.Spectrum != SpectrumKind.None) continue;
+            if (c.Spectrum != SpectrumDirection.None) continue;
             string act, loadType, sub, subType;
             switch (c.Type)
             {
@@ -918,7 +918,7 @@ public static class Saf
                     LoadCase lc = model.GetLoadCase(t.CaseId);
                     // Terms whose case is missing or is a spectrum case are dropped, so a row can
                     // carry fewer terms than the combination has.
-                    if (lc == null || lc.Spectrum != SpectrumKind.None) continue;
+                    if (lc == null || lc.Spectrum != SpectrumDirection.None) continue;
                     row.Add(lc.Name); row.Add(t.Factor); row.Add(1.0);
                 }
                 comboRows.Add(row.ToArray());
@@ -937,7 +937,7 @@ public static class Saf
         string[] dirOrder = { "X", "Y", "Z" };
         foreach (var c in model.LoadCases)
         {
-            if (c.Spectrum != SpectrumKind.None) continue;
+            if (c.Spectrum != SpectrumDirection.None) continue;
             foreach (var n in model.Nodes)
             {
                 NodalLoad load = n.LoadOf(c.Id);

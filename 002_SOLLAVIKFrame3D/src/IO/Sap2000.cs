@@ -480,7 +480,7 @@ public static class Sap2000
             if (!Expand(name, 1, combos, comboType, caseOf, PatOf, terms, 0, res) || terms.Count == 0) continue;
             var combo = new LoadCombination { Id = ExchangeUtil.NextComboId(model), Name = name,
                 Type = name.IndexOf("SERV", StringComparison.OrdinalIgnoreCase) >= 0 || name.IndexOf("DEFL", StringComparison.OrdinalIgnoreCase) >= 0
-                    ? CombinationType.Serviceability : CombinationType.Ultimate };
+                    ? CombinationType.Service : CombinationType.Strength };
             foreach (var kv in terms) if (kv.Value != 0) combo.Terms.Add(new CombinationTerm(kv.Key, kv.Value));
             model.Combinations.Add(combo);
             res.Combinations++;
@@ -624,7 +624,7 @@ public static class Sap2000
     public static string Export(DrawingModel model)
     {
         var sb = new StringBuilder();
-        sb.AppendLine($"File exported by {AppInfo.AppName} {AppInfo.Version} on {DateTime.Now.ToString("yyyy-MM-dd HH:mm", Inv)}");
+        sb.AppendLine($"File exported by {AppInfo.Name} {AppInfo.Version} on {DateTime.Now.ToString("yyyy-MM-dd HH:mm", Inv)}");
         sb.AppendLine();
 
         void Table(string n) { sb.AppendLine(); sb.AppendLine($"TABLE:  \"{n}\""); }
@@ -932,8 +932,8 @@ public static class Sap2000
                     var lc = model.GetLoadCase(t.CaseId); if (lc == null || lc.Spectrum != SpectrumDirection.None) continue;
                     if (first)
                         Row($"ComboName={Name(c.Name)}   ComboType={Q("Linear Add")}   AutoDesign=No   CaseType={Q("Linear Static")}" +
-                            $"   CaseName={Name(lc.Name)}   ScaleFactor={F(t.Factor)}   SteelDesign={(c.Type == CombinationType.Ultimate ? "Strength" : "None")}" +
-                            $"   ConcDesign={(c.Type == CombinationType.Ultimate ? "Strength" : "None")}");
+                            $"   CaseName={Name(lc.Name)}   ScaleFactor={F(t.Factor)}   SteelDesign={(c.Type == CombinationType.Strength ? "Strength" : "None")}" +
+                            $"   ConcDesign={(c.Type == CombinationType.Strength ? "Strength" : "None")}");
                     else
                         Row($"ComboName={Name(c.Name)}   CaseType={Q("Linear Static")}   CaseName={Name(lc.Name)}   ScaleFactor={F(t.Factor)}");
                     first = false;

@@ -7,7 +7,8 @@
  */
 namespace SOLLAVIK.Frame3D.Model;
 
-using Geometry;
+using System.ComponentModel;
+using SOLLAVIK.Frame3D.Geometry;
 
 /// <summary>A circular arc in a plane between two nodes. Defined by its
 /// <b>bulge</b> — the height of the arc at its midpoint divided by the chord length.

@@ -7,7 +7,8 @@
  */
 namespace SOLLAVIK.Frame3D.Model;
 
-using Geometry;
+using System.ComponentModel;
+using SOLLAVIK.Frame3D.Geometry;
 
 /// <summary>Shared behaviour of arcs and splines: a member that lies in a plane
 /// given by its normal.</summary>

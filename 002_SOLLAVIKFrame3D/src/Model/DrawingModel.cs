@@ -17,126 +17,6 @@ using SOLLAVIK.Frame3D.Sections;
 
 namespace SOLLAVIK.Frame3D.Model;
 
-/// <summary>How a selection is transformed for copy or move: a translation, a rotation or a mirror, plus a flag for
-/// whether the transformation reverses orientation.</summary>
-public abstract class PointTransform3D
-{
-    /// <summary>The image of a point.</summary>
-    public abstract Point3D Apply(Point3D p);
-
-    /// <summary>True for a reflection: it turns right-handed geometry inside out, so the normal of an area has to be
-    /// flipped to keep its own side its own side.</summary>
-    public virtual bool ReversesOrientation
-    {
-        // Translations and rotations keep handedness, so the base answer is false; only
-        // MirrorTransform overrides it.
-        get { return false; }
-    }
-}
-
-/// <summary>A translation by a distance.</summary>
-public sealed class TranslationTransform : PointTransform3D
-{
-    /// <summary>The distance, [L].</summary>
-    public TranslationTransform(Point3D d)
-    {
-        Delta = d;
-    }
-
-    /// <summary>The distance, [L].</summary>
-    public Point3D Delta { get; }
-
-    /// <summary>The image of a point.</summary>
-    public override Point3D Apply(Point3D p)
-    {
-        // Adds Delta to every point: a Delta of (1,0,0) carries a node at (2,3,4) to (3,3,4).
-        return p + Delta;
-    }
-}
-
-/// <summary>A rotation about an axis through a point.</summary>
-public sealed class RotationTransform : PointTransform3D
-{
-    /// <summary>The axis, the angle.</summary>
-    public RotationTransform(Point3D point, Point3D axis, double angleDeg)
-    {
-        Point = point;
-        // The axis is normalized here because Rotate's Rodrigues formula needs a unit axis; its
-        // length otherwise plays no part.
-        Axis = axis.Normalized();
-        AngleDeg = angleDeg;
-        // Sine and cosine are worked out once so that Apply, called for every node, only
-        // multiplies; 90 degrees gives Sine 1 and Cosine effectively 0.
-        Sine = Math.Sin(angleDeg * Math.PI / 180.0);
-        Cosine = Math.Cos(angleDeg * Math.PI / 180.0);
-    }
-
-    /// <summary>A point that stays put.</summary>
-    public Point3D Point { get; }
-
-    /// <summary>The axis.</summary>
-    public Point3D Axis { get; }
-
-    /// <summary>The angle, [deg].</summary>
-    public double AngleDeg { get; }
-
-    /// <summary>The sine.</summary>
-    public double Sine { get; }
-
-    /// <summary>The cosine.</summary>
-    public double Cosine { get; }
-
-    /// <summary>The image of a point.</summary>
-    public override Point3D Apply(Point3D p)
-    {
-        // Moves the point into pivot-relative coordinates, rotates it about the axis through the
-        // origin and moves it back, so Point itself maps onto itself.
-        return Point + Rotate(p - Point, Cosine, Sine, Axis);
-    }
-
-    // Rodrigues.
-    internal static Point3D Rotate(Point3D v, double cos, double sin, Point3D k)
-    {
-        // v cos θ + (k × v) sin θ + k (k·v)(1 − cos θ) with unit k. Example: v = (1,0,0), k =
-        // (0,0,1) at 90 degrees gives 0 + (0,1,0)·1 + 0 = (0,1,0).
-        return v * cos + Point3D.Cross(k, v) * sin + k * (Point3D.Dot(k, v) * (1.0 - cos));
-    }
-}
-
-/// <summary>A mirror in a plane through a point with a normal - and therefore a reversal of orientation.</summary>
-public sealed class MirrorTransform : PointTransform3D
-{
-    /// <summary>The plane, the normal.</summary>
-    public MirrorTransform(Point3D point, Point3D normal)
-    {
-        Point = point;
-        // Normal is normalized so Apply can use 2(v·n)n as the whole reflection offset without
-        // dividing by its length.
-        Normal = normal.Normalized();
-    }
-
-    /// <summary>On the plane.</summary>
-    public Point3D Point { get; }
-
-    /// <summary>The normal.</summary>
-    public Point3D Normal { get; }
-
-    /// <summary>True: the reflection reverses the orientation of the geometry it carries.</summary>
-    public override bool ReversesOrientation
-    {
-        get { return true; }
-    }
-
-    /// <summary>The image of a point.</summary>
-    public override Point3D Apply(Point3D p)
-    {
-        Point3D v = p - Point;
-        // Removes twice the component of v along the normal: in the plane through the origin with
-        // normal (1,0,0), (3,2,0) maps to (-3,2,0); points on the plane stay put.
-        return Point + (v - Normal * (2.0 * Point3D.Dot(v, Normal)));
-    }
-}
-
 /// <summary>The model: nodes, members, areas and the libraries they are built from. Entity subclasses (LineElement,
 /// AreaElement, ...) live in their own files; this class holds the 3-D bookkeeping - nodes, picking and tolerance,
 /// division, connections, renumbering, extents.</summary>
@@ -846,7 +726,7 @@ public sealed class DrawingModel
     /// <summary>The analysis method the design runs on - P-Delta when <see cref="PDelta"/> is set.</summary>
     public AnalysisMethod DesignMethod
     {
-        get { return PDelta ? AnalysisMethod.PDelta : AnalysisMethod.Linear; }
+        get { return PDelta ? AnalysisMethod.PDelta : AnalysisMethod.FirstOrder; }
     }
 
     /// <summary>The id of the active load case.</summary>
@@ -1433,6 +1313,9 @@ public sealed class DrawingModel
         // Snaps to the nearest node within tolerance; otherwise the new node sits exactly at p.
         return hit ?? AddNode(p);
     }
+
+    /// <summary>An existing node within the model's <see cref="GeometryTolerance"/>, or a new one.</summary>
+    public Node GetOrCreateNode(Point3D p) => GetOrCreateNode(p, GeometryTolerance);
 
     /// <summary>The middle of any member - line, arc or spline - by arc length for a curved one.</summary>
     public static Point3D MidpointOf(Member m)

@@ -160,6 +160,9 @@ public sealed class NaturalComparer : IComparer<string>
     }
 }
 
+/// <summary>Hands the group names in use to <see cref="GroupNameConverter"/>.</summary>
+public delegate IEnumerable<string> GroupNamesSource();
+
 /// <summary>
 /// TypeConverter for the Name (Group) property: offers an editable dropdown
 /// fed by the supplier delegate set by the host, after an empty entry.

@@ -6,6 +6,8 @@
  */
 namespace SOLLAVIK.Frame3D.Model;
 
+using System.ComponentModel;
+
 /// <summary>The nearest point on a member (t in 0..1) for a position.</summary>
 public sealed class NearestPoint(double fraction, Geometry.Point3D point)
 {

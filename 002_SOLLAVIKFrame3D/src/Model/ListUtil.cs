@@ -12,7 +12,7 @@ namespace SOLLAVIK.Frame3D.Model;
 public static class ListUtil
 {
     /// <summary>Stable sort by the given comparison.</summary>
-    public static void StableSort<T>(List<T> list, Comparison<T> compare)
+    public static void StableSort<T>(this List<T> list, Comparison<T> compare)
     {
         if (list.Count < 2) return;
         var arr = list.ToArray();

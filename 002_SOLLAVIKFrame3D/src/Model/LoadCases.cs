@@ -130,9 +130,9 @@ namespace SOLLAVIK.Frame3D.Model
                     new Term(live, 1.0), new Term(snow, 0.2));
                 cb.Add((d09).ToString("0.###") + "D + " + e.Name, CombinationType.Strength,
                     new Term(dead, d09), new Term(One(e), 1.0));
-                // The negative pair is added only for cases whose Spectrum is SdsAxis; other
+                // The negative pair is added only for cases whose Spectrum is X or Y (a response-spectrum case); other
                 // seismic cases stay one-sided.
-                if (e.Spectrum != SpectrumAxis.SdsAxis)
+                if (e.Spectrum == SpectrumDirection.None)
                     continue;
                 cb.Add((d12).ToString("0.###") + "D − " + e.Name + " + L" + (snow.Count > 0 ? " + 0.2S" : ""),
                     CombinationType.Strength, new Term(dead, d12), new Term(One(e), -1.0),
@@ -218,13 +218,13 @@ namespace SOLLAVIK.Frame3D.Model
                             CombinationType.Strength, new Term(dead, 1.2), new Term(One(wc), 1.3 * s),
                             new Term(live, o1), new Term(One(r), 0.5));
                 }
-            // ★ 2007: الزلازل في "1.2D" — معامل الزلزال 1.0، والإشارة السالبة عند SdsAxis فقط
+            // ★ 2007: الزلازل في "1.2D" — معامل الزلزال 1.0، والإشارة السالبة عند Spectrum ≠ None فقط
             foreach (var e in seis)
                 foreach (var s in oneEighty)
                 {
-                    // Negative seismic lines are skipped unless the case's Spectrum is SdsAxis.
+                    // Negative seismic lines are skipped unless the case's Spectrum is X or Y (a response-spectrum case).
                     // These go with 1.2D and ψL, without snow.
-                    if (s < 0 && e.Spectrum != SpectrumAxis.SdsAxis)
+                    if (s < 0 && e.Spectrum == SpectrumDirection.None)
                         continue;
                     cb.Add("1.2D " + Sign(s) + " " + e.Name + (live.Count > 0 ? " + " + psi : ""),
                         CombinationType.Strength, new Term(dead, 1.2), new Term(One(e), s),
@@ -239,8 +239,8 @@ namespace SOLLAVIK.Frame3D.Model
             foreach (var e in seis)
                 foreach (var s in oneEighty)
                 {
-                    // Same SdsAxis rule for 0.9D with the seismic case at 1.0.
-                    if (s < 0 && e.Spectrum != SpectrumAxis.SdsAxis)
+                    // Same spectrum rule for 0.9D with the seismic case at 1.0.
+                    if (s < 0 && e.Spectrum == SpectrumDirection.None)
                         continue;
                     cb.Add("0.9D " + Sign(s) + " " + e.Name, CombinationType.Strength,
                         new Term(dead, .9), new Term(One(e), 1.0 * s));
@@ -327,8 +327,8 @@ namespace SOLLAVIK.Frame3D.Model
                 foreach (var s in oneEighty)
                 {
                     // Each seismic case gives 1.2D ± E + ψL + 0.2S and 0.9D ± E; the minus pair is
-                    // added only for SdsAxis cases.
-                    if (s < 0 && e.Spectrum != SpectrumAxis.SdsAxis)
+                    // added only for response-spectrum cases.
+                    if (s < 0 && e.Spectrum == SpectrumDirection.None)
                         continue;
                     cb.Add("1.2D " + Sign(s) + " " + e.Name + (live.Count > 0 ? " + " + psi : "") + (snow.Count > 0 ? " + 0.2S" : ""),
                         CombinationType.Strength, new Term(dead, 1.2), new Term(One(e), 1.0 * s),
@@ -338,7 +338,7 @@ namespace SOLLAVIK.Frame3D.Model
                 }
 
             // Service names restart at S1. Unlike the other LRFD sets, this one also adds D ± E
-            // per seismic case, below, with the same SdsAxis rule.
+            // per seismic case, below, with the same spectrum rule.
             cb.Number = 1;
             var roofNames = new List<string>();
             foreach (var r in roof) roofNames.Add(r.Name);
@@ -353,7 +353,7 @@ namespace SOLLAVIK.Frame3D.Model
             foreach (var e in seis)
                 foreach (var s in oneEighty)
                 {
-                    if (s < 0 && e.Spectrum != SpectrumAxis.SdsAxis)
+                    if (s < 0 && e.Spectrum == SpectrumDirection.None)
                         continue;
                     cb.Add("D " + Sign(s) + " " + e.Name, CombinationType.Service,
                         new Term(dead, 1.0), new Term(One(e), s));
@@ -435,8 +435,8 @@ namespace SOLLAVIK.Frame3D.Model
             foreach (var e in seis)
                 foreach (var s in allAxes)
                 {
-                    // The negative sign is kept only for SdsAxis cases.
-                    if (s < 0 && e.Spectrum != SpectrumAxis.SdsAxis)
+                    // The negative sign is kept only for response-spectrum cases.
+                    if (s < 0 && e.Spectrum == SpectrumDirection.None)
                         continue;
                     cb.Add(dE.ToString("0.###") + "D " + Sign(s) + " 0.7" + e.Name,
                         CombinationType.Allowable, new Term(dead, dE), new Term(One(e), 0.7 * s));
@@ -491,11 +491,11 @@ namespace SOLLAVIK.Frame3D.Model
                     cb.Add("D " + Sign(s) + " " + wc.Name, CombinationType.Allowable,
                         new Term(dead, 1.0), new Term(One(wc), s));
                 }
-            // Seismic lines follow the same pattern, with both signs only for SdsAxis cases.
+            // Seismic lines follow the same pattern, with both signs only for response-spectrum cases.
             foreach (var e in seis)
                 foreach (var s in oneEighty)
                 {
-                    if (s < 0 && e.Spectrum != SpectrumAxis.SdsAxis)
+                    if (s < 0 && e.Spectrum == SpectrumDirection.None)
                         continue;
                     if (live.Count > 0)
                         cb.Add("D + L " + Sign(s) + " " + e.Name, CombinationType.Allowable,
@@ -617,11 +617,11 @@ namespace SOLLAVIK.Frame3D.Model
                         new Term(dead, .6), new Term(One(wc), s));
                 }
             // Seismic lines repeat the wind pattern at the same factors, with both signs only for
-            // SdsAxis cases.
+            // response-spectrum cases.
             foreach (var e in seis)
                 foreach (var s in oneEighty)
                 {
-                    if (s < 0 && e.Spectrum != SpectrumAxis.SdsAxis)
+                    if (s < 0 && e.Spectrum == SpectrumDirection.None)
                         continue;
                     cb.Add("D " + Sign(s) + " " + e.Name, CombinationType.Allowable,
                         new Term(dead, 1.0), new Term(One(e), s));

@@ -81,7 +81,7 @@ public abstract class Member : Entity
     /// </summary>
     [Category("Analysis"), DisplayName("Element kind"), TypeConverter(typeof(LineElementKindConverter)),
      Description("Frame: axial force, shear, bending and torsion. Truss: axial force only (pinned ends).")]
-    public LineElementKind Kind { get; set; } = LineElementKind.Beam;
+    public LineElementKind Kind { get; set; } = LineElementKind.Frame;
 
     // ---- Step 7: design ----
 
@@ -406,7 +406,7 @@ public abstract class Member : Entity
     public LoadAxes LoadAxes { get => ActiveLoad?.Axes ?? LoadAxes.Global; set => ActiveLoadForWrite().Axes = value; }
 
     /// <summary>Partial and/or trapezoidal distributed loads along the member, on top of Wx/Wy/Wz.</summary>
-    [Browsable(false)] public IReadOnlyList<DistributedPatch> Patches => ActiveLoad?.Patches ?? Array.Empty<DistributedPatch>();
+    [Browsable(false)] public IReadOnlyList<DistributedPatch> Patches => (IReadOnlyList<DistributedPatch>)ActiveLoad?.Patches ?? Array.Empty<DistributedPatch>();
 
     /// <summary>
     /// Returns the live list inside the stored load, creating the case entry if needed. Items added
@@ -455,7 +455,7 @@ public abstract class Member : Entity
     }
 
     /// <summary>Concentrated loads at points along the member, on top of Wx/Wy/Wz and the patches.</summary>
-    [Browsable(false)] public IReadOnlyList<MemberPointLoad> PointLoads => ActiveLoad?.Points ?? Array.Empty<MemberPointLoad>();
+    [Browsable(false)] public IReadOnlyList<MemberPointLoad> PointLoads => (IReadOnlyList<MemberPointLoad>)ActiveLoad?.Points ?? Array.Empty<MemberPointLoad>();
 
     internal List<MemberPointLoad> PointLoadsForWrite() => ActiveLoadForWrite().Points;
 

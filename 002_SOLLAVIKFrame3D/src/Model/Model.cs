@@ -482,7 +482,7 @@ public sealed class ShellSection
     /// <summary>The resolved kind: <see cref="Type"/> if set, else a stud wall, a concrete slab or a plain shell.</summary>
     public ShellSectionType TypeOf(Materials.Material? material) =>
         Type ?? (StudWall ? ShellSectionType.StudWall
-            : material?.Type == MaterialType.Concrete ? ShellSectionType.Slab : ShellSectionType.Shell);
+            : material?.Type == MaterialType.Concrete ? ShellSectionType.ReinforcedConcrete : ShellSectionType.Isotropic);
     /// <summary>A laminate with at least one ply.</summary>
     [System.Text.Json.Serialization.JsonIgnore]
     public bool IsLaminate => Type == ShellSectionType.Laminated && Plies != null && Plies.Count > 0;

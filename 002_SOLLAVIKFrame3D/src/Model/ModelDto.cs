@@ -29,7 +29,7 @@ namespace SOLLAVIK.Frame3D.Model
         public int ActiveWorkPlane { get; set; } = 1;
         public bool PDelta { get; set; }
         /// <summary>
-        /// These three hold enum names, or null for the defaults: Aisc360_16, Lrfd and B2_1.
+        /// These three hold enum names, or null for the defaults: Aisc360, Lrfd and Ask.
         /// </summary>
         public string? SteelCode { get; set; }
         public string? SteelMethod { get; set; }

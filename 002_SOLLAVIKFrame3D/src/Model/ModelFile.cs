@@ -47,11 +47,11 @@ namespace SOLLAVIK.Frame3D.Model
             dto.ActiveWorkPlane = m.ActiveWorkPlaneId;
             dto.PDelta = m.PDelta;
             // The default code, method and stability are stored as null. Other values are stored
-            // by enum name. On load, null or an unparseable name gives back Aisc360_16, Lrfd and
-            // B2_1, so a default model round-trips unchanged.
-            dto.SteelCode = m.SteelCode == SteelDesignCode.Aisc360_16 ? null : m.SteelCode.ToString();
+            // by enum name. On load, null or an unparseable name gives back Aisc360, Lrfd and
+            // Ask, so a default model round-trips unchanged.
+            dto.SteelCode = m.SteelCode == SteelDesignCode.Aisc360 ? null : m.SteelCode.ToString();
             dto.SteelMethod = m.SteelMethod == SteelDesignMethod.Lrfd ? null : m.SteelMethod.ToString();
-            dto.SteelStability = m.SteelStability == SteelStabilityMethod.B2_1 ? null : m.SteelStability.ToString();
+            dto.SteelStability = m.SteelStability == SteelStabilityMethod.Ask ? null : m.SteelStability.ToString();
             // Null when unset or at default. FromDto turns null into a new
             // CompositeDesignFactors(), and the DTO's JsonIgnore attribute keeps the key out of
             // the file.
@@ -561,11 +561,11 @@ namespace SOLLAVIK.Frame3D.Model
             // Without a ShownUnits entry the model keeps its current display units.
             if (dto.ShownUnits != null) m.ShownUnits = new UnitSystem { Force = dto.ShownUnits.Force, Length = dto.ShownUnits.Length };
             m.PDelta = dto.PDelta;
-            // As in ToDto, null or an unknown name restores the defaults: Aisc360_16, Lrfd and
-            // B2_1.
-            m.SteelCode = dto.SteelCode != null && Enum.TryParse<SteelDesignCode>(dto.SteelCode, out var sc) ? sc : SteelDesignCode.Aisc360_16;
+            // As in ToDto, null or an unknown name restores the defaults: Aisc360, Lrfd and
+            // Ask.
+            m.SteelCode = dto.SteelCode != null && Enum.TryParse<SteelDesignCode>(dto.SteelCode, out var sc) ? sc : SteelDesignCode.Aisc360;
             m.SteelMethod = dto.SteelMethod != null && Enum.TryParse<SteelDesignMethod>(dto.SteelMethod, out var sm) ? sm : SteelDesignMethod.Lrfd;
-            m.SteelStability = dto.SteelStability != null && Enum.TryParse<SteelStabilityMethod>(dto.SteelStability, out var ss) ? ss : SteelStabilityMethod.B2_1;
+            m.SteelStability = dto.SteelStability != null && Enum.TryParse<SteelStabilityMethod>(dto.SteelStability, out var ss) ? ss : SteelStabilityMethod.Ask;
             m.CompositeFactors = dto.CompositeFactors != null ? dto.CompositeFactors.Clone() : new CompositeDesignFactors();
             // A value below 1, such as 0 in a hand-edited file, is raised to 1.
             m.MemberMeshElements = Math.Max(1, dto.MemberMesh);

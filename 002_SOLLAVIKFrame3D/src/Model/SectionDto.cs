@@ -216,8 +216,8 @@ public sealed class SectionDto
             var shape = ParseShape(Shape);
             // An unreadable or missing shape together with a library entry asks
             // ColdFormedSection.ForFamily for a section. When that gives null, Section.Create
-            // builds the section for Unknown.
-            s = (shape == SectionShape.Unknown && Table != null ? ColdFormedSection.ForFamily(Table.Family) : null)
+            // builds the section for General.
+            s = (shape == SectionShape.General && Table != null ? ColdFormedSection.ForFamily(Table.Family) : null)
                 ?? Section.Create(shape);
         }
         s.Id = Id;
@@ -314,5 +314,5 @@ public sealed class SectionDto
     internal static SectionShape ParseShape(string? name)
         => name == "Pipe" ? SectionShape.HollowCircle
             : name == "ISection" ? SectionShape.WideFlange
-            : Enum.TryParse(name, out SectionShape v) ? v : SectionShape.Unknown;
+            : Enum.TryParse(name, out SectionShape v) ? v : SectionShape.General;
 }

@@ -7,7 +7,8 @@
  */
 namespace SOLLAVIK.Frame3D.Model;
 
-using Geometry;
+using System.ComponentModel;
+using SOLLAVIK.Frame3D.Geometry;
 
 /// <summary>A member that passes through fit points between two nodes, using a
 /// Catmull-Rom interpolating curve. The fit points are stored in a working plane —

@@ -470,7 +470,7 @@ namespace SOLLAVIK.Frame3D.Model
                 LineElement m = model.AddLine(a, b);
                 m.HostAreaId = wall.Id;
                 m.SectionId = p.SectionId;
-                m.Kind = LineElementKind.Beam;
+                m.Kind = LineElementKind.Frame;
                 m.Group = "";
                 // The member's local y axis is aligned with the wall normal.
                 m.AlignLocalY(n);

@@ -1,0 +1,161 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using SOLLAVIK.Frame3D.Design;
+using SOLLAVIK.Frame3D.Geometry;
+using SOLLAVIK.Frame3D.Model;
+using SOLLAVIK.Frame3D.Sections;
+using Xunit;
+
+namespace SOLLAVIK.Frame3D.Tests.Design;
+
+// The design jobs run as the program runs them: DesignEngine.Run on small steel models (kN, m,
+// the default steel Fy = 345 MPa, Fu = 450 MPa and its IPE 300), checked against hand-worked ratios.
+public class DesignTests
+{
+    const int Live = 2;                        // the default "L" case, no self-weight
+
+    static void Combination(DrawingModel m, bool asd)
+    {
+        if (asd) m.SteelMethod = SteelDesignMethod.Asd;
+        m.Combinations.Add(new LoadCombination
+        {
+            Id = 1, Name = asd ? "L" : "1.6L", Type = asd ? CombinationType.Allowable : CombinationType.Strength,
+            Terms = { new CombinationTerm(Live, asd ? 1.0 : 1.6) }
+        });
+    }
+
+    static void Load(Node n, int dof, double v)
+    {
+        if (!n.Loads.TryGetValue(Live, out var l)) n.Loads[Live] = l = new NodalLoad();
+        l.F[dof] = v;
+    }
+
+    // A 3 m tie along x, fixed at its start and pulled by p (kN) at its end.
+    static Member Tie(DrawingModel m, double y, double p)
+    {
+        Node a = m.AddNode(new Point3D(0, y, 0)), b = m.AddNode(new Point3D(3, y, 0));
+        Member t = m.AddLine(a, b);
+        t.SectionId = m.Sections[0].Id;
+        for (int d = 0; d < 6; d++) a.Fix[d] = true;
+        Load(b, 0, p);
+        return t;
+    }
+
+    static double Area(DrawingModel m, Section s) => ShapeData.From(s, m.Units).A;   // mm²
+
+    [Theory]
+    [InlineData(SteelDesignCode.Aisc360)]
+    [InlineData(SteelDesignCode.Ecp205_2007)]
+    [InlineData(SteelDesignCode.Ecp205_2001)]
+    public void TensionCheckOfEachSteelCodeMatchesTheHandWorkedRatio(SteelDesignCode code)
+    {
+        var m = new DrawingModel { SteelCode = code };
+        Tie(m, 0, 100);
+        Combination(m, code == SteelDesignCode.Ecp205_2001);
+        double A = Area(m, m.Sections[0]);
+        // gross yielding governs each: φ·Fy·Ag (LRFD), or the allowable 0.58·Fy (ECP 205-2001)
+        double expected = code switch
+        {
+            SteelDesignCode.Ecp205_2007 => 160e3 / (0.85 * 345 * A),
+            SteelDesignCode.Ecp205_2001 => 100e3 / A / (0.58 * 345),
+            _ => 160e3 / (0.90 * 345 * A)
+        };
+
+        DesignResults d = DesignEngine.Run(m);
+
+        MemberDesign md = d.Members.Single();
+        Assert.True(md.Supported, md.NotSupportedReason);
+        Assert.Equal(expected, md.Checks.Single(c => c.Name == "Tension").Ratio, 3);
+        Assert.True(md.Passes);
+    }
+
+    [Fact]
+    public void OverloadedMemberIsReportedFailingAndTheReportListsEveryMember()
+    {
+        var m = new DrawingModel();
+        Member light = Tie(m, 0, 100), heavy = Tie(m, 5, 2500);
+        Combination(m, false);
+
+        DesignResults d = DesignEngine.Run(m);
+        string html = DesignReport.Build(m, d, "test", null!);
+
+        MemberDesign ok = d.Of(light)!, bad = d.Of(heavy)!;
+        Assert.True(ok.Passes);
+        Assert.False(bad.Passes);
+        Assert.Equal("FAILS", bad.Status);
+        Assert.Equal("Tension", bad.Governing!.Name);
+        Assert.Equal(4000e3 / (0.9 * 345 * Area(m, m.Sections[0])), bad.MaxRatio, 3);
+        foreach (MemberDesign md in new[] { ok, bad })
+            Assert.Contains(md.MaxRatio.ToString("0.000", CultureInfo.InvariantCulture), html);
+        Assert.Contains("FAILS", html);
+    }
+
+    [Fact]
+    public void AutoSizeMovesAFailingTieToAHeavierSectionThatPasses()
+    {
+        var m = new DrawingModel();
+        Member t = Tie(m, 0, 1400);             // IPE 300: 2240 kN against φPn ≈ 1670 kN
+        Combination(m, false);
+        string family = SectionLibrary.All.First(s => s.Name == "IPE 300").Family;
+        double before = Area(m, m.GetSection(t.SectionId));
+        Assert.False(DesignEngine.Run(m).Of(t)!.Passes);
+
+        AutoSizeResult r = AutoSize.Run(m, new() { new MemberGroup("ties", new() { t }) }, new AutoSizeOptions { Family = family });
+
+        Assert.True(r.Groups.Single().Passes, r.Report);
+        Assert.True(Area(m, m.GetSection(t.SectionId)) > before);
+        Assert.True(DesignEngine.Run(m).Of(t)!.Passes);
+    }
+
+    [Fact]
+    public void BasePlateUnderAxialLoadIsGovernedByTheHandWorkedConcreteBearing()
+    {
+        var m = new DrawingModel();
+        Node a = m.AddNode(new Point3D(0, 0, 0)), top = m.AddNode(new Point3D(0, 0, 3));
+        Member col = m.AddLine(a, top);
+        col.SectionId = m.Sections[0].Id;
+        for (int k = 0; k < 6; k++) a.Fix[k] = true;
+        Load(top, 2, -1500);
+        Combination(m, false);
+        BasePlate bp = BasePlateDesigner.Suggest(m, a);
+        bp.PedestalN = bp.PedestalB = 0;        // A2 = A1
+        m.BasePlates.Add(bp);
+
+        DesignResults d = DesignEngine.Run(m);
+
+        BasePlateDesign b = d.BasePlates.Single();
+        Assert.True(b.Supported, b.NotSupportedReason);
+        // fp = Pu/(B·N) against φc·0.85·f'c (AISC J8, φc = 0.65)
+        double fp = 2400e3 / (bp.B * bp.N);
+        DesignCheck bearing = b.Checks.First(c => c.Name.StartsWith("Concrete bearing", StringComparison.Ordinal));
+        Assert.Equal(fp / (0.65 * 0.85 * bp.Concrete), bearing.Ratio, 3);
+        Assert.Same(b.Checks.Where(c => !c.Informational).OrderByDescending(c => c.Ratio).First(), b.Governing);
+    }
+
+    [Fact]
+    public void EndPlateConnectionGivesItsGoverningCheckAndFailsUnderALargeMoment()
+    {
+        ConnectionDesign Design(double tipLoad)
+        {
+            var m = new DrawingModel();
+            Node a = m.AddNode(new Point3D(0, 0, 0)), top = m.AddNode(new Point3D(0, 0, 4)), tip = m.AddNode(new Point3D(4, 0, 4));
+            Member col = m.AddLine(a, top), beam = m.AddLine(top, tip);
+            col.SectionId = beam.SectionId = m.Sections[0].Id;
+            for (int k = 0; k < 6; k++) a.Fix[k] = true;
+            Load(tip, 2, -tipLoad);
+            Combination(m, false);
+            m.Connections.Add(new BeamConnection { MemberId = beam.Id, NodeId = top.Id, Type = ShearConnectionType.MomentEndPlate, LegColumn = 200, BoltRowPitch = "90", Thickness = 25 });
+            return DesignEngine.Run(m).Connections.Single();
+        }
+
+        ConnectionDesign small = Design(5), large = Design(200);
+
+        Assert.True(small.Supported, small.NotSupportedReason);
+        Assert.NotNull(small.Governing);
+        Assert.True(small.Passes);
+        Assert.False(large.Passes);
+        Assert.True(large.Governing!.Ratio > 1);
+        Assert.Equal(large.Checks.Where(c => !c.Informational).Max(c => c.Ratio), large.MaxRatio);
+    }
+}

@@ -1,0 +1,116 @@
+using System.Windows.Forms;
+using SOLLAVIK.Frame3D.Geometry;
+using SOLLAVIK.Frame3D.Tools;
+using SOLLAVIK.Frame3D.UI;
+using Xunit;
+
+namespace SOLLAVIK.Frame3D.Tests.MainWindow;
+
+/// <summary>The main window as the program starts it (behind the licence check): created, shown, driven by command ids.</summary>
+public sealed class MainWindowTests : IDisposable
+{
+    private readonly MainForm _form;
+
+    public MainWindowTests()
+    {
+        _form = new MainForm();
+        _form.Show();
+        Application.DoEvents();
+    }
+
+    public void Dispose() => _form.Dispose();
+
+    private DocumentForm ActiveDoc => (DocumentForm)_form.ActiveMdiChild;
+
+    [Fact]
+    public void OpensWithOneBlankDocument()
+    {
+        DocumentForm doc = Assert.IsType<DocumentForm>(Assert.Single(_form.MdiChildren));
+        Assert.True(doc.IsPristine);
+        Assert.Same(doc, _form.ActiveMdiChild);
+    }
+
+    [Fact]
+    public void ToggleFlipsAndNewAddsADocument()
+    {
+        bool grid = _form.IsCommandChecked("toggle.grid");
+        _form.ExecuteCommand("toggle.grid");
+        Assert.NotEqual(grid, _form.IsCommandChecked("toggle.grid"));
+        // Snapping to the grid is offered only while the grid is shown.
+        Assert.Equal(!grid, _form.IsCommandEnabled("toggle.snapgrid"));
+
+        _form.ExecuteCommand("new");
+        Application.DoEvents();
+        Assert.Equal(2, _form.MdiChildren.Length);
+    }
+
+    [Fact]
+    public void UndoRevertsAModelEditAndRedoRestoresIt()
+    {
+        DrawingCanvas c = ActiveDoc.Canvas;
+        Assert.False(_form.IsCommandEnabled("undo"));
+        string before = c.Undo.Snapshot();
+        c.Model.GetOrCreateConnectedNode(new Point3D(1, 2, 0));
+        c.Undo.Push(before);
+        c.OnModelEdited();
+
+        _form.ExecuteCommand("undo");
+        Assert.Empty(ActiveDoc.Canvas.Model.Nodes);
+        Assert.True(_form.IsCommandEnabled("redo"));
+        _form.ExecuteCommand("redo");
+        Assert.Single(ActiveDoc.Canvas.Model.Nodes);
+    }
+
+    [Fact]
+    public void ToolCommandsAndKeysSelectTheirTools()
+    {
+        _form.ExecuteCommand("tool.line");
+        Assert.IsType<LineTool>(ActiveDoc.Canvas.Tool);
+        Assert.True(_form.IsCommandChecked("tool.line"));
+        // Each document makes one tool object per ToolDefs id.
+        Assert.Equal(22, ActiveDoc.Tools.Count);
+        Assert.IsType<AreaTool>(ActiveDoc.Tools["opening"]);
+        Assert.IsType<RemoveSupportTool>(ActiveDoc.Tools["unsupport"]);
+    }
+
+    [Fact]
+    public void RibbonButtonsFollowTheCommandState()
+    {
+        RibbonButton grid = FindButton(_form, "toggle.grid")!;
+        Assert.NotNull(grid);
+        _form.ExecuteCommand("toggle.grid");
+        Application.RaiseIdle(EventArgs.Empty);
+        Assert.Equal(_form.IsCommandChecked("toggle.grid"), grid.Checked);
+        RibbonButton undo = FindButton(_form, "undo")!;
+        Assert.False(undo.Enabled);
+    }
+
+    [Fact]
+    public void UnknownIdChangesNothing()
+    {
+        // The unknown id only shows a message; close it as a user would.
+        var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (s, e) =>
+        {
+            foreach (Form f in Application.OpenForms)
+                if (f != _form && !(f is DocumentForm)) { timer.Stop(); f.Close(); return; }
+        };
+        timer.Start();
+        _form.ExecuteCommand("no.such.command");
+        timer.Dispose();
+        Assert.Single(_form.MdiChildren);
+        Assert.Empty(ActiveDoc.Canvas.Model.Nodes);
+        Assert.True(_form.IsCommandEnabled("no.such.command"));
+        Assert.False(_form.IsCommandChecked("no.such.command"));
+    }
+
+    private static RibbonButton? FindButton(Control root, string id)
+    {
+        foreach (Control c in root.Controls)
+        {
+            if (c is RibbonButton b && b.CommandId == id) return b;
+            if (FindButton(c, id) is { } found) return found;
+        }
+        return null;
+    }
+}
