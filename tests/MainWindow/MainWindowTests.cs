@@ -7,6 +7,7 @@ using Xunit;
 namespace SOLLAVIK.Frame3D.Tests.MainWindow;
 
 /// <summary>The main window as the program starts it (behind the licence check): created, shown, driven by command ids.</summary>
+[Collection("WinForms")]
 public sealed class MainWindowTests : IDisposable
 {
     private readonly MainForm _form;
@@ -31,6 +32,26 @@ public sealed class MainWindowTests : IDisposable
     }
 
     [Fact]
+    public void OpensTheModelFilesGivenAtTheStart()
+    {
+        var model = new SOLLAVIK.Frame3D.Model.DrawingModel();
+        model.GetOrCreateConnectedNode(new Point3D(1, 0, 3));
+        string path = Path.Combine(Path.GetTempPath(), "mainwindow-start-" + Guid.NewGuid().ToString("N") + ".sc3d");
+        File.WriteAllText(path, model.ToJson());
+        try
+        {
+            using var form = new MainForm { StartupFiles = new[] { path } };
+            form.Show();
+            Application.DoEvents();
+            // The blank document made at the start is reused for the file.
+            DocumentForm doc = Assert.IsType<DocumentForm>(Assert.Single(form.MdiChildren));
+            Assert.Equal(path, doc.FilePath);
+            Assert.Single(doc.Canvas.Model.Nodes);
+        }
+        finally { File.Delete(path); }
+    }
+
+    [Fact]
     public void ToggleFlipsAndNewAddsADocument()
     {
         bool grid = _form.IsCommandChecked("toggle.grid");
@@ -39,7 +60,10 @@ public sealed class MainWindowTests : IDisposable
         // Snapping to the grid is offered only while the grid is shown.
         Assert.Equal(!grid, _form.IsCommandEnabled("toggle.snapgrid"));
 
-        _form.ExecuteCommand("new");
+        // "new" from the application menu, as the File tab opens it.
+        RibbonTabControl ribbon = Find<RibbonTabControl>(_form)!;
+        foreach (ToolStripItem item in ribbon.ApplicationMenu!.Items)
+            if (item.Tag as string == "new") item.PerformClick();
         Application.DoEvents();
         Assert.Equal(2, _form.MdiChildren.Length);
     }
@@ -67,6 +91,10 @@ public sealed class MainWindowTests : IDisposable
         _form.ExecuteCommand("tool.line");
         Assert.IsType<LineTool>(ActiveDoc.Canvas.Tool);
         Assert.True(_form.IsCommandChecked("tool.line"));
+        // The single-key shortcuts reach the host through the canvas.
+        Assert.True(ActiveDoc.Canvas.HotKey(Keys.A));
+        Assert.IsType<ArcTool>(ActiveDoc.Canvas.Tool);
+        Assert.False(_form.IsCommandChecked("tool.line"));
         // Each document makes one tool object per ToolDefs id.
         Assert.Equal(22, ActiveDoc.Tools.Count);
         Assert.IsType<AreaTool>(ActiveDoc.Tools["opening"]);
@@ -104,12 +132,14 @@ public sealed class MainWindowTests : IDisposable
         Assert.False(_form.IsCommandChecked("no.such.command"));
     }
 
-    private static RibbonButton? FindButton(Control root, string id)
+    private static RibbonButton? FindButton(Control root, string id) => Find<RibbonButton>(root, b => b.CommandId == id);
+
+    private static T? Find<T>(Control root, Func<T, bool>? test = null) where T : Control
     {
         foreach (Control c in root.Controls)
         {
-            if (c is RibbonButton b && b.CommandId == id) return b;
-            if (FindButton(c, id) is { } found) return found;
+            if (c is T t && (test == null || test(t))) return t;
+            if (Find(c, test) is { } found) return found;
         }
         return null;
     }

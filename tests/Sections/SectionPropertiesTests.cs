@@ -73,6 +73,8 @@ public class SectionPropertiesTests
         Rel(2 * q.A, pair.Properties.A);
         // The outline of the pair has both pieces and the same area as its properties.
         Assert.Equal(2, pair.Outline().Polygons.Count);
+        // A pair's name gives back its piece's name (the library lookup goes by it).
+        Assert.Equal("L 100x10", Section.BaseName(Section.BuiltUpName("L 100x10", SectionArrangement.Star, "10 mm")));
     }
 
     [Fact]

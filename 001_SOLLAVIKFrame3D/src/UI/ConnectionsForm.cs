@@ -27,7 +27,9 @@ public sealed class ConnectionsForm : Form
     private readonly Dictionary<string, BeamConnection> _conns = new();
     private readonly HashSet<string> _edited = new();
     private List<BraceConnection> _braces;
-    private bool _ok, _fromView;
+    private bool _ok, _fromView, _pending;
+    /// <summary>The members whose rows are selected, as the view last knows them.</summary>
+    private readonly HashSet<Member> _sent = new();
 
     private readonly ListView _list = new();
     private readonly PropertyGrid _grid = new();
@@ -57,12 +59,17 @@ public sealed class ConnectionsForm : Form
         _ends.Sort((a, b) => a.Key.Id != b.Key.Id ? a.Key.Id.CompareTo(b.Key.Id) : a.Value.Id.CompareTo(b.Value.Id));
 
         BuildLayout();
+        // The rows of the members selected in the view start selected; the view is not told.
+        _fromView = true;
+        _list.BeginUpdate();
         foreach (KeyValuePair<Member, Node> e in _ends)
         {
             var item = new ListViewItem(new[] { "", e.Value.Id.ToString(), "", "" }) { Tag = e };
             _list.Items.Add(item);
-            if (selected.Contains(e.Key)) item.Selected = true;
+            if (selected.Contains(e.Key)) { item.Selected = true; _sent.Add(e.Key); }
         }
+        _list.EndUpdate();
+        _fromView = false;
         RefreshRows();
         SelectionChanged();
         FormClosed += (s, e) => _closed(_ok, Result(), _braces);
@@ -101,12 +108,18 @@ public sealed class ConnectionsForm : Form
     {
         var members = new HashSet<IModelItem>(items);
         _fromView = true;
+        _list.BeginUpdate();
         try
         {
+            _sent.Clear();
             foreach (ListViewItem item in _list.Items)
-                item.Selected = members.Contains(((KeyValuePair<Member, Node>)item.Tag!).Key);
+            {
+                Member m = ((KeyValuePair<Member, Node>)item.Tag!).Key;
+                item.Selected = members.Contains(m);
+                if (item.Selected) _sent.Add(m);
+            }
         }
-        finally { _fromView = false; }
+        finally { _list.EndUpdate(); _fromView = false; }
         SelectionChanged();
     }
 
@@ -133,7 +146,13 @@ public sealed class ConnectionsForm : Form
         _list.Columns.Add("Node", 60);
         _list.Columns.Add("Connection", 260);
         _list.Columns.Add("Design", 110);
-        _list.SelectedIndexChanged += (s, e) => { if (!_fromView) { SelectionChanged(); ScrollView(); } };
+        // A selection change of many rows raises this once per row: the update is made once, after them.
+        _list.SelectedIndexChanged += (s, e) =>
+        {
+            if (_fromView || _pending || !IsHandleCreated) return;
+            _pending = true;
+            BeginInvoke(new Action(() => { _pending = false; SelectionChanged(); ScrollView(); }));
+        };
         _list.DoubleClick += (s, e) => OpenSheet();
 
         _grid.Dock = DockStyle.Fill;
@@ -148,12 +167,23 @@ public sealed class ConnectionsForm : Form
             ? BeamConnection.PropertyName(e.NewSelection.PropertyDescriptor!.Name) : "";
         _preview.Dock = DockStyle.Fill;
 
-        var split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 560 };
+        var split = new SplitContainer { Dock = DockStyle.Fill };
         split.Panel1.Controls.Add(_list);
-        var side = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal, SplitterDistance = 330 };
+        var side = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
         side.Panel1.Controls.Add(_grid);
         side.Panel2.Controls.Add(_preview);
         split.Panel2.Controls.Add(side);
+        // The splits are set once the window has its size: the list and the fields side by side,
+        // the fields above the picture.
+        Load += (s, e) =>
+        {
+            try
+            {
+                split.SplitterDistance = Math.Max(300, (int)(split.Width * 0.45));
+                side.SplitterDistance = Math.Max(150, (int)(side.Height * 0.45));
+            }
+            catch (InvalidOperationException) { }
+        };
 
         var buttons = new FlowLayoutPanel { Dock = DockStyle.Left, AutoSize = true, Padding = new Padding(6), WrapContents = false };
         var right = new FlowLayoutPanel { Dock = DockStyle.Right, AutoSize = true, Padding = new Padding(6), FlowDirection = FlowDirection.RightToLeft, WrapContents = false };
@@ -219,8 +249,11 @@ public sealed class ConnectionsForm : Form
 
     private void ScrollView()
     {
-        var members = new List<IModelItem>();
-        foreach (var e in Selected()) if (!members.Contains(e.Key)) members.Add(e.Key);
+        var members = new HashSet<Member>();
+        foreach (var e in Selected()) members.Add(e.Key);
+        if (members.SetEquals(_sent)) return;
+        _sent.Clear();
+        _sent.UnionWith(members);
         _scroll?.Invoke(members);
     }
 

@@ -561,6 +561,8 @@ public partial class MainForm : Form, IRibbonCommandHost
             if (File.Exists(f)) OpenPath(f);
         // keep the file association registered
         FileAssociation.EnsureRegistered();
+        // results files that earlier runs left in the temporary folder
+        ResultStore.CleanTemporaryFiles();
     }
 
     /// <summary>

@@ -16,6 +16,7 @@ public sealed class MemberResultsForm : Form
     private const int Steps = 1000;
     private static readonly string[] Titles = { "N", "Vy", "Mz", "δ" };
     private static readonly UnitKind[] Kinds = { UnitKind.Force, UnitKind.Force, UnitKind.Moment, UnitKind.Length };
+    private static readonly string[] Formats = { "0.###", "0.###", "0.###", "0.#####" };
 
     private readonly MemberResultsPlot _plot = new MemberResultsPlot();
     private readonly TrackBar _slider = new TrackBar();
@@ -146,11 +147,11 @@ public sealed class MemberResultsForm : Form
     {
         if (_member == null || Canvas.Results == null) { _values.Text = "Run the analysis, then double-click a member."; return; }
         double len = _member.Length;
-        string head = $"x = {DisplayUnits.Text(_fraction * len, UnitKind.Length, "0.###")} {DisplayUnits.Sym(UnitKind.Length)}  ({_fraction:0.###} L)   {Canvas.Results.Title}";
+        string head = $"x = {DisplayUnits.Text(_fraction * len, UnitKind.Length, "0.###")}  ({_fraction:0.###} L)   {Canvas.Results.Title}";
         if (!StationAt(Pieces(), _fraction, out AnalysisElement? e, out double x)) { _values.Text = head + "\r\n(inside an end offset)"; return; }
         var parts = new List<string>();
         for (int k = 0; k < Titles.Length; k++)
-            parts.Add($"{Titles[k]} = {DisplayUnits.Text(Value(e!, k, x), Kinds[k], "0.###")} {DisplayUnits.Sym(Kinds[k])}");
+            parts.Add($"{Titles[k]} = {DisplayUnits.Text(Value(e!, k, x), Kinds[k], Formats[k])}");
         _values.Text = head + "\r\n" + string.Join("    ", parts);
     }
 
@@ -191,7 +192,7 @@ public sealed class MemberResultsForm : Form
             pts.Add(new PointF(left + (float)(samples[^1].f * width), mid));
             g.FillPolygon(fill, pts.ToArray());
             g.DrawLines(curve, pts.ToArray());
-            string label = $"{Titles[k]}  max |{Titles[k]}| = {DisplayUnits.Text(max, Kinds[k], "0.###")} {DisplayUnits.Sym(Kinds[k])}";
+            string label = $"{Titles[k]}  max |{Titles[k]}| = {DisplayUnits.Text(max, Kinds[k], Formats[k])}";
             TextRenderer.DrawText(g, label, Font, new Point(left, top + 2), Color.FromArgb(60, 65, 75));
         }
         using var cursor = new Pen(Color.FromArgb(230, 120, 20), 1.5f);

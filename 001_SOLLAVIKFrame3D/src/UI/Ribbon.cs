@@ -47,6 +47,7 @@ public class RibbonButton : Control
     protected override void OnEnabledChanged(EventArgs e) { base.OnEnabledChanged(e); Invalidate(); }
     protected override void OnMouseEnter(EventArgs e) { base.OnMouseEnter(e); _hover = true; Invalidate(); }
     protected override void OnMouseLeave(EventArgs e) { base.OnMouseLeave(e); _hover = _down = false; Invalidate(); }
+    protected override void OnMouseMove(MouseEventArgs e) { base.OnMouseMove(e); if (!_hover) { _hover = true; Invalidate(); } }
     protected override void OnMouseDown(MouseEventArgs e) { base.OnMouseDown(e); if (e.Button == MouseButtons.Left) { _down = true; Invalidate(); } }
     protected override void OnMouseUp(MouseEventArgs e) { base.OnMouseUp(e); _down = false; Invalidate(); }
 
@@ -54,6 +55,9 @@ public class RibbonButton : Control
     protected override void OnClick(EventArgs e)
     {
         base.OnClick(e);
+        // A command may open a modal window, after which no MouseLeave arrives: drop the hover now.
+        _hover = _down = false;
+        Invalidate();
         if (!Enabled || CommandId.Length == 0) return;
         for (Control p = Parent; p != null; p = p.Parent)
             if (p is IRibbonCommandHost host) { host.ExecuteCommand(CommandId); return; }
@@ -127,6 +131,45 @@ public class RibbonGroup : Control
 
     protected override void OnTextChanged(EventArgs e) { base.OnTextChanged(e); Invalidate(); }
 
+    private bool _arranging;
+
+    /// <summary>
+    /// Flows the group's controls left to right in TabIndex order: large buttons and panels side by
+    /// side, small buttons stacked three to a column; the group then takes the width they need.
+    /// </summary>
+    protected override void OnLayout(LayoutEventArgs e)
+    {
+        base.OnLayout(e);
+        if (_arranging) return;
+        _arranging = true;
+        try
+        {
+            var kids = new List<Control>();
+            foreach (Control c in Controls) kids.Add(c);
+            ListUtil.StableSort(kids, (a, b) => a.TabIndex.CompareTo(b.TabIndex));
+            int x = 4, colX = 4, colW = 0, row = 0;
+            foreach (Control c in kids)
+            {
+                if (c is RibbonButton { Large: false } small)
+                {
+                    if (row == 0) { colX = x; colW = 0; }
+                    small.Location = new Point(colX, 3 + row * 25);
+                    colW = Math.Max(colW, small.Width);
+                    x = colX + colW + 2;
+                    row = (row + 1) % 3;
+                }
+                else
+                {
+                    row = 0;
+                    c.Location = new Point(x, c is RibbonButton ? 15 : 3);
+                    x += c.Width + 2;
+                }
+            }
+            Width = Math.Max(x + 4, TextRenderer.MeasureText(Text, Font, Size.Empty, TextFormatFlags.NoPrefix).Width + 12);
+        }
+        finally { _arranging = false; }
+    }
+
     protected override void OnPaint(PaintEventArgs e)
     {
         // The caption along the bottom and a separator at the right edge.
@@ -180,6 +223,7 @@ public class RibbonTabControl : TabControl
             foreach (RibbonGroup g in groups)
             {
                 if (g.Hidden) continue;
+                g.PerformLayout();
                 g.Location = new Point(x, 0);
                 x += g.Width + 2;
             }

@@ -3,9 +3,9 @@
  * right-hand sides. The free DOFs are renumbered by reverse Cuthill–McKee when that narrows the
  * band, and each row of L is kept from its first nonzero column to the diagonal (a variable band),
  * so internal member nodes numbered after the model nodes do not widen the whole band. The
- * factorisation is the same row-by-row Cholesky as Cholesky.Factor. A pivot that is not positive,
- * or is lost to round-off against its own diagonal, marks a mechanism or buckling: FailedAt then
- * holds its index into the free list and Solve must not be called.
+ * factorisation is the Cholesky of Cholesky.Factor, worked row by row inside the band. A pivot
+ * that is not positive, or is lost to round-off against its own diagonal, marks a mechanism or
+ * buckling: FailedAt then holds its index into the free list and Solve must not be called.
  */
 using System;
 using System.Collections.Generic;
@@ -76,16 +76,30 @@ internal sealed class BandedSolver
             var lr = _l[r]; int fr = _first[r];
             for (int c = fr; c < r; c++)
             {
-                var lc = _l[c]; int fc = _first[c];
-                double s = lr[c - fr];
-                for (int k = Math.Max(fr, fc); k < c; k++) s -= lr[k - fr] * lc[k - fc];
-                lr[c - fr] = s / lc[c - fc];
+                var lc = _l[c]; int fc = _first[c], k0 = Math.Max(fr, fc);
+                lr[c - fr] = (lr[c - fr] - Dot(lr, k0 - fr, lc, k0 - fc, c - k0)) / lc[c - fc];
             }
             double a = lr[r - fr], d = a;
             for (int k = fr; k < r; k++) d -= lr[k - fr] * lr[k - fr];
             if (!(d > PivotTolerance * Math.Abs(a))) { FailedAt = _perm[r]; return; }
             lr[r - fr] = Math.Sqrt(d);
         }
+    }
+
+    // a[ia..ia+n) · b[ib..ib+n), four products at a time
+    private static double Dot(double[] a, int ia, double[] b, int ib, int n)
+    {
+        double s0 = 0, s1 = 0, s2 = 0, s3 = 0;
+        int end = ia + n, d = ib - ia, i = ia;
+        for (; i + 3 < end; i += 4)
+        {
+            s0 += a[i] * b[i + d];
+            s1 += a[i + 1] * b[i + 1 + d];
+            s2 += a[i + 2] * b[i + 2 + d];
+            s3 += a[i + 3] * b[i + 3 + d];
+        }
+        for (; i < end; i++) s0 += a[i] * b[i + d];
+        return s0 + s1 + s2 + s3;
     }
 
     /// <summary>Solves the factored system for one right-hand side given in free-list order.</summary>
@@ -113,20 +127,23 @@ internal sealed class BandedSolver
         return u;
     }
 
-    // Breadth-first from a least-connected DOF of each connected part, neighbours by rising
-    // degree, and the whole order reversed.
+    // Breadth-first through each connected part from a DOF at the far end of it (a
+    // pseudo-peripheral one), neighbours by rising degree, and the whole order reversed.
     private static int[] ReverseCuthillMcKee(List<int>[] adj)
     {
         int n = adj.Length;
         var order = new List<int>(n);
         var seen = new bool[n];
+        var depth = new int[n];
         var byDegree = new int[n];
         for (int i = 0; i < n; i++) byDegree[i] = i;
-        Array.Sort(byDegree, (a, b) => adj[a].Count != adj[b].Count ? adj[a].Count.CompareTo(adj[b].Count) : a.CompareTo(b));
+        Comparison<int> degree = (a, b) => adj[a].Count != adj[b].Count ? adj[a].Count.CompareTo(adj[b].Count) : a.CompareTo(b);
+        Array.Sort(byDegree, degree);
         var next = new List<int>();
-        foreach (int start in byDegree)
+        foreach (int first in byDegree)
         {
-            if (seen[start]) continue;
+            if (seen[first]) continue;
+            int start = FarEnd(adj, first, depth);
             seen[start] = true;
             int head = order.Count;
             order.Add(start);
@@ -135,12 +152,36 @@ internal sealed class BandedSolver
                 int v = order[head++];
                 next.Clear();
                 foreach (int w in adj[v]) if (!seen[w]) { seen[w] = true; next.Add(w); }
-                next.Sort((a, b) => adj[a].Count != adj[b].Count ? adj[a].Count.CompareTo(adj[b].Count) : a.CompareTo(b));
+                next.Sort(degree);
                 order.AddRange(next);
             }
         }
         order.Reverse();
         return order.ToArray();
+    }
+
+    // From a DOF, the least-connected DOF of the deepest breadth-first level, again from there
+    // while the depth grows (George and Liu). depth is scratch, −1 outside the current search.
+    private static int FarEnd(List<int>[] adj, int from, int[] depth)
+    {
+        var visited = new List<int>();
+        int best = from, reach = -1;
+        while (true)
+        {
+            foreach (int v in visited) depth[v] = 0;
+            visited.Clear();
+            visited.Add(best);
+            depth[best] = 1;
+            for (int head = 0; head < visited.Count; head++)
+                foreach (int w in adj[visited[head]])
+                    if (depth[w] == 0) { depth[w] = depth[visited[head]] + 1; visited.Add(w); }
+            int last = depth[visited[visited.Count - 1]], pick = best;
+            foreach (int v in visited)
+                if (depth[v] == last && (pick == best || adj[v].Count < adj[pick].Count)) pick = v;
+            if (last <= reach) { foreach (int v in visited) depth[v] = 0; return best; }
+            reach = last;
+            best = pick;
+        }
     }
 
     // the number of entries a variable band keeps for this order

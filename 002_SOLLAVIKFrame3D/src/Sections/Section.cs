@@ -251,7 +251,7 @@ public abstract class Section
     public static string ArrangementText(SectionArrangement a) => a switch
     {
         SectionArrangement.BackToBack => "Double, back to back",
-        SectionArrangement.Star => "Double, in a star (crossed)",
+        SectionArrangement.Star => "Double, crossed in a star",
         _ => "Single",
     };
 
@@ -268,6 +268,9 @@ public abstract class Section
         int open = rest.LastIndexOf(" (", StringComparison.Ordinal);
         return open > 0 && rest.EndsWith(")", StringComparison.Ordinal) ? rest.Substring(0, open) : rest;
     }
+
+    /// <summary>The section's name, as lists show it (e.g. "IPE 200").</summary>
+    public override string ToString() => Name;
 
     // ---- dimension access for the field lists and the design checks ----
 
