@@ -205,7 +205,7 @@ public sealed class BracePreview : Control
 		// ---- labels ----
 		using var ink = new SolidBrush(Ink);
 		string Mm(double v) => v.ToString("0", CultureInfo.CurrentCulture);
-		string title = $"{_section?.Name ?? "Brace"} – {c.Kind}, gusset {Mm(c.Thickness)} mm to {(_toColumn ? "column" : "beam")} {_supportLabel}";
+		string title = $"{_section?.Name ?? "Brace"} – {DescribedEnumConverter.Text(c.Kind)}, gusset {Mm(c.Thickness)} mm to {(_toColumn ? "column" : "beam")} {_supportLabel}";
 		g.DrawString(title, Font, ink, 8, 4);
 		string sub = $"θ = {_angle.ToString("0.#", CultureInfo.CurrentCulture)}°   L1 = {Mm(c.FreeLength)} mm   bg = {Mm(bg)} mm"
 			+ (c.HasBolts() ? $"   {n} × {lines} bolts Ø{Mm(c.BoltDiameter)}, s = {Mm(pitch)} mm" : "");

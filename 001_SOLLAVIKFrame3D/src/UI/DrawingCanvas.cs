@@ -638,8 +638,9 @@ namespace SOLLAVIK.Frame3D.UI
             if (_surface == null) return base.Focus();
             if (_surface.Focus() || ContainsFocus) return true;
             // The surface may answer Focus() == false while it is still being laid out;
-            // setting it through the handle then does the job.
-            if (_surface.IsHandleCreated) SetFocus(_surface.Handle);
+            // setting it through the handle then does the job (where user32 exists: not under Mono).
+            try { if (_surface.IsHandleCreated) SetFocus(_surface.Handle); }
+            catch (Exception e) when (e is EntryPointNotFoundException or DllNotFoundException) { }
             // Reports whether focus really ended inside the canvas after the Win32 call.
             return ContainsFocus;
         }

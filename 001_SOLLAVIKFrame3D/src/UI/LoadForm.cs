@@ -213,8 +213,13 @@ namespace SOLLAVIK.Frame3D.UI
         // A row is shown when the command passes a caption for it.
         private static bool Shown(string[] rows, int i) => rows != null && i < rows.Length && rows[i] != null;
 
-        // A design pixel as it comes out on this screen, rounded.
-        private int Gap(int px) => (int)Math.Round(px * (double)DeviceDpi / 96);
+        // A design pixel as it comes out on this screen, rounded. The screen's DPI is read through
+        // a Graphics of the form (as InputForm does), which every runtime offers.
+        private int Gap(int px)
+        {
+            using var g = CreateGraphics();
+            return (int)Math.Round(px * (double)g.DpiX / 96);
+        }
 
         // Show or hide a group and fill its rows.
         private void FillGroup(GroupBox g, string head, string[] rows, string[] tipsText, UnitKind kind, double[] v,

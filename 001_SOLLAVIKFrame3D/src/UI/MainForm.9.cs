@@ -208,18 +208,17 @@ public partial class MainForm : Form, IRibbonCommandHost
     void OfferCombinations(DrawingCanvas c)
     {
         var m = c.Model;
-        // Only AISC 360 changes how omega is asked below (CAN ADM and Eurocode 3 are no codes of
-        // this program); any other code uses 1.0.
-        bool aisc = m.SteelCode == SteelDesignCode.Aisc360;
-        bool canAdm = false;
+        // Only these three codes change how omega is asked below; any other code uses 1.0.
+        bool aisc = m.SteelCode == SteelDesignCode.Ecp205;
+        bool canAdm = m.SteelCode == SteelDesignCode.Ecp205_2007;
         var r = MessageBox.Show(this, ((m.Combinations.Count > 0 ? "Replace the load combinations with" : "Generate") +
             " the " + LoadCasesForm.GenerateText(m) + " combinations for the load cases now (including the new ones)?"),
             "Load combinations", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
         if (r != DialogResult.Yes) return;
-        bool euro = false;
-        // Omega is always asked for CAN ADM, and for Eurocode 3 and AISC 360-22 only when the
-        // design combinations include LRFD. The true or false argument separates the first two
-        // cases from AISC. A null result means the user cancelled.
+        bool euro = m.SteelCode == SteelDesignCode.Ecp205_2001;
+        // Omega is always asked for ECP 205-2007, and for ECP 205-2001 and ECP 205 (2026) only when
+        // the design combinations include LRFD. The true or false argument picks the 2007 wording
+        // for the first two cases. A null result means the user cancelled.
         double? omega = canAdm || (euro && LoadCases.ForDesignHasLrfd(m)) ? LoadCasesForm.AskOmega1(this, true)
             : (aisc && LoadCases.ForDesignHasLrfd(m) ? LoadCasesForm.AskOmega1(this, false) : 1.0);
         if (omega == null) return;

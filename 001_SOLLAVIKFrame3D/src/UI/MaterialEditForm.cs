@@ -41,7 +41,7 @@ public sealed class MaterialEditForm : Form
 	private readonly ComboBox _type = new() { DropDownStyle = ComboBoxStyle.DropDownList, Width = 160 };
 	private readonly ComboBox _grade = new() { DropDownStyle = ComboBoxStyle.DropDown, Width = 330 };
 	private readonly TextBox _name = new() { Width = 330 };
-	private readonly TableLayoutPanel _values = new() { ColumnCount = 2, AutoScroll = true, Dock = DockStyle.Fill };
+	private readonly TableLayoutPanel _values = new() { ColumnCount = 2, AutoSize = true, Dock = DockStyle.Top };
 	private readonly Button _ok = new() { Text = "OK", Size = new Size(80, 27) };
 	private readonly Button _cancel = new() { Text = "Cancel", Size = new Size(80, 27), DialogResult = DialogResult.Cancel };
 
@@ -316,21 +316,21 @@ public sealed class MaterialEditForm : Form
 	public static string PropertiesText(Material m, bool us)
 	{
 		var sb = new System.Text.StringBuilder();
-		void Line(string label, string value) => sb.Append(label.PadRight(22)).Append(value).Append('\n');
+		void Line(string label, string value) => sb.Append(label.Length < 22 ? label.PadRight(22) : label + " ").Append(value).Append('\n');
 		Line("Name", m.Name);
 		Line("Type", m.Type + (m.IsOrthotropic ? " (orthotropic)" : " (isotropic)"));
 		if (m.Grade.Length > 0) Line("Grade", m.Grade);
-		Line("E", DisplayUnits.Text(m.E, UnitKind.Stress));
+		Line("E", DisplayUnits.Text(m.E, UnitKind.Stress, "0.#"));
 		Line("ν", m.Nu.ToString("0.###", CultureInfo.CurrentCulture));
-		Line("G", DisplayUnits.Text(m.G, UnitKind.Stress));
+		Line("G", DisplayUnits.Text(m.G, UnitKind.Stress, "0.#"));
 		Line("γ", DisplayUnits.Text(m.UnitWeight, UnitKind.UnitWeight));
 		Line("α", m.Alpha.ToString("0.###E+0", CultureInfo.CurrentCulture) + " 1/°C");
 		if (m.IsOrthotropic)
 		{
 			var c = m.Constants();
-			Line("E2 / E3", DisplayUnits.Text(c.E2, UnitKind.Stress) + " / " + DisplayUnits.Text(c.E3, UnitKind.Stress));
-			Line("G12 / G13 / G23", DisplayUnits.Text(c.G12, UnitKind.Stress, "0") + " / " + DisplayUnits.Text(c.G13, UnitKind.Stress, "0")
-				+ " / " + DisplayUnits.Text(c.G23, UnitKind.Stress, "0"));
+			Line("E2 / E3", DisplayUnits.Text(c.E2, UnitKind.Stress, "0.#") + " / " + DisplayUnits.Text(c.E3, UnitKind.Stress, "0.#"));
+			Line("G12 / G13 / G23", DisplayUnits.Text(c.G12, UnitKind.Stress, "0.#") + " / " + DisplayUnits.Text(c.G13, UnitKind.Stress, "0.#")
+				+ " / " + DisplayUnits.Text(c.G23, UnitKind.Stress, "0.#"));
 			Line("ν13 / ν23", c.Nu13.ToString("0.###", CultureInfo.CurrentCulture) + " / " + c.Nu23.ToString("0.###", CultureInfo.CurrentCulture));
 		}
 		foreach (var (label, value, isStress) in m.DesignValues())
@@ -368,20 +368,21 @@ public sealed class MaterialEditForm : Form
 		_values.Padding = new Padding(8, 0, 8, 0);
 		_values.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 260));
 		_values.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
+		// The rows keep their own height; the panel around them scrolls when they are many.
+		var scroll = new Panel { Dock = DockStyle.Fill, AutoScroll = true };
+		scroll.Controls.Add(_values);
 
 		var bottom = new Panel { Dock = DockStyle.Bottom, Height = 44 };
+		var buttons = new FlowLayoutPanel { Dock = DockStyle.Right, FlowDirection = FlowDirection.RightToLeft, AutoSize = true, Padding = new Padding(0, 6, 8, 0) };
+		buttons.Controls.Add(_cancel);
+		buttons.Controls.Add(_ok);
 		var hint = new Label
 		{
 			Text = "A preset grade fills in all the values. Stresses of the design values in " + (_us ? "ksi." : "MPa."),
-			ForeColor = Color.DimGray, Location = new Point(10, 6), Size = new Size(300, 34),
-			Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right,
+			ForeColor = Color.DimGray, Dock = DockStyle.Fill, Padding = new Padding(8, 6, 0, 0),
 		};
-		_ok.Location = new Point(316, 9);
-		_cancel.Location = new Point(404, 9);
-		_ok.Anchor = _cancel.Anchor = AnchorStyles.Top | AnchorStyles.Right;
 		bottom.Controls.Add(hint);
-		bottom.Controls.Add(_ok);
-		bottom.Controls.Add(_cancel);
+		bottom.Controls.Add(buttons);
 
 		_iso.CheckedChanged += Behaviour_CheckedChanged;
 		_ortho.CheckedChanged += Behaviour_CheckedChanged;
@@ -401,7 +402,7 @@ public sealed class MaterialEditForm : Form
 		ShowInTaskbar = false;
 		StartPosition = FormStartPosition.CenterParent;
 		Text = _isNew ? "New Material" : "Material";
-		Controls.Add(_values);
+		Controls.Add(scroll);
 		Controls.Add(top);
 		Controls.Add(bottom);
 	}

@@ -1,7 +1,8 @@
 /*
  * The ribbon the main window is built from: a tab control whose first tab opens the application
  * menu, tab pages that flow their groups from left to right in tab-index order (a hidden group
- * leaves no gap), captioned groups, and buttons that carry a command id. A button asks the host it
+ * leaves no gap), captioned groups that flow their own buttons the same way and take the width
+ * they need, and buttons that carry a command id. A button asks the host it
  * sits in (IRibbonCommandHost) to run its id; the host sets Enabled and Checked on idle.
  */
 using System.Drawing.Drawing2D;
@@ -161,6 +162,10 @@ public class RibbonGroup : Control
                 else
                 {
                     row = 0;
+                    // A large button is at least as wide as its longest word, so no word is split.
+                    if (c is RibbonButton large)
+                        foreach (string word in large.Text.Split(' '))
+                            large.Width = Math.Max(large.Width, TextRenderer.MeasureText(word, large.Font, Size.Empty, TextFormatFlags.NoPrefix).Width + 6);
                     c.Location = new Point(x, c is RibbonButton ? 15 : 3);
                     x += c.Width + 2;
                 }

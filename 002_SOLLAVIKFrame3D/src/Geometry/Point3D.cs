@@ -74,8 +74,6 @@ public struct Point3D : IEquatable<Point3D>
     public static Point3D operator -(Point3D a, Point3D b) => new(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
     public static Point3D operator -(Point3D a) => new(-a.X, -a.Y, -a.Z);
     public static Point3D operator *(Point3D a, double k) => new(a.X * k, a.Y * k, a.Z * k);
-    public static Point3D operator *(double k, Point3D a) => new(a.X * k, a.Y * k, a.Z * k);
-    public static Point3D operator /(Point3D a, double k) => new(a.X / k, a.Y / k, a.Z / k);
     public static bool operator ==(Point3D a, Point3D b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
     public static bool operator !=(Point3D a, Point3D b) => !(a == b);
 

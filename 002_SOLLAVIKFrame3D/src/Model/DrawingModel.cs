@@ -1950,12 +1950,12 @@ public sealed class DrawingModel
         return result;
     }
 
-    /// <summary>True when a member connects to nodes on its inside - any member but a line of the default kind.</summary>
+    /// <summary>True when a member connects to nodes on its inside - any member but a truss line.</summary>
     public static bool ConnectsInside(Member m)
     {
-        // A LineElement of default Kind does not connect at inner nodes; arcs, splines and any
-        // other Kind do.
-        return m.Kind != default || !(m is LineElement);
+        // A LineElement of kind Truss does not connect at inner nodes; arcs, splines and frames
+        // do.
+        return m.Kind != LineElementKind.Truss || !(m is LineElement);
     }
 
     /// <summary>Adds a node at every crossing of two members that is inside both and has no node yet - of the
