@@ -140,6 +140,31 @@ public class DialogTests
     }
 
     [Fact]
+    public void LoadFormReadsShownRowsAndRefusesText()
+    {
+        var spec = new LoadForm.Spec
+        {
+            Title = "Nodal load", Cases = new[] { "D", "L" }, Case = 0,
+            HeadA = "Force", RowsA = new[] { "Fx", null!, "Fz" }, KindA = UnitKind.Force,
+        };
+        using var form = new LoadForm();
+        typeof(LoadForm).GetMethod("Fill", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(form, new object[] { spec });
+        form.Show();
+        Get<TextBox>(form, "a1Box").Text = "12";
+        Get<TextBox>(form, "a3Box").Text = "abc";
+        Assert.Equal(1, Boxes(() => Get<Button>(form, "okButton").PerformClick()));
+        Assert.Equal(DialogResult.None, form.DialogResult);
+        Assert.Equal(new double[3], spec.A);
+
+        Get<TextBox>(form, "a3Box").Text = "-5";
+        Get<ComboBox>(form, "caseCombo").SelectedIndex = 1;
+        Assert.Equal(0, Boxes(() => Get<Button>(form, "okButton").PerformClick()));
+        Assert.Equal(DialogResult.OK, form.DialogResult);
+        Assert.Equal(new[] { 12.0, 0, -5 }, spec.A);
+        Assert.Equal(1, spec.Case);
+    }
+
+    [Fact]
     public void DivideFormReadsLengthsAndRefusesText() => InMillimetres(() =>
     {
         using var form = new DivideForm();
