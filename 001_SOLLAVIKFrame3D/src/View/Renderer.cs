@@ -1024,7 +1024,7 @@ namespace SOLLAVIK.Frame3D.View
 
                 var polys = new List<Point3D[]>();
 
-                // A rectangular, not built-up section reaches this point only when tapered or
+                // A general, not built-up section reaches this point only when tapered or
                 // cold-formed. Its outline comes from ColdFormedSection, centred on bt and ht
                 // rather than on the centroid.
                 if (secAt.Shape == SectionShape.General && !secAt.IsBuiltUp)

@@ -117,7 +117,7 @@ public sealed class AluminumDesigner : IMemberDesigner
         Material mat = c.Material;
         double E = c.E;
         Constants k = Buckling(mat, E);
-        // Only line elements of kind Beam count here; they get the axial checks and return before
+        // Only line elements of kind Truss count here; they get the axial checks and return before
         // flexure, shear, torsion and interaction.
         bool beam = c.Member.Kind == LineElementKind.Truss && c.Member is LineElement;
         var list = new List<DesignCheck>();

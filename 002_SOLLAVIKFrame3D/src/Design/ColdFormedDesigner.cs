@@ -92,7 +92,7 @@ public sealed class ColdFormedDesigner : IMemberDesigner
         double E = c.E;
         double Fy = SteelMaterial.Of(c.Material).Fy;
         double Fu = SteelMaterial.Of(c.Material).Fu;
-        // Frame members that are line elements only get the axial checks and the connector check;
+        // Truss members that are line elements only get the axial checks and the connector check;
         // the early return below skips bending, shear and the interactions for them.
         bool frame = c.Member.Kind == LineElementKind.Truss && c.Member is LineElement;
         var list = new List<DesignCheck>();

@@ -180,7 +180,7 @@ public static class Sap2000
                 res.Warn("Joints in cylindrical coordinates were converted with Theta from field T.");
             }
             int before = model.Nodes.Count;
-            var n = model.GetOrCreateNode(new Point3D(x * length, y * length, z * length));
+            var n = model.GetOrCreateNode(new Point3D(x * length, y * length, z * length), model.GeometryTolerance);
             byName[name] = n;
             if (model.Nodes.Count > before) res.Nodes++;
         }

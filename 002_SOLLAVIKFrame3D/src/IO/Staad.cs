@@ -490,7 +490,7 @@ public static class Staad
         else
         {
             int before = r.M.Nodes.Count;
-            node = r.M.GetOrCreateNode(p);
+            node = r.M.GetOrCreateNode(p, r.M.GeometryTolerance);
             if (r.M.Nodes.Count > before) r.Res.Nodes++;
         }
         if (r.Plane)

@@ -1314,9 +1314,6 @@ public sealed class DrawingModel
         return hit ?? AddNode(p);
     }
 
-    /// <summary>An existing node within the model's <see cref="GeometryTolerance"/>, or a new one.</summary>
-    public Node GetOrCreateNode(Point3D p) => GetOrCreateNode(p, GeometryTolerance);
-
     /// <summary>The middle of any member - line, arc or spline - by arc length for a curved one.</summary>
     public static Point3D MidpointOf(Member m)
     {
