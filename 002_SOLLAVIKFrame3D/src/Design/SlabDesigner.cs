@@ -272,16 +272,21 @@ public static class SlabDesigner
     }
 
     /// <summary>Two-way shear where a concrete column meets a designed concrete slab (§22.6, §8.4.4.2),
-    /// taken as an interior column.</summary>
+    /// as an interior, edge or corner column by the sides of its critical section that lie on the slab.</summary>
     private static void Punching(DrawingModel model, DesignResults res)
     {
         List<AnalysisResult> sets = DesignEngine.LrfdSets(res).FindAll(r => r.Shells.Count > 0);
         if (sets.Count == 0) return;
         UnitSystem u = model.Units;
         AnalysisResult r0 = sets[0];
-        foreach (AreaDesign ad in new List<AreaDesign>(res.Areas))
+        List<AreaDesign> slabs = res.Areas.FindAll(ad => ad.Supported && ad.IsConcrete && !ad.IsWall);
+        Dictionary<AreaElement, List<OpeningElement>> holes = model.OpeningsByArea();
+        double tol = model.GeometryTolerance;
+        // a point is on the slab when a designed concrete slab holds it and none of that slab's openings does
+        bool OnSlab(Point3D q) => slabs.Exists(sd => sd.Area.Contains(q, tol)
+            && !(holes.TryGetValue(sd.Area, out List<OpeningElement>? hs) && hs.Exists(h => h.Contains(q, -tol))));
+        foreach (AreaDesign ad in slabs)
         {
-            if (!ad.Supported || !ad.IsConcrete || ad.IsWall) continue;
             var nodes = new HashSet<int>();
             foreach (SlabCell c in ad.Cells) foreach (int k in r0.Shells[c.Index].Nodes) nodes.Add(k);
             foreach (Node n in model.Nodes)
@@ -295,29 +300,61 @@ public static class SlabDesigner
                 Section? sec = model.GetSection(cols[0].SectionId);
                 ShapeData? s = sec != null ? ShapeData.From(sec, u) : null;
                 if (s == null) continue;
-                res.Punching.Add(PunchingAt(ad, n, cols, s, sets, u));
+                res.Punching.Add(PunchingAt(ad, n, cols, s, sets, u, OnSlab));
             }
         }
     }
 
-    private static PunchingCheck PunchingAt(AreaDesign ad, Node n, List<Member> cols, ShapeData s, List<AnalysisResult> sets, UnitSystem u)
+    private static PunchingCheck PunchingAt(AreaDesign ad, Node n, List<Member> cols, ShapeData s, List<AnalysisResult> sets, UnitSystem u, Func<Point3D, bool> onSlab)
     {
         ConcreteMaterial cm = ConcreteMaterial.Of(ad.Material);
         double fc = cm.Fc28, lambda = cm.Lambda, d = 0.5 * (ad.DLayer[2] + ad.DLayer[3]);
         bool round = s.IsRound;
         double c1 = round ? s.D : s.H, c2 = round ? s.D : s.B;
-        double b1 = c1 + d, b2 = c2 + d;
-        double b0 = round ? Math.PI * (s.D + d) : 2 * (b1 + b2);
+        // the critical section, d/2 off the column faces, in the slab's plane (mm from the node, c1 along x): a side
+        // whose middle is off the slab (past its edge or in an opening) is dropped, and the sides that met it end at
+        // the column's face (the slab taken to reach the column's outer face)
+        Point3D nz = ad.Area.GeometricNormal, o = n.Position;
+        Point3D At(double x, double y) => o + new Point3D(x, y, -(nz.X * x + nz.Y * y) / nz.Z) * (1 / u.LengthToMm);
+        double hx = (c1 + d) / 2, hy = (c2 + d) / 2;
+        bool[] off = { !onSlab(At(0, -hy)), !onSlab(At(hx, 0)), !onSlab(At(0, hy)), !onSlab(At(-hx, 0)) };
+        double x0 = off[3] ? -c1 / 2 : -hx, x1 = off[1] ? c1 / 2 : hx, y0 = off[0] ? -c2 / 2 : -hy, y1 = off[2] ? c2 / 2 : hy;
+        double[] px = { x0, x1, x1, x0 }, py = { y0, y0, y1, y1 };
+        int dropped = 0;
+        double len = 0, xc = 0, yc = 0;
+        for (int i = 0; i < 4; i++)
+        {
+            if (off[i]) { dropped++; continue; }
+            int j = (i + 1) % 4;
+            double l = Math.Abs(px[j] - px[i]) + Math.Abs(py[j] - py[i]);
+            len += l; xc += l * (px[i] + px[j]) / 2; yc += l * (py[i] + py[j]) / 2;
+        }
+        xc /= len; yc /= len;
+        // the polar moment of the critical section about its centroid for each axis (§8.4.4.2.3): every side adds
+        // l·d·e², a side across the axis also d·l³/12 + l·d³/12; c is the farthest point from the centroid
+        double jc1 = 0, jc2 = 0, e1 = 0, e2 = 0;
+        for (int i = 0; i < 4; i++)
+        {
+            if (off[i]) continue;
+            int j = (i + 1) % 4;
+            double l = Math.Abs(px[j] - px[i]) + Math.Abs(py[j] - py[i]), ex = (px[i] + px[j]) / 2 - xc, ey = (py[i] + py[j]) / 2 - yc;
+            double own = d * l * l * l / 12 + l * d * d * d / 12;
+            jc1 += l * d * ex * ex + (i % 2 == 0 ? own : 0);
+            jc2 += l * d * ey * ey + (i % 2 == 1 ? own : 0);
+            e1 = Math.Max(e1, Math.Max(Math.Abs(px[i] - xc), Math.Abs(px[j] - xc)));
+            e2 = Math.Max(e2, Math.Max(Math.Abs(py[i] - yc), Math.Abs(py[j] - yc)));
+        }
+        string position = dropped == 0 ? "interior" : dropped == 1 ? "edge" : "corner";
+        double alphaS = dropped == 0 ? 40 : dropped == 1 ? 30 : 20;
+        double b1 = x1 - x0, b2 = y1 - y0;
+        double b0 = round ? Math.PI * (s.D + d) * len / (2 * (c1 + c2 + 2 * d)) : len;
         double beta = Math.Max(c1, c2) / Math.Max(1e-9, Math.Min(c1, c2));
         double lambdaS = Math.Min(1.0, Math.Sqrt(2 / (1 + 0.004 * d)));
         double rootFc = Math.Min(Math.Sqrt(fc), 8.3);
-        double vc = lambdaS * lambda * rootFc * Math.Min(0.33, Math.Min(0.17 * (1 + 2 / beta), 0.083 * (2 + 40 * d / b0)));
+        double vc = lambdaS * lambda * rootFc * Math.Min(0.33, Math.Min(0.17 * (1 + 2 / beta), 0.083 * (2 + alphaS * d / b0)));
         double phiVc = 0.75 * vc;
-        // the polar moment of the critical section about each axis (§8.4.4.2.3)
-        double jc1 = d * b1 * b1 * b1 / 6 + b1 * d * d * d / 6 + d * b2 * b1 * b1 / 2;
-        double jc2 = d * b2 * b2 * b2 / 6 + b2 * d * d * d / 6 + d * b1 * b2 * b2 / 2;
         double gv1 = 1 - 1 / (1 + 2.0 / 3 * Math.Sqrt(b1 / b2)), gv2 = 1 - 1 / (1 + 2.0 / 3 * Math.Sqrt(b2 / b1));
-        var p = new PunchingCheck { Node = n, Column = cols[0], Slab = ad.Area, Position = "interior", B0 = b0, D = d, B1 = b1, B2 = b2, PhiVc = phiVc };
+        var p = new PunchingCheck { Node = n, Column = cols[0], Slab = ad.Area, Position = position, B0 = b0, D = d, B1 = b1, B2 = b2, PhiVc = phiVc };
         foreach (AnalysisResult r in sets)
         {
             double nUp = 0, mA = 0, mB = 0;
@@ -332,22 +369,19 @@ public static class SlabDesigner
                     mB += Math.Abs(f.Mo[k]);
                 }
             double vu = Math.Abs(nUp);
-            double stress = vu / (b0 * d) + gv1 * mA * (b1 / 2) / jc1 + gv2 * mB * (b2 / 2) / jc2;
+            double stress = vu / (b0 * d) + gv1 * mA * e1 / jc1 + gv2 * mB * e2 / jc2;
             if (stress / phiVc > p.Ratio || p.Combination.Length == 0)
             {
                 p.Vu = vu; p.Mua = mA; p.Mub = mB; p.StressU = stress; p.Ratio = stress / phiVc; p.Combination = r.Title;
             }
         }
         var fmt = new DesignFormat(u);
-        p.Steps.Add($"Column {DesignFormat.Mm(c1)} × {DesignFormat.Mm(c2)}{(round ? " (round)" : "")}, d = {DesignFormat.Mm(d)}: b0 = {DesignFormat.Mm(b0)}, b1 = {DesignFormat.Mm(b1)}, b2 = {DesignFormat.Mm(b2)}");
+        p.Steps.Add($"Column {DesignFormat.Mm(c1)} × {DesignFormat.Mm(c2)}{(round ? " (round)" : "")}, d = {DesignFormat.Mm(d)}, {position} column ({4 - dropped} sides of the critical section on the slab): b0 = {DesignFormat.Mm(b0)}, b1 = {DesignFormat.Mm(b1)}, b2 = {DesignFormat.Mm(b2)}");
         p.Steps.Add($"Vu = {fmt.Force(p.Vu)} (the column forces at the node), Mu = {fmt.Moment(p.Mua)} and {fmt.Moment(p.Mub)}");
-        p.Steps.Add($"vu = Vu/(b0·d) + γv·Mu·c/Jc (both directions) = {DesignFormat.Num(p.StressU, 4)} MPa (§8.4.4.2)");
-        p.Steps.Add($"φvc = 0.75·λs·λ·√f'c·min(0.33, 0.17(1 + 2/β), 0.083(2 + αs·d/b0)) = {DesignFormat.Num(phiVc, 4)} MPa, λs = {DesignFormat.Num(lambdaS, 3)}, αs = 40 (§22.6.5.2)");
-        // the critical section, d/2 off the column faces, in the slab's plane for the picture
-        double hx = b1 / 2 / u.LengthToMm, hy = b2 / 2 / u.LengthToMm;
-        Point3D o = n.Position;
-        Point3D[] sq = { o + new Point3D(-hx, -hy, 0), o + new Point3D(hx, -hy, 0), o + new Point3D(hx, hy, 0), o + new Point3D(-hx, hy, 0) };
-        for (int i = 0; i < 4; i++) p.Sides.Add(new[] { sq[i], sq[(i + 1) % 4] });
+        p.Steps.Add($"vu = Vu/(b0·d) + γv·Mu·c/Jc (both directions, about the centroid of the critical section) = {DesignFormat.Num(p.StressU, 4)} MPa (§8.4.4.2)");
+        p.Steps.Add($"φvc = 0.75·λs·λ·√f'c·min(0.33, 0.17(1 + 2/β), 0.083(2 + αs·d/b0)) = {DesignFormat.Num(phiVc, 4)} MPa, λs = {DesignFormat.Num(lambdaS, 3)}, αs = {alphaS} ({position} column, §22.6.5.2)");
+        for (int i = 0; i < 4; i++)
+            if (!off[i]) p.Sides.Add(new[] { At(px[i], py[i]), At(px[(i + 1) % 4], py[(i + 1) % 4]) });
         return p;
     }
 }
