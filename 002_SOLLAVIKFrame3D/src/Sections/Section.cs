@@ -224,15 +224,8 @@ public abstract class Section
         _ => new GeneralSection(),
     };
 
-    /// <summary>The section a new model starts with: a hot-rolled IPE 300 in metres.</summary>
-    public static Section DefaultIpe300()
-    {
-        var s = new IShapeSection { Id = 1, Name = "IPE 300", MaterialId = 1 };
-        s.ApplyTypicalDimensions();           // 300 × 150 × 7.1 × 10.7 mm
-        s.IsWelded = false;
-        s.RootRadius = 0.015;
-        return s;
-    }
+    /// <summary>The section a new model starts with: the library's hot-rolled IPE 300, in metres.</summary>
+    public static Section DefaultIpe300() => Model.SectionLibrary.Find("IPE 300")!.ToSection(1, 1);
 
     public static string ShapeName(SectionShape shape) => shape switch
     {
