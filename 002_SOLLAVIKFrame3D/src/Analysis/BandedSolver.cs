@@ -1,11 +1,13 @@
 /*
  * Factors the free-free block of a SparseSym once into L·Lᵀ and then solves for any number of
- * right-hand sides. The free DOFs are renumbered by reverse Cuthill–McKee when that narrows the
- * band, and each row of L is kept from its first nonzero column to the diagonal (a variable band),
- * so internal member nodes numbered after the model nodes do not widen the whole band. The
- * factorisation is the Cholesky of Cholesky.Factor, worked row by row inside the band. A pivot
- * that is not positive, or is lost to round-off against its own diagonal, marks a mechanism or
- * buckling: FailedAt then holds its index into the free list and Solve must not be called.
+ * right-hand sides. The free DOFs are renumbered node by node (the DOFs 6k to 6k + 5 of a node stay
+ * together) in minimum-degree order, which keeps the factor of a shell mesh or a many-storey frame
+ * small where a band would grow with the width of the whole structure. L is kept sparse: its
+ * pattern comes from the elimination tree, and runs of columns that share one pattern below them
+ * (supernodes) are held as dense panels, factored in turn as in Cholesky.Factor and then taken out
+ * of the later panels they reach. A pivot that is not positive, or is lost to round-off against its
+ * own diagonal, marks a mechanism or buckling: FailedAt then holds its index into the free list and
+ * Solve must not be called.
  */
 using System;
 using System.Collections.Generic;
@@ -18,12 +20,16 @@ internal sealed class BandedSolver
     private const double PivotTolerance = 1e-11;
     private readonly int _n;
     private readonly int[] _perm;        // factor row -> index into free
-    private readonly int[] _first;       // first column kept in each factor row
-    private readonly double[][] _l;      // row r of L, columns _first[r]..r
+    private readonly int[] _first;       // supernode s holds the factor columns _first[s] .. _first[s + 1] − 1
+    private readonly int[][] _rows;      // its rows of L, those columns first
+    private readonly double[][] _panel;  // L on those rows and columns, row by row
 
     /// <summary>Index into the free list of the failed pivot, or −1 after a full factorisation.</summary>
     public int FailedAt { get; } = -1;
-    /// <summary>Largest distance of a kept entry from the diagonal, after renumbering.</summary>
+    /// <summary>
+    /// The entries kept of L per row, less one: the half-bandwidth of a band holding as many (the
+    /// callers reckon the factor's memory as 8·n·(Bandwidth + 1) bytes).
+    /// </summary>
     public int Bandwidth { get; }
 
     public BandedSolver(SparseSym K, int[] free)
@@ -32,58 +38,168 @@ internal sealed class BandedSolver
         var pos = new int[K.N];
         for (int i = 0; i < pos.Length; i++) pos[i] = -1;
         for (int i = 0; i < n; i++) pos[free[i]] = i;
-        // the free-free couplings of each free DOF
-        var adj = new List<int>[n];
+
+        // the nodes of the free DOFs, and the graph of their free-free couplings
+        var nodeOf = new int[K.N / 6 + 1];
+        for (int i = 0; i < nodeOf.Length; i++) nodeOf[i] = -1;
+        var node = new int[n];
+        var dofsOf = new List<List<int>>();
         for (int i = 0; i < n; i++)
         {
-            adj[i] = new List<int>();
-            foreach (var e in K.Rows[free[i]])
-            {
-                int j = e.Key < pos.Length ? pos[e.Key] : -1;
-                if (j >= 0 && j != i && e.Value != 0) adj[i].Add(j);
-            }
+            int g = nodeOf[free[i] / 6];
+            if (g < 0) { g = nodeOf[free[i] / 6] = dofsOf.Count; dofsOf.Add(new List<int>()); }
+            node[i] = g;
+            dofsOf[g].Add(i);
         }
-        var natural = new int[n];
-        for (int i = 0; i < n; i++) natural[i] = i;
-        int[] rcm = ReverseCuthillMcKee(adj);
-        _perm = Profile(adj, rcm) < Profile(adj, natural) ? rcm : natural;
+        int nodes = dofsOf.Count;
+        var xadj = new int[nodes + 1];
+        var adj = new List<int>();
+        var mark = new int[nodes];
+        for (int g = 0; g < nodes; g++) mark[g] = -1;
+        for (int g = 0; g < nodes; g++)
+        {
+            mark[g] = g;
+            foreach (int i in dofsOf[g])
+                foreach (var e in K.Rows[free[i]])
+                {
+                    int j = pos[e.Key];
+                    if (j < 0 || e.Value == 0 || mark[node[j]] == g) continue;
+                    mark[node[j]] = g;
+                    adj.Add(node[j]);
+                }
+            xadj[g + 1] = adj.Count;
+        }
+        _perm = new int[n];
+        int next = 0;
+        foreach (int g in MinimumDegree(xadj, adj.ToArray())) foreach (int i in dofsOf[g]) _perm[next++] = i;
         var inv = new int[n];
         for (int r = 0; r < n; r++) inv[_perm[r]] = r;
 
-        _first = new int[n];
-        for (int r = 0; r < n; r++)
+        // row k of the renumbered matrix up to the diagonal, which comes last
+        var ap = new int[n + 1];
+        var cols = new List<int>();
+        var vals = new List<double>();
+        var diag = new double[n];
+        for (int k = 0; k < n; k++)
         {
-            int f = r;
-            foreach (int j in adj[_perm[r]]) if (inv[j] < f) f = inv[j];
-            _first[r] = f;
-            Bandwidth = Math.Max(Bandwidth, r - f);
-        }
-        _l = new double[n][];
-        for (int r = 0; r < n; r++)
-        {
-            var row = _l[r] = new double[r - _first[r] + 1];
-            foreach (var e in K.Rows[free[_perm[r]]])
+            foreach (var e in K.Rows[free[_perm[k]]])
             {
-                int j = e.Key < pos.Length ? pos[e.Key] : -1;
+                int j = pos[e.Key];
                 if (j < 0 || e.Value == 0) continue;
                 int c = inv[j];
-                if (c <= r) row[c - _first[r]] += e.Value;
+                if (c < k) { cols.Add(c); vals.Add(e.Value); }
+                else if (c == k) diag[k] = e.Value;
             }
+            cols.Add(k); vals.Add(diag[k]);
+            ap[k + 1] = cols.Count;
+        }
+        int[] ai = cols.ToArray();
+        double[] ax = vals.ToArray();
+
+        // the elimination tree, and from each row's reach in it the count of every column of L
+        var parent = new int[n];
+        var ancestor = new int[n];
+        for (int k = 0; k < n; k++)
+        {
+            parent[k] = ancestor[k] = -1;
+            for (int p = ap[k]; p < ap[k + 1] - 1; p++)
+                for (int i = ai[p], up; i != -1 && i < k; i = up)
+                {
+                    up = ancestor[i];
+                    ancestor[i] = k;
+                    if (up == -1) parent[i] = k;
+                }
+        }
+        var stack = new int[n];
+        var seen = new int[n];
+        for (int k = 0; k < n; k++) seen[k] = -1;
+        var count = new int[n];
+        for (int k = 0; k < n; k++)
+        {
+            count[k]++;
+            for (int top = Reach(k, ap, ai, parent, seen, stack); top < n; top++) count[stack[top]]++;
         }
 
-        for (int r = 0; r < n; r++)
+        // supernodes: runs of columns, each the parent of the one before with one entry fewer,
+        // kept as a dense panel of their rows
+        var first = new List<int>();
+        for (int k = 0; k < n; k++)
+            if (k == 0 || parent[k - 1] != k || count[k - 1] != count[k] + 1) first.Add(k);
+        first.Add(n);
+        _first = first.ToArray();
+        int ns = _first.Length - 1;
+        _rows = new int[ns][];
+        _panel = new double[ns][];
+        var superOf = new int[n];
+        var filled = new int[ns];
+        long entries = 0;
+        for (int s = 0; s < ns; s++)
         {
-            var lr = _l[r]; int fr = _first[r];
-            for (int c = fr; c < r; c++)
-            {
-                var lc = _l[c]; int fc = _first[c], k0 = Math.Max(fr, fc);
-                lr[c - fr] = (lr[c - fr] - Dot(lr, k0 - fr, lc, k0 - fc, c - k0)) / lc[c - fc];
-            }
-            double a = lr[r - fr], d = a;
-            for (int k = fr; k < r; k++) d -= lr[k - fr] * lr[k - fr];
-            if (!(d > PivotTolerance * Math.Abs(a))) { FailedAt = _perm[r]; return; }
-            lr[r - fr] = Math.Sqrt(d);
+            int c0 = _first[s], w = _first[s + 1] - c0;
+            _rows[s] = new int[count[c0]];
+            _panel[s] = new double[count[c0] * w];
+            entries += count[c0] * w;
+            for (int c = 0; c < w; c++) { superOf[c0 + c] = s; _rows[s][c] = c0 + c; }
+            filled[s] = w;
         }
+        Bandwidth = n == 0 ? 0 : (int)((entries + n - 1) / n) - 1;
+        for (int k = 0; k < n; k++) seen[k] = -1;
+        for (int k = 0; k < n; k++)
+            for (int top = Reach(k, ap, ai, parent, seen, stack); top < n; top++)
+            {
+                int s = superOf[stack[top]];
+                if (stack[top] == _first[s + 1] - 1) _rows[s][filled[s]++] = k;
+            }
+        for (int k = 0; k < n; k++)
+            for (int p = ap[k]; p < ap[k + 1]; p++)
+            {
+                int c = ai[p], s = superOf[c], c0 = _first[s];
+                _panel[s][Array.BinarySearch(_rows[s], k) * (_first[s + 1] - c0) + c - c0] += ax[p];
+            }
+
+        // each supernode factored, then taken out of the later ones its rows reach
+        var rel = new int[n];
+        for (int s = 0; s < ns; s++)
+        {
+            int c0 = _first[s], w = _first[s + 1] - c0;
+            int[] R = _rows[s];
+            double[] P = _panel[s];
+            int m = R.Length;
+            for (int c = 0; c < w; c++)
+            {
+                double d = P[c * w + c] - Dot(P, c * w, P, c * w, c);
+                if (!(d > PivotTolerance * Math.Abs(diag[c0 + c]))) { FailedAt = _perm[c0 + c]; return; }
+                double l = P[c * w + c] = Math.Sqrt(d);
+                for (int r = c + 1; r < m; r++) P[r * w + c] = (P[r * w + c] - Dot(P, r * w, P, c * w, c)) / l;
+            }
+            for (int q = w; q < m;)
+            {
+                // the rows q .. end − 1 fall on the columns of supernode t, whose rows hold all from q on
+                int t = superOf[R[q]], t0 = _first[t], wt = _first[t + 1] - t0, end = q;
+                while (end < m && R[end] < t0 + wt) end++;
+                int[] RT = _rows[t];
+                double[] PT = _panel[t];
+                for (int r = q, j = 0; r < m; r++) { while (RT[j] != R[r]) j++; rel[r] = j; }
+                for (int c = q; c < end; c++)
+                    for (int r = c, col = R[c] - t0; r < m; r++) PT[rel[r] * wt + col] -= Dot(P, r * w, P, c * w, w);
+                q = end;
+            }
+        }
+    }
+
+    // The columns of L that row k reaches, in an order that solves them in turn, left in
+    // stack[top..n): each coupling of row k walks up the elimination tree to a column already seen.
+    private static int Reach(int k, int[] ap, int[] ai, int[] parent, int[] seen, int[] stack)
+    {
+        int n = parent.Length, top = n;
+        seen[k] = k;
+        for (int p = ap[k]; p < ap[k + 1] - 1; p++)
+        {
+            int len = 0;
+            for (int i = ai[p]; seen[i] != k; i = parent[i]) { stack[len++] = i; seen[i] = k; }
+            while (len > 0) stack[--top] = stack[--len];
+        }
+        return top;
     }
 
     // a[ia..ia+n) · b[ib..ib+n), four products at a time
@@ -107,95 +223,122 @@ internal sealed class BandedSolver
     {
         int n = _n;
         var y = new double[n];
-        for (int r = 0; r < n; r++)
+        for (int r = 0; r < n; r++) y[r] = b[_perm[r]];
+        // L·y = b panel by panel, then Lᵀ·x = y backwards: column c of L is row c of Lᵀ.
+        for (int s = 0; s < _rows.Length; s++)
         {
-            var lr = _l[r]; int fr = _first[r];
-            double s = b[_perm[r]];
-            for (int k = fr; k < r; k++) s -= lr[k - fr] * y[k];
-            y[r] = s / lr[r - fr];
+            int c0 = _first[s], w = _first[s + 1] - c0;
+            int[] R = _rows[s];
+            double[] P = _panel[s];
+            for (int c = 0; c < w; c++)
+            {
+                double v = y[c0 + c];
+                for (int t = 0; t < c; t++) v -= P[c * w + t] * y[c0 + t];
+                y[c0 + c] = v / P[c * w + c];
+            }
+            for (int r = w; r < R.Length; r++)
+            {
+                double v = 0;
+                for (int c = 0; c < w; c++) v += P[r * w + c] * y[c0 + c];
+                y[R[r]] -= v;
+            }
         }
-        // Back substitution with Lᵀ: row r of L is column r of Lᵀ, so each solved value is
-        // taken out of the rows above it.
-        for (int r = n - 1; r >= 0; r--)
+        for (int s = _rows.Length - 1; s >= 0; s--)
         {
-            var lr = _l[r]; int fr = _first[r];
-            double x = y[r] /= lr[r - fr];
-            for (int k = fr; k < r; k++) y[k] -= lr[k - fr] * x;
+            int c0 = _first[s], w = _first[s + 1] - c0;
+            int[] R = _rows[s];
+            double[] P = _panel[s];
+            for (int c = w - 1; c >= 0; c--)
+            {
+                double v = y[c0 + c];
+                for (int r = w; r < R.Length; r++) v -= P[r * w + c] * y[R[r]];
+                for (int t = c + 1; t < w; t++) v -= P[t * w + c] * y[c0 + t];
+                y[c0 + c] = v / P[c * w + c];
+            }
         }
         var u = new double[n];
         for (int r = 0; r < n; r++) u[_perm[r]] = y[r];
         return u;
     }
 
-    // Breadth-first through each connected part from a DOF at the far end of it (a
-    // pseudo-peripheral one), neighbours by rising degree, and the whole order reversed.
-    private static int[] ReverseCuthillMcKee(List<int>[] adj)
+    // Minimum-degree order of a graph given by adjacency lists (xadj, adj), on its quotient graph:
+    // an eliminated vertex becomes an element standing for the clique of its remaining neighbours,
+    // absorbs the elements it touched, and the degree of each of those neighbours is counted again
+    // over its own neighbours and elements.
+    private static int[] MinimumDegree(int[] xadj, int[] adj)
     {
-        int n = adj.Length;
-        var order = new List<int>(n);
-        var seen = new bool[n];
-        var depth = new int[n];
-        var byDegree = new int[n];
-        for (int i = 0; i < n; i++) byDegree[i] = i;
-        Comparison<int> degree = (a, b) => adj[a].Count != adj[b].Count ? adj[a].Count.CompareTo(adj[b].Count) : a.CompareTo(b);
-        Array.Sort(byDegree, degree);
-        var next = new List<int>();
-        foreach (int first in byDegree)
+        int n = xadj.Length - 1;
+        var vars = new List<int>[n];          // neighbours not yet eliminated, less those an element covers
+        var elems = new List<int>[n];         // elements next to a vertex
+        var members = new int[n][];           // the vertices of an element
+        var gone = new bool[n];
+        var absorbed = new bool[n];
+        var degree = new int[n];
+        var head = new int[n + 1];            // vertices by degree, in doubly linked lists
+        var after = new int[n];
+        var before = new int[n];
+        for (int d = 0; d <= n; d++) head[d] = -1;
+        void Insert(int v, int d)
         {
-            if (seen[first]) continue;
-            int start = FarEnd(adj, first, depth);
-            seen[start] = true;
-            int head = order.Count;
-            order.Add(start);
-            while (head < order.Count)
+            degree[v] = d; before[v] = -1; after[v] = head[d];
+            if (head[d] >= 0) before[head[d]] = v;
+            head[d] = v;
+        }
+        void Remove(int v)
+        {
+            if (before[v] >= 0) after[before[v]] = after[v]; else head[degree[v]] = after[v];
+            if (after[v] >= 0) before[after[v]] = before[v];
+        }
+        for (int v = n - 1; v >= 0; v--)
+        {
+            vars[v] = new List<int>(xadj[v + 1] - xadj[v]);
+            for (int p = xadj[v]; p < xadj[v + 1]; p++) vars[v].Add(adj[p]);
+            elems[v] = new List<int>();
+            Insert(v, vars[v].Count);
+        }
+        var inElement = new int[n];
+        var counted = new int[n];
+        int stamp = 0, min = 0;
+        var order = new int[n];
+        var lp = new List<int>();
+        for (int k = 0; k < n; k++)
+        {
+            while (head[min] < 0) min++;
+            int pv = head[min];
+            Remove(pv);
+            gone[pv] = true;
+            order[k] = pv;
+            // the new element: the remaining neighbours of pv and of the elements next to it
+            inElement[pv] = ++stamp;
+            lp.Clear();
+            foreach (int v in vars[pv]) if (!gone[v] && inElement[v] != stamp) { inElement[v] = stamp; lp.Add(v); }
+            foreach (int e in elems[pv])
             {
-                int v = order[head++];
-                next.Clear();
-                foreach (int w in adj[v]) if (!seen[w]) { seen[w] = true; next.Add(w); }
-                next.Sort(degree);
-                order.AddRange(next);
+                foreach (int v in members[e]) if (!gone[v] && inElement[v] != stamp) { inElement[v] = stamp; lp.Add(v); }
+                absorbed[e] = true;
+                members[e] = null!;
+            }
+            members[pv] = lp.ToArray();
+            vars[pv] = elems[pv] = null!;
+            int element = stamp;
+            foreach (int i in lp)
+            {
+                elems[i].RemoveAll(e => absorbed[e]);
+                elems[i].Add(pv);
+                vars[i].RemoveAll(v => gone[v] || inElement[v] == element);
+            }
+            foreach (int i in lp)
+            {
+                counted[i] = ++stamp;
+                int d = 0;
+                foreach (int v in vars[i]) if (counted[v] != stamp) { counted[v] = stamp; d++; }
+                foreach (int e in elems[i])
+                    foreach (int v in members[e]) if (!gone[v] && counted[v] != stamp) { counted[v] = stamp; d++; }
+                Remove(i);
+                Insert(i, d);
+                min = Math.Min(min, d);
             }
         }
-        order.Reverse();
-        return order.ToArray();
-    }
-
-    // From a DOF, the least-connected DOF of the deepest breadth-first level, again from there
-    // while the depth grows (George and Liu). depth is scratch, −1 outside the current search.
-    private static int FarEnd(List<int>[] adj, int from, int[] depth)
-    {
-        var visited = new List<int>();
-        int best = from, reach = -1;
-        while (true)
-        {
-            foreach (int v in visited) depth[v] = 0;
-            visited.Clear();
-            visited.Add(best);
-            depth[best] = 1;
-            for (int head = 0; head < visited.Count; head++)
-                foreach (int w in adj[visited[head]])
-                    if (depth[w] == 0) { depth[w] = depth[visited[head]] + 1; visited.Add(w); }
-            int last = depth[visited[visited.Count - 1]], pick = best;
-            foreach (int v in visited)
-                if (depth[v] == last && (pick == best || adj[v].Count < adj[pick].Count)) pick = v;
-            if (last <= reach) { foreach (int v in visited) depth[v] = 0; return best; }
-            reach = last;
-            best = pick;
-        }
-    }
-
-    // the number of entries a variable band keeps for this order
-    private static long Profile(List<int>[] adj, int[] perm)
-    {
-        var inv = new int[perm.Length];
-        for (int r = 0; r < perm.Length; r++) inv[perm[r]] = r;
-        long p = 0;
-        for (int r = 0; r < perm.Length; r++)
-        {
-            int f = r;
-            foreach (int j in adj[perm[r]]) if (inv[j] < f) f = inv[j];
-            p += r - f + 1;
-        }
-        return p;
+        return order;
     }
 }
