@@ -128,6 +128,60 @@ public sealed class ToolTests : IDisposable
         Assert.Equal(new[] { 0, step, 2 * step, 3 * step }, ys.ToArray());
     }
 
+    [Fact]
+    public void MirrorPickLineReflectsTheSelectionAboutTheTwoClickedPoints()
+    {
+        _c.Camera.Fit(new Box3D(new Point3D(-1, 0, -1), new Point3D(13, 0, 5)), 40);
+        foreach (double z in new[] { 0.0, 2.0 })
+            _c.Selection.Add(_c.Model.AddLine(_c.Model.GetOrCreateConnectedNode(new Point3D(0, 0, z)),
+                                              _c.Model.GetOrCreateConnectedNode(new Point3D(4, 0, z))));
+        var tool = new MirrorTool(_c);
+        _c.Tool = tool;
+
+        Assert.True(PressOnOpen<MirrorForm>("pickButton", () => tool.Configure(_host, true)));
+        Click(Screen(6, 0));
+        Click(Screen(6, 4));
+
+        var xs = _c.Model.Members().SelectMany(m => new[] { m.N1.Position.X, m.N2.Position.X }).Select(x => Math.Round(x, 9)).Distinct().OrderBy(x => x);
+        Assert.Equal(new[] { 8.0, 12.0 }, xs.ToArray());  // moved, not kept: the originals at 0-4 are gone
+        Assert.Equal(2, _c.Model.Members().Count);
+    }
+
+    [Fact]
+    public void DivideShellCutByLineSplitsTheSelectedAreaInTwo()
+    {
+        Node[] corners = new[] { new Point3D(0, 0, 0), new Point3D(4, 0, 0), new Point3D(4, 0, 3), new Point3D(0, 0, 3) }
+            .Select(p => _c.Model.GetOrCreateConnectedNode(p)).ToArray();
+        _c.Selection.Add(_c.Model.AddArea(corners));
+        var tool = new DivideShellTool(_c);
+        _c.Tool = tool;
+
+        Assert.True(PressOnOpen<DivideShellForm>("pickButton", () => tool.Configure(_host, true)));
+        Click(Screen(2, -1));
+        Click(Screen(2, 4));
+
+        var widths = _c.Model.Areas().Select(a => a.Nodes.Max(n => n.Position.X) - a.Nodes.Min(n => n.Position.X)).OrderBy(w => w);
+        Assert.Equal(new[] { 2.0, 2.0 }, widths.Select(w => Math.Round(w, 9)).ToArray());
+    }
+
+    /// <summary>Runs <paramref name="open"/>, which shows a modal <typeparamref name="TForm"/>, and presses its named button.</summary>
+    private static bool PressOnOpen<TForm>(string button, Func<bool> open) where TForm : Form
+    {
+        using var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (s, e) =>
+        {
+            foreach (Form f in Application.OpenForms)
+                if (f is TForm)
+                {
+                    timer.Stop();
+                    Find<Button>(f, button).PerformClick();
+                    return;
+                }
+        };
+        timer.Start();
+        return open();
+    }
+
     private static string P(Point3D p) => $"({p.X:0.###}, {p.Y:0.###}, {p.Z:0.###})";
 
     private static T Find<T>(Control root, string name) where T : Control =>

@@ -92,9 +92,9 @@ namespace SOLLAVIK.Frame3D.Tools
 
             int nx = s_nx, ny = s_ny;
             DialogResult r = DivideShellForm.Ask(Owner, note, offerPick, ref nx, ref ny);
-            // Abort is the "Cut by Line" button: no division is done and true keeps the tool
+            // Yes is the "Cut by Line" button: no division is done and true keeps the tool
             // active for clicking a cutting line.
-            if (r == DialogResult.Abort)
+            if (r == DialogResult.Yes)
                 return true;
             if (r != DialogResult.OK)
                 return false;                          // OK / Cancel finishes the tool

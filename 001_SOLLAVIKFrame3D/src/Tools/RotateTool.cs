@@ -183,7 +183,7 @@ namespace SOLLAVIK.Frame3D.Tools
                 "Mirrors the selection in a plane. For a global plane give its coordinate, e.g. the YZ plane at X = 6. " +
                 "\"Pick Line\" lets you click two points of a mirror line in the work plane instead.", offerPick,
                 ref plane, ref offset, ref keep);
-            if (r == DialogResult.Abort)
+            if (r == DialogResult.Retry)
                 return NumericResult.Pick;
             if (r != DialogResult.OK)
                 return NumericResult.Cancelled;
