@@ -102,24 +102,14 @@ public sealed class ToolTests : IDisposable
         _c.Tool = tool;
 
         // The typed values go into the Move/Copy dialog the tool opens.
-        var timer = new System.Windows.Forms.Timer { Interval = 50 };
-        timer.Tick += (s, e) =>
+        OnOpen<MoveForm>(mf =>
         {
-            foreach (Form f in Application.OpenForms)
-                if (f is MoveForm mf)
-                {
-                    timer.Stop();
-                    Find<TextBox>(mf, "d1Box").Text = "0";
-                    Find<TextBox>(mf, "d2Box").Text = "1.5";
-                    Find<TextBox>(mf, "d3Box").Text = "0";
-                    Find<NumericUpDown>(mf, "copiesBox").Value = 3;
-                    ((Button)mf.AcceptButton).PerformClick();
-                    return;
-                }
-        };
-        timer.Start();
-        tool.Configure(_host, true);
-        timer.Dispose();
+            Find<TextBox>(mf, "d1Box").Text = "0";
+            Find<TextBox>(mf, "d2Box").Text = "1.5";
+            Find<TextBox>(mf, "d3Box").Text = "0";
+            Find<NumericUpDown>(mf, "copiesBox").Value = 3;
+            ((Button)mf.AcceptButton).PerformClick();
+        }, () => tool.Configure(_host, true));
 
         var ys = new List<double>();
         foreach (Member x in _c.Model.Members()) ys.Add(Math.Round(x.N1.Position.Y, 9));
@@ -138,7 +128,7 @@ public sealed class ToolTests : IDisposable
         var tool = new MirrorTool(_c);
         _c.Tool = tool;
 
-        Assert.True(PressOnOpen<MirrorForm>("pickButton", () => tool.Configure(_host, true)));
+        Assert.True(OnOpen<MirrorForm>(f => Find<Button>(f, "pickButton").PerformClick(), () => tool.Configure(_host, true)));
         Click(Screen(6, 0));
         Click(Screen(6, 4));
 
@@ -156,7 +146,7 @@ public sealed class ToolTests : IDisposable
         var tool = new DivideShellTool(_c);
         _c.Tool = tool;
 
-        Assert.True(PressOnOpen<DivideShellForm>("pickButton", () => tool.Configure(_host, true)));
+        Assert.True(OnOpen<DivideShellForm>(f => Find<Button>(f, "pickButton").PerformClick(), () => tool.Configure(_host, true)));
         Click(Screen(2, -1));
         Click(Screen(2, 4));
 
@@ -164,17 +154,17 @@ public sealed class ToolTests : IDisposable
         Assert.Equal(new[] { 2.0, 2.0 }, widths.Select(w => Math.Round(w, 9)).ToArray());
     }
 
-    /// <summary>Runs <paramref name="open"/>, which shows a modal <typeparamref name="TForm"/>, and presses its named button.</summary>
-    private static bool PressOnOpen<TForm>(string button, Func<bool> open) where TForm : Form
+    /// <summary>Runs <paramref name="open"/>, which shows a modal <typeparamref name="TForm"/>, and does <paramref name="act"/> on it.</summary>
+    private static bool OnOpen<TForm>(Action<TForm> act, Func<bool> open) where TForm : Form
     {
         using var timer = new System.Windows.Forms.Timer { Interval = 50 };
         timer.Tick += (s, e) =>
         {
             foreach (Form f in Application.OpenForms)
-                if (f is TForm)
+                if (f is TForm form)
                 {
                     timer.Stop();
-                    Find<Button>(f, button).PerformClick();
+                    act(form);
                     return;
                 }
         };
