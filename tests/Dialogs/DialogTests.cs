@@ -182,4 +182,29 @@ public class DialogTests
         Assert.Equal(DialogResult.None, bad.DialogResult);
         Assert.Null(bad.Lengths);
     });
+
+    [Fact]
+    public void SpringAndReleaseStiffnessesAreForcePerLength() => InMillimetres(() =>
+    {
+        // A node spring of 1000 kN/m is 1 kN/mm; typing 2 stores 2000 kN/m.
+        Node node = new DrawingModel().AddNode(new SOLLAVIK.Frame3D.Geometry.Point3D(0, 0, 0));
+        node.Spring[0] = 1000;
+        using var springs = new SpringsForm();
+        springs.Setup(new[] { node }, new Member[0]);
+        springs.Show();
+        Assert.Equal("kN/mm", Get<Label>(springs, "lblKxUnit").Text);
+        Assert.Equal("1", Get<TextBox>(springs, "txtKx").Text);
+        Get<TextBox>(springs, "txtKx").Text = "2";
+        Get<Button>(springs, "btnOk").PerformClick();
+        Assert.Equal(2000, node.Spring[0], 6);
+
+        // The axial release stiffness of a member end is read the same way.
+        using var release = new ReleaseForm();
+        release.Show();
+        Get<CheckBox>(release, "sNCheck").Checked = true;
+        Get<TextBox>(release, "sNBox").Text = "1";
+        Get<Button>(release, "okButton").PerformClick();
+        Assert.Equal("kN/mm", Get<Label>(release, "sNUnit").Text);
+        Assert.Equal(1000, Get<double[,]>(release, "_k")[0, 3], 6);
+    });
 }

@@ -38,14 +38,14 @@ namespace SOLLAVIK.Frame3D.UI
                              { eMzUnit, eMyUnit, eTUnit, eNUnit, eVyUnit, eVzUnit } };
 
             // Stiffness units depend on DOF kind (rotational vs. translational).
-            string force = DisplayUnits.Sym(UnitKind.Force);
+            string force = DisplayUnits.Sym(UnitKind.LineLoad);
             string rotU = DisplayUnits.Sym(UnitKind.Moment) + "/rad";
             for (int e = 0; e < 2; e++)
             {
                 for (int r = 0; r < 6; r++)
                 {
                     // DOFs 3 to 5 are rotational: row 0 maps to DOF 5 and gets the
-                    // moment-per-radian unit, while row 3 maps to DOF 0 and gets the force unit.
+                    // moment-per-radian unit, while row 3 maps to DOF 0 and gets the force-per-length unit.
                     _unit[e, r].Text = RowDof[r] >= 3 ? rotU : force;
                     // Per-iteration copies are needed because a C# for loop shares one variable,
                     // so the lambdas would otherwise all see e = 2 and r = 6.
@@ -61,7 +61,7 @@ namespace SOLLAVIK.Frame3D.UI
             _box[e, r].Enabled = _unit[e, r].Enabled = on;
         }
 
-        private static UnitKind Kind(int dof) => dof >= 3 ? UnitKind.Moment : UnitKind.Force;
+        private static UnitKind Kind(int dof) => dof >= 3 ? UnitKind.Moment : UnitKind.LineLoad;
 
         private void OkButton_Click(object sender, EventArgs e)
         {

@@ -35,10 +35,10 @@ namespace SOLLAVIK.Frame3D.UI
             InitializeComponent();
             _nodeBox = new[] { txtKx, txtKy, txtKz, txtKrx, txtKry, txtKrz };
             _memberBox = new[] { txtStartMy, txtStartMz, txtEndMy, txtEndMz };
-            var fU = DisplayUnits.Sym(UnitKind.Force);
+            var fU = DisplayUnits.Sym(UnitKind.LineLoad);
             var rU = DisplayUnits.Sym(UnitKind.Moment) + "/rad";
             var nodeUnits = new[] { lblKxUnit, lblKyUnit, lblKzUnit, lblKrxUnit, lblKryUnit, lblKrzUnit };
-            // The first three node boxes are translational, so they get the force symbol; the rest
+            // The first three node boxes are translational, so they get the force-per-length symbol; the rest
             // get moment per radian.
             for (int k = 0; k < nodeUnits.Length; k++) nodeUnits[k].Text = k < 3 ? fU : rU;
             foreach (var l in new[] { lblStartMyUnit, lblStartMzUnit, lblEndMyUnit, lblEndMzUnit }) l.Text = rU;
@@ -65,7 +65,7 @@ namespace SOLLAVIK.Frame3D.UI
                 // A fixed direction counts as 0, because a fixity is not a spring; for example, a
                 // node fixed in Z with Spring[2] = 500 contributes 0.
                 foreach (var n in _nodes) vals.Add(n.Fix[d] ? 0 : n.Spring[d]);
-                Fill(_nodeBox[d], vals, d < 3 ? UnitKind.Force : UnitKind.Moment);
+                Fill(_nodeBox[d], vals, d < 3 ? UnitKind.LineLoad : UnitKind.Moment);
             }
 
             grpMembers.Enabled = _members.Count > 0;
@@ -134,7 +134,7 @@ namespace SOLLAVIK.Frame3D.UI
             var nv = new double?[6];
             var mv = new double?[4];
             for (int d = 0; d < 6; d++)
-                if (!TryRead(_nodeBox[d], _nodes.Count > 0, d < 3 ? UnitKind.Force : UnitKind.Moment, out nv[d])) return;
+                if (!TryRead(_nodeBox[d], _nodes.Count > 0, d < 3 ? UnitKind.LineLoad : UnitKind.Moment, out nv[d])) return;
             for (int b = 0; b < 4; b++)
                 if (!TryRead(_memberBox[b], _members.Count > 0, UnitKind.Moment, out mv[b])) return;
 
