@@ -60,6 +60,24 @@ public sealed class ToolTests : IDisposable
     }
 
     [Fact]
+    public void ShiftLocksTheEndPointAlongThePlaneAxis()
+    {
+        _c.Tool = new LineTool(_c);
+        Click(Screen(0, 0));
+        // Mono reads the held keys from its X11 keyboard's key state table.
+        var keyboard = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUIX11")!
+            .GetField("Keyboard", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!.GetValue(null)!;
+        var keys = (byte[])keyboard.GetType()
+            .GetField("key_state_table", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.GetValue(keyboard)!;
+        keys[(int)Keys.ShiftKey] = 0x80;
+        try { Click(Screen(4, 1.3)); }
+        finally { keys[(int)Keys.ShiftKey] = 0; }
+
+        Member m = Assert.Single(_c.Model.Members());
+        Assert.Equal("(0, 0, 0) (4, 0, 0)", $"{P(m.N1.Position)} {P(m.N2.Position)}");
+    }
+
+    [Fact]
     public void EscapeCancelsTheStartedLineAndAsksForSelect()
     {
         bool exit = false;

@@ -1138,10 +1138,10 @@ namespace SOLLAVIK.Frame3D.UI
         // ---- snapping ----
         public SnapResult Snap(Point screen, Point3D? orthoFrom = null, IEnumerable<Node> exclude = null)
         {
-            // Ortho mode needs a start point and the Ctrl key, and it turns off every object snap
+            // Ortho mode needs a start point and the Shift key, and it turns off every object snap
             // below. The priority order is: node, member midpoint, gridline intersection, point on
             // member, plane grid, bare plane point. Every result is also stored in _lastSnap.
-            bool ortho = orthoFrom.HasValue && (ModifierKeys & Keys.Control) != 0;
+            bool ortho = orthoFrom.HasValue && (ModifierKeys & Keys.Shift) != 0;
             // The exclusion sequence is turned into a collection once, so the repeated Contains
             // calls do not enumerate it again.
             ICollection<Node> skip = exclude == null ? null : (exclude as ICollection<Node>) ?? new List<Node>(exclude);
