@@ -89,6 +89,28 @@ public class ExchangeTests
     }
 
     [Fact]
+    public void AFlippedAreaKeepsItsNormalAndPressureThroughSap2000AndSaf()
+    {
+        var m = new DrawingModel();
+        AreaElement a = m.AddArea(new[] { (0, 0), (4, 0), (4, 3), (0, 3) }.Select(c => m.AddNode(new Point3D(c.Item1, c.Item2, 0))).ToList());
+        a.FlipNormal = true;
+        a.Loads[Live] = new AreaLoad { Pressure = -2 };
+        var sap = new DrawingModel();
+        Sap2000.Import(sap, Sap2000.Export(m));
+        using var file = new MemoryStream();
+        Saf.Export(m, file);
+        file.Position = 0;
+        var saf = new DrawingModel();
+        Saf.Import(saf, file);
+        foreach (DrawingModel back in new[] { sap, saf })
+        {
+            AreaElement b = Assert.Single(back.Areas());
+            Assert.Equal(a.LocalAxes.Ez.Z, b.LocalAxes.Ez.Z, 6);
+            Assert.Equal(-2, b.LoadOf(back.LoadCases.Single(l => l.Name == "L").Id).Pressure, 6);
+        }
+    }
+
+    [Fact]
     public void StaadFileWithYUpComesInWithZUp()
     {
         const string std = @"STAAD SPACE
@@ -195,6 +217,7 @@ FINISH
         Assert.StartsWith("<!DOCTYPE html>", html);
         Assert.Contains(m.Sections[0].Name, html);
         Assert.Contains("<svg", html);
+        Assert.Contains("78.5 kN/m&#179;", html);
         Assert.Contains(d.Of(beam)!.MaxRatio.ToString("0.000", System.Globalization.CultureInfo.InvariantCulture), html);
     }
 

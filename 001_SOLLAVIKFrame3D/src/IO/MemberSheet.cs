@@ -207,7 +207,7 @@ th sub,td sub{font-size:.75em}
                 // G is derived here, not read from the material: E/(2(1+ν)). For example, 200 000
                 // with ν = 0.3 gives about 76 923.
                 Row(sb, "ν / G", Num(mat.Nu, 3) + " / " + H(DesignFormat.Stress(eP / (2 * (1 + mat.Nu)))));
-                Row(sb, "Unit weight", H(DisplayUnits.Text(mat.UnitWeight, UnitKind.Force, "0.###")));
+                Row(sb, "Unit weight", H(DisplayUnits.Text(mat.UnitWeight, UnitKind.UnitWeight, "0.###")));
                 // Each design value comes as a tuple of label, value and stress flag. The switch
                 // prints bools as yes/no and doubles as a stress or a plain number. Any other
                 // value uses invariant-culture text.

@@ -788,7 +788,7 @@ public static class Saf
             Material m = model.GetMaterial(a.MaterialId);
             var vertexNames = new List<string>();
             var edgeNames = new List<string>();
-            foreach (var corner in a.Nodes) { vertexNames.Add(Ref(corner)); edgeNames.Add("Line"); }
+            foreach (var corner in a.FlipNormal ? a.Nodes.Reverse() : a.Nodes) { vertexNames.Add(Ref(corner)); edgeNames.Add("Line"); }
             Frame3 f = a.LocalAxes;
             // A plate whose normal lies more than 45° from vertical, with |Ez.Z| below √0.5, is
             // labelled a wall.

@@ -716,7 +716,7 @@ public static class Sap2000
             foreach (var a in areas)
             {
                 var sb2 = new StringBuilder($"Area={a.Id}   NumJoints={a.Nodes.Count}");
-                for (int i = 0; i < a.Nodes.Count; i++) sb2.Append($"   Joint{i + 1}={nodeName[a.Nodes[i]]}");
+                for (int i = 0; i < a.Nodes.Count; i++) sb2.Append($"   Joint{i + 1}={nodeName[a.Nodes[a.FlipNormal ? a.Nodes.Count - 1 - i : i]]}");
                 Row(sb2.ToString());
             }
         }
