@@ -56,4 +56,29 @@ public class SlabDesignTests
         double vu = 288e3 / (3280 * 140), phiVc = 0.75 * Math.Sqrt(27.6) * 0.083 * (2 + 30 * 140 / 3280.0);
         Assert.Equal(vu / phiVc, p.Ratio, 3);
     }
+
+    [Fact]
+    public void ASaggingStripNeedsItsSteelInTheBottomLayer()
+    {
+        // A 6 × 1 m strip, 200 mm thick, on its four corners: 10 kN/m² gives qL²/8 = 45 kN·m/m at midspan.
+        var m = new DrawingModel();
+        m.Materials.Add(new ConcreteMaterial { Id = 2, Name = "Concrete", E = 2.5e7, Nu = 0, UnitWeight = 25 });
+        var corners = new List<Node>();
+        foreach (var (x, y) in new[] { (0.0, 0.0), (6.0, 0.0), (6.0, 1.0), (0.0, 1.0) }) corners.Add(m.AddNode(new Point3D(x, y, 3)));
+        AreaElement slab = m.AddArea(corners);
+        slab.MaterialId = 2; slab.Thickness = 0.2;
+        slab.Loads[Live] = new AreaLoad { Gz = -10 };
+        foreach (Node n in corners) n.Fix[2] = true;
+        corners[0].Fix[0] = corners[0].Fix[1] = corners[3].Fix[0] = corners[1].Fix[1] = true;
+        m.ShellMeshSize = 0.5;
+        m.ApplyShellSections();
+        m.Combinations.Add(new LoadCombination { Id = 1, Name = "L", Type = CombinationType.Strength, Terms = { new CombinationTerm(Live, 1.0) } });
+
+        AreaDesign a = DesignEngine.Run(m).Areas.Single();
+
+        // Top x, top y, bottom x, bottom y: d = 140 mm, Rn = Mu/(0.9·b·d²), ρ = 0.85·f'c/fy·(1 − √(1 − 2Rn/(0.85·f'c))).
+        double rn = 45e6 / (0.9 * 1000 * 140 * 140), rho = 0.85 * 27.6 / 420 * (1 - Math.Sqrt(1 - 2 * rn / (0.85 * 27.6)));
+        Assert.Equal(0, a.AsMax[0]);
+        Assert.Equal(rho * 1000 * 140, a.AsMax[2], 30.0);
+    }
 }

@@ -155,7 +155,8 @@ public static class SlabDesigner
             foreach (SlabCell cell in d.Cells)
                 foreach (double[] e in PointForces(r, cell.Index))
                 {
-                    double[] mu = WoodArmer(e[0] * fM, e[1] * fM, e[2] * fM);
+                    // The shell's Mxx and Myy put the +z face in tension when positive, so they turn sign.
+                    double[] mu = WoodArmer(-e[0] * fM, -e[1] * fM, e[2] * fM);
                     double nx = e[5] * fV, ny = e[6] * fV, nxy = Math.Abs(e[7]) * fV;
                     for (int i = 0; i < 4; i++)
                     {
