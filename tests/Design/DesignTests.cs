@@ -92,6 +92,30 @@ public class DesignTests
     }
 
     [Fact]
+    public void TheReportDrawsTheForcesOfTheCombinationThatGovernsATaperedMember()
+    {
+        // A 4 m cantilever tapering from IPE 400 to IPE 300 under a tip load, in a small and a large combination.
+        var m = new DrawingModel();
+        Section ipe = m.Sections[0], big = SectionLibrary.Find("IPE 400").ToSection(10, ipe.MaterialId);
+        m.Sections.Add(big);
+        m.Sections.Add(new TaperedSection { Id = 11, Name = "T", MaterialId = ipe.MaterialId, TaperStartId = big.Id, TaperEndId = ipe.Id });
+        Node a = m.AddNode(new Point3D(0, 0, 0)), b = m.AddNode(new Point3D(4, 0, 0));
+        m.AddLine(a, b).SectionId = 11;
+        for (int k = 0; k < 6; k++) a.Fix[k] = true;
+        Load(b, 2, -10);
+        m.Combinations.Add(new LoadCombination { Id = 1, Name = "small", Type = CombinationType.Strength, Terms = { new CombinationTerm(Live, 0.1) } });
+        m.Combinations.Add(new LoadCombination { Id = 2, Name = "large", Type = CombinationType.Strength, Terms = { new CombinationTerm(Live, 5) } });
+        m.ResolveTapers();
+        DesignResults d = DesignEngine.Run(m);
+
+        string? drawn = null;
+        DesignReport.Build(m, d, "test", (v, r, c, x) => { drawn ??= r?.Title; return new System.Drawing.Bitmap(4, 4); });
+
+        Assert.StartsWith("large @ ", d.Members.Single().Governing!.Combination);
+        Assert.Equal("large", drawn);
+    }
+
+    [Fact]
     public void AutoSizeMovesAFailingTieToAHeavierSectionThatPasses()
     {
         var m = new DrawingModel();

@@ -341,10 +341,12 @@ public static class DesignReport
         // StrengthNotes is paired with StrengthSets by index: the Key of entry i names the
         // combination of set i, and the loop stops at the shorter list.
         var strNotes = d.StrengthNotes();
-        // The first strength set whose key equals the governing combination supplies the force
-        // pictures.
+        // The first strength set whose key equals the governing combination, or begins it as a
+        // tapered member's station ("… @ 50% L") or a spectrum sign set ("… (N + E, M − E)") does,
+        // supplies the force pictures.
         for (int i = 0; i < strNotes.Count && i < d.StrengthSets.Count; i++)
-            if (strNotes[i].Key == gAssign) { force = d.StrengthSets[i]; break; }
+            if (strNotes[i].Key == gAssign || gAssign != null && (gAssign.StartsWith(strNotes[i].Key + " @ ") || gAssign.StartsWith(strNotes[i].Key + " (N ")))
+            { force = d.StrengthSets[i]; break; }
         // With no match, for example when no member has a governing check and gAssign is null, the
         // first strength set is used instead.
         if (force is null && d.StrengthSets.Count > 0) force = d.StrengthSets[0];
