@@ -114,6 +114,20 @@ public sealed class MainWindowTests : IDisposable
     }
 
     [Fact]
+    public void MemberSheetIsOfferedForOneStudWallButNotForAPlainArea()
+    {
+        DrawingCanvas c = ActiveDoc.Canvas;
+        var corners = new[] { (0, 0), (3, 0), (3, 3), (0, 3) }.Select(p => c.Model.GetOrCreateConnectedNode(new Point3D(p.Item1, 0, p.Item2))).ToList();
+        var wall = c.Model.AddArea(corners);
+        c.Selection.Add(wall);
+        c.OnSelectionChanged();
+        Assert.False(_form.IsCommandEnabled("design.membersheet"));
+        c.Model.ShellSections.Add(new SOLLAVIK.Frame3D.Model.ShellSection { Id = 99, Name = "Stud wall", StudWall = true });
+        wall.ShellSectionId = 99;
+        Assert.True(_form.IsCommandEnabled("design.membersheet"));
+    }
+
+    [Fact]
     public void UnknownIdChangesNothing()
     {
         // The unknown id only shows a message; close it as a user would.

@@ -303,8 +303,9 @@ public partial class MainForm : Form, IRibbonCommandHost
                 // needs a design mode for the checked members
                 return c != null && DesignCheckFor(c).Mode != DesignCheckMode.Disabled;
             case "design.membersheet":
-                // a base plate column qualifies as well
-                return c != null && (c.SelectedMembers().Count == 1 || SelectedBasePlate(c) != null);
+                // a base plate column and a single stud wall (its worst stud) qualify as well
+                return c != null && (c.SelectedMembers().Count == 1 || SelectedBasePlate(c) != null
+                    || c.SelectedAreas().Count == 1 && StudWalls.IsStudWall(c.Model, c.SelectedAreas()[0]));
             case "undo": return c != null && c.Undo.CanUndo;
             case "redo": return c != null && c.Undo.CanRedo;
             // Any id not listed, including unknown ones, needs an open document and nothing more.
