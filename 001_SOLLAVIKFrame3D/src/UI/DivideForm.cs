@@ -23,6 +23,8 @@ namespace SOLLAVIK.Frame3D.UI
 	{
 		// while the check boxes are switched around in code, their change events must do nothing
 		private bool _switching;
+		// whether the selection given to Setup contains curved members
+		private bool _anyCurve;
 
 		private Label noteLabel;
 		private FlowLayoutPanel mainFlow;
@@ -61,10 +63,10 @@ namespace SOLLAVIK.Frame3D.UI
 		public DivideFrom From => chkEqual.Checked ? DivideFrom.Equal : chkFromEnd.Checked ? DivideFrom.End : DivideFrom.Start;
 		public bool Repeat => chkRepeat.Checked;
 		/// <summary>
-		/// This is false whenever the box is hidden, even if it was left checked, so a selection
+		/// This is false whenever the selection has no curves, even if the box was left checked, so a selection
 		/// without curves never reports keeping curves.
 		/// </summary>
-		public bool KeepCurved => chkKeepCurved.Visible && chkKeepCurved.Checked;
+		public bool KeepCurved => _anyCurve && chkKeepCurved.Checked;
 
 		public DivideForm()
 		{
@@ -97,6 +99,7 @@ namespace SOLLAVIK.Frame3D.UI
 			chkEqual.Checked = from == DivideFrom.Equal;
 			chkRepeat.Checked = repeat;
 			_switching = false;
+			_anyCurve = anyCurve;
 			chkKeepCurved.Visible = anyCurve;
 			// With 1 member the title is "Divide 1 member"; with 3 it is "Divide 3 members".
 			Text = $"Divide {memberCount} member{(memberCount == 1 ? "" : "s")}";
