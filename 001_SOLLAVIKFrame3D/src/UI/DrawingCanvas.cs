@@ -1159,6 +1159,7 @@ namespace SOLLAVIK.Frame3D.UI
                 foreach (Member m in Model.Members())
                 {
                     if (skip != null && (skip.Contains(m.N1) || skip.Contains(m.N2))) continue;
+                    if (Hidden.Has(m)) continue;
                     double d = ScreenDistance(screen, DrawingModel.MidpointOf(m));
                     // With <=, a later midpoint at the same pixel distance replaces an earlier
                     // one.
