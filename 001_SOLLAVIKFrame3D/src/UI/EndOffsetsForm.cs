@@ -51,9 +51,9 @@ public class EndOffsetsForm : Form
         lblTargets.Text = targets;
         txtStart.Text = DisplayUnits.Out(offsetI, UnitKind.Length).ToString("0.####", System.Globalization.CultureInfo.CurrentCulture);
         txtEnd.Text = DisplayUnits.Out(offsetJ, UnitKind.Length).ToString("0.####", System.Globalization.CultureInfo.CurrentCulture);
-        // Any factor that is not above 0 is shown as 1: 0.5 appears as "0.5", but 0 appears as
-        // "1".
-        txtFactor.Text = (factor > 0 ? factor : 1.0).ToString("0.##", System.Globalization.CultureInfo.CurrentCulture);
+        // Any factor that is not 0 or above is shown as 1: 0.5 appears as "0.5", and 0 appears as
+        // "0".
+        txtFactor.Text = (factor >= 0 ? factor : 1.0).ToString("0.##", System.Globalization.CultureInfo.CurrentCulture);
         UpdateMode();
     }
 
