@@ -254,11 +254,14 @@ public partial class InputForm : Form
             // The first field that fails to parse, is not whole when it must be, or lies outside
             // Min..Max stops the loop: a warning is shown, the box is refocused and the form stays
             // open with Values unchanged.
-            if (!TryParse(box.Text, out double v) || (f.Integer && v != Math.Floor(v)) || v < f.Min || v > f.Max)
+            bool parsed = TryParse(box.Text, out double v);
+            double m = f.Kind == UnitKind.None ? v : v * UnitConvert.Factor(_shown, _model, f.Kind);
+            if (!parsed || (f.Integer && v != Math.Floor(v)) || m < f.Min || m > f.Max)
             {
                 // Unbounded sides are left out, so Min 0 with no Max reads "must be a number ≥ 0".
-                string needLo = double.IsInfinity(f.Min) ? "" : $" ≥ {f.Min}";
-                string needHi = double.IsInfinity(f.Max) ? "" : $" ≤ {f.Max}";
+                double s = f.Kind == UnitKind.None ? 1 : UnitConvert.Factor(_model, _shown, f.Kind);
+                string needLo = double.IsInfinity(f.Min) ? "" : $" ≥ {Math.Round(f.Min * s, 9)}";
+                string needHi = double.IsInfinity(f.Max) ? "" : $" ≤ {Math.Round(f.Max * s, 9)}";
                 MessageBox.Show(this, $"'{f.Label}' must be {(f.Integer ? "a whole number" : "a number")}{needLo}{needHi}.", Text,
                     MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 box.Focus(); box.SelectAll();
