@@ -396,9 +396,17 @@ namespace SOLLAVIK.Frame3D.UI
             // writer gets no results.
             IReadOnlyList<AnalysisResult> results = store.Subset(i => !store.Info(i).IsEnvelope && !store.IsModeShape(i));
             // new UTF8Encoding(false) writes UTF-8 without a byte order mark.
-            File.WriteAllText(dlg.FileName, ResultsExport.ExchangeJson(c.Model, results.Count > 0 ? results : null), new UTF8Encoding(false));
-            promptLabel.Text = "Exchange file written: " + dlg.FileName +
-                               " (model in kN and m with E, G, A, Iyy, Izz, J and local axes per member, loads per case, combinations and results).";
+            try
+            {
+                File.WriteAllText(dlg.FileName, ResultsExport.ExchangeJson(c.Model, results.Count > 0 ? results : null), new UTF8Encoding(false));
+                promptLabel.Text = "Exchange file written: " + dlg.FileName +
+                                   " (model in kN and m with E, G, A, Iyy, Izz, J and local axes per member, loads per case, combinations and results).";
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                MessageBox.Show(this, "The file could not be written (is it open in another program?)\n\n" + ex.Message,
+                    "Export exchange file", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
 
         private void tabFile_Click(object? sender, EventArgs e)
