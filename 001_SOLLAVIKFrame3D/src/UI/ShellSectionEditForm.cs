@@ -347,7 +347,7 @@ namespace SOLLAVIK.Frame3D.UI
 			materialHeader.Text = t == ShellSectionType.StudWall ? "Sheathing Material"
 				: t == ShellSectionType.ReinforcedConcrete ? "Concrete" : "Material";
 			lamGrid.Visible = t == ShellSectionType.Laminated;
-			propsLabel.Visible = !lamGrid.Visible;
+			propsLabel.Visible = t != ShellSectionType.Laminated;
 
 			_materials.Clear();
 			materialCombo.Items.Clear();
