@@ -110,8 +110,9 @@ public sealed class DofConstraints
 
             // ---- choose the master : the flagged node, else the centroid node ----
             int master = -1;
-            // If several nodes are flagged, the last flagged node in the set becomes the master.
-            foreach (var n in set) if (n.DiaphragmMaster) master = res.NodeIndex[n];
+            // If several nodes are flagged, the last flagged node in the set that this floor holds
+            // becomes the master.
+            foreach (var n in set) if (n.DiaphragmMaster && group.Contains(res.NodeIndex[n])) master = res.NodeIndex[n];
             if (master < 0)
             {
                 double cx = 0, cy = 0;
