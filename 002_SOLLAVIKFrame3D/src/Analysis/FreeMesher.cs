@@ -385,8 +385,10 @@ internal static class FreeMesher
                 // pairs are skipped.
                 if (Math.Abs(den) <= 1e-9 * la * lb)
                 {
-                    if (Triangulation.PointSegment(X[b1], Y[b1], X[a1], Y[a1], X[a2], Y[a2]) <= tol
+                    if ((Triangulation.PointSegment(X[b1], Y[b1], X[a1], Y[a1], X[a2], Y[a2]) <= tol
                         && Triangulation.PointSegment(X[b2], Y[b2], X[a1], Y[a1], X[a2], Y[a2]) <= tol)
+                        || (Triangulation.PointSegment(X[a1], Y[a1], X[b1], Y[b1], X[b2], Y[b2]) <= tol
+                        && Triangulation.PointSegment(X[a2], Y[a2], X[b1], Y[b1], X[b2], Y[b2]) <= tol))
                         throw new InvalidOperationException("two members inside it overlap");
                     continue;
                 }
