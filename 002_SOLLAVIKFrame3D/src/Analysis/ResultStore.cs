@@ -408,8 +408,9 @@ public sealed class ResultStore : IReadOnlyList<AnalysisResult>, IDisposable
             if (_entries[i].IsModeShape && !_entries[i].OnDisk)
             {
                 _entries.RemoveAt(i);
-                _cache.Remove(i);
-                _recent.Remove(i);
+                ClearCache();
+                if (Pinned > i) Pinned--;
+                else if (Pinned == i) Pinned = -1;
             }
         // A pin that now points past the end of the shortened list is cleared.
         if (Pinned >= _entries.Count) Pinned = -1;
