@@ -745,10 +745,10 @@ public sealed class ShellElement
                 double[] acc = d[e.Nodes[a]];
                 double[] avg = new double[Components];
                 // Divides by the count in the extra slot, which the first pass set to at least one
-                // for every node of every element; the Mises values then use Area.Thickness.
+                // for every node of every element; the Mises values then use the element's _t.
                 for (int i = 0; i < 8; i++) avg[i] = acc[i] / acc[Components];
-                avg[8] = VonMises(avg, e.Area.Thickness, +1);
-                avg[9] = VonMises(avg, e.Area.Thickness, -1);
+                avg[8] = VonMises(avg, e._t, +1);
+                avg[9] = VonMises(avg, e._t, -1);
                 e.NodeForces[a] = avg;
             }
         }
