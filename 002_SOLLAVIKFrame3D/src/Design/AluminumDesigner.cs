@@ -450,7 +450,7 @@ public sealed class AluminumDesigner : IMemberDesigner
                 break;
             case SectionShape.Channel:
                 if (!s.Minor) { Fbr = FlatElement((s.B - s.Tw) / s.Tf, 5.0, k, Fcy, E); Fb = WebFlexure((s.H - 2 * s.Tf) / s.Tw, k, Fcy, E); }
-                else Fbr = FlatElement((s.B - s.Tw) / 2 / s.Tf, 5.0, k, Fcy, E);
+                else Fbr = FlatElement((s.B - s.Tw) / s.Tf, 5.0, k, Fcy, E);
                 break;
             case SectionShape.HollowRect:
             {
