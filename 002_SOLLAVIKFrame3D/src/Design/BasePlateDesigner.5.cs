@@ -154,8 +154,8 @@ public static partial class BasePlateDesigner
             // When `NoSolution` is set the pressure is taken at `fpMax`.
             double fpEq = b.NoSolution ? fpMax : b.fp;
             double mb;
-            // Concentric case: the cantilever l = max(m, n, λn'). The `break` ends the loop, so
-            // when `along` is concentric `across` is never examined.
+            // Concentric case: the cantilever l = max(m, n, λn'). The `continue` moves on to the
+            // next axis, so `across` is still examined when `along` is concentric.
             if (b.Pure)
             {
                 // AISC: λn' = (2√X/(1+√(1−X)))·√(d·bf)/4, l = max(m, n, λn')
@@ -175,7 +175,7 @@ public static partial class BasePlateDesigner
                 mb = fpEq * mx * mx / 2;
                 var wpl = $"Concentric (DG1 §3.1): m = {DesignFormat.Mm(major.m)}, n = {DesignFormat.Mm(major.n)}{(ss.Shape == SectionShape.WideFlange ? ", λn' = " + DesignFormat.Num(xpr, 3) + " × √(d·bf)/4 = " + DesignFormat.Mm(xpr * yp) : "")} → l = {DesignFormat.Mm(mx)}; Mpl = fp·l²/2 = {DesignFormat.Num(fpEq, 4)} × {DesignFormat.Num(mx, 4)}² / 2 = {DesignFormat.Num(mb, 4)} N·mm/mm";
                 if (mb > mPl) { mPl = mb; howMax = wpl; }
-                break;
+                continue;
             }
             double ac;
             // When the bearing length Y reaches m, the full cantilever carries fp·m²/2. Otherwise
