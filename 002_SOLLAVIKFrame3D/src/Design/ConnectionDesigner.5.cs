@@ -100,7 +100,7 @@ public static partial class ConnectionDesigner
       else { side1 = pitchAbove; side2 = pitchBelow; }
 
       // Each side is capped at 1.75b; with b = 40 and gage 100 the first side is min(70, 50) = 50.
-      double p = Side(side1, b, true) + Side(side2, b, horizontal && !double.IsInfinity(gage));
+      double p = Side(side1, b, true) + Side(side2, b, !horizontal || !double.IsInfinity(gage));
       double bPrime = Math.Max(1d, b - db / 2d);
       // With no free edge, a' falls back to 1.25b + db/2, so A reports 1.25b.
       double aPrime = Math.Min(double.IsInfinity(edge) ? double.PositiveInfinity : edge + db / 2d, 1.25 * b + db / 2d);
