@@ -1080,8 +1080,8 @@ public sealed class Ecp2007Designer : IMemberDesigner
             double MnF = Cpf * S.Sx / (lamF * lamF);
             // A run with Cb = 1 whose steps are discarded; the run below uses the real Cb and
             // records its steps. Mn is the lowest of the three values.
-            double MnLtb1 = Ltb(c, Fy, 1.0, Mp, Mp, FL, true, new List<string>(), "", FL, Afc, rT);
-            double MnLtb = Ltb(c, Fy, Cb, Mp, Mp, FL, true, steps, "", FL, Afc, rT);
+            double MnLtb1 = Ltb(c, Fy, 1.0, Mp, Mp, Mr, true, new List<string>(), "", FL, Afc, rT);
+            double MnLtb = Ltb(c, Fy, Cb, Mp, Mp, Mr, true, steps, "", FL, Afc, rT);
             Mn = Math.Min(MnF, Math.Min(MnLtb1, MnLtb));
             steps.Add($"Slender flange (§5.1.3.3): Mn = C'·Sx/λ² = {(welded ? 470 : 817)} t/cm² × Sx / {DesignFormat.Num(lamF, 4)}² = {c.F.Moment(MnF)} (Eq. 5.18); " +
                       $"with LTB (Cb = 1: {c.F.Moment(MnLtb1)}) → Mn = {c.F.Moment(Mn)}" + (lamF > 30 ? "; C/tf = " + DesignFormat.Num(lamF, 4) + " > 30: beyond §5.1.3.3 (Chapter 13 applies) – Eq. 5.18 used as an estimate" : ""));
