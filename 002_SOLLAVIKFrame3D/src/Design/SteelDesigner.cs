@@ -204,12 +204,12 @@ public sealed class SteelDesigner(SteelDesignCode code,
         // Compression takes precedence when the member has both compression and tension. A member
         // with neither gets Pr = 0 and Pc = phiT, so p becomes 0 and no division by zero occurs.
         double Pc = Pu > 0 ? phiPc : phiT;
+        // A zero flexural capacity gives a zero moment term instead of an infinite one.
+        double p = Pr / Pc, mx = phiB > 0 ? mu / phiB : 0, my = phiBMajor > 0 ? muMajor / phiBMajor : 0;
         // Runs for axial force with a moment about either axis, or for biaxial bending without
         // axial force. A single moment on its own is already covered by the flexure check.
         if ((Pr > 0 && (mu > 0 || muMajor > 0)) || (mu > 0 && muMajor > 0))
         {
-            // A zero flexural capacity gives a zero moment term instead of an infinite one.
-            double p = Pr / Pc, mx = phiB > 0 ? mu / phiB : 0, my = phiBMajor > 0 ? muMajor / phiBMajor : 0;
             // Example: p = 0.30, mx = 0.40 and my = 0.20 give 0.30 + 8/9 × 0.60 = 0.833 (Eq.
             // H1-1a). With p = 0.10 and the same moment ratios, Eq. H1-1b gives 0.05 + 0.60 =
             // 0.65.
@@ -231,31 +231,31 @@ public sealed class SteelDesigner(SteelDesignCode code,
                     "The largest Pr, Mrx and Mry along the member are combined (conservative).",
                 ],
             });
+        }
 
-            // ---- Combined with torsion (H3 / §8.4.1) — HSS only, applied when Tr > 0.2·Tc ----
-            if (isHss && Tu2 > 0.2 * phiTor)
+        // ---- Combined with torsion (H3 / §8.4.1) — HSS only, applied when Tr > 0.2·Tc ----
+        if (isHss && Tu2 > 0.2 * phiTor)
+        {
+            // Both shear directions reduce to one Vr/Vc by taking the larger ratio, which is
+            // conservative.
+            double vr = Math.Max(vRatio, vRatioMajor), tr = Tu2 / phiTor;
+            // Example: p = 0.20, mx = 0.30, my = 0, vr = 0.20 and tr = 0.30 give 0.50 +
+            // (0.50)² = 0.75. The interaction terms are added linearly and the
+            // shear-plus-torsion sum is squared.
+            double h3 = p + mx + my + Math.Pow(vr + tr, 2);
+            list.Add(new DesignCheck
             {
-                // Both shear directions reduce to one Vr/Vc by taking the larger ratio, which is
-                // conservative.
-                double vr = Math.Max(vRatio, vRatioMajor), tr = Tu2 / phiTor;
-                // Example: p = 0.20, mx = 0.30, my = 0, vr = 0.20 and tr = 0.30 give 0.50 +
-                // (0.50)² = 0.75. The interaction terms are added linearly and the
-                // shear-plus-torsion sum is squared.
-                double h3 = p + mx + my + Math.Pow(vr + tr, 2);
-                list.Add(new DesignCheck
-                {
-                    Name = "Combined with torsion",
-                    Clause = Cl("Eq. H3-6", "§8.4.1, Eq. 8.4"),
-                    Demand = "Tr/Tc = " + DesignFormat.Num(tr, 3),
-                    Capacity = "1.0",
-                    Ratio = h3,
-                    Steps =
-                    [
-                        $"Tr = {c.F.Moment(Tu2)} > 0.2·Tc = {c.F.Moment(0.2 * phiTor)} → (Pr/Pc + Mrx/Mcx + Mry/Mcy) + (Vr/Vc + Tr/Tc)²",
-                        $"= ({DesignFormat.Num(p, 3)} + {DesignFormat.Num(mx, 3)} + {DesignFormat.Num(my, 3)}) + ({DesignFormat.Num(vr, 3)} + {DesignFormat.Num(tr, 3)})² = {DesignFormat.Num(h3, 3)} (Vr/Vc: the larger of the two directions)",
-                    ],
-                });
-            }
+                Name = "Combined with torsion",
+                Clause = Cl("Eq. H3-6", "§8.4.1, Eq. 8.4"),
+                Demand = "Tr/Tc = " + DesignFormat.Num(tr, 3),
+                Capacity = "1.0",
+                Ratio = h3,
+                Steps =
+                [
+                    $"Tr = {c.F.Moment(Tu2)} > 0.2·Tc = {c.F.Moment(0.2 * phiTor)} → (Pr/Pc + Mrx/Mcx + Mry/Mcy) + (Vr/Vc + Tr/Tc)²",
+                    $"= ({DesignFormat.Num(p, 3)} + {DesignFormat.Num(mx, 3)} + {DesignFormat.Num(my, 3)}) + ({DesignFormat.Num(vr, 3)} + {DesignFormat.Num(tr, 3)})² = {DesignFormat.Num(h3, 3)} (Vr/Vc: the larger of the two directions)",
+                ],
+            });
         }
         return list;
     }
@@ -1678,7 +1678,7 @@ public sealed class SteelDesigner(SteelDesignCode code,
                 double hw = s.HWeb, awMajor = s.Parts * s.H * s.Tw, htw = hw / s.Tw, cv1 = 1.0;
                 // Example with E/Fy = 800: a single rolled I-shape with h/tw up to 2.24 × 28.28 ≈
                 // 63.4 gets φv = 1.0 and Cv1 = 1.
-                if (s.Shape == SectionShape.WideFlange && s.Parts == 1 && htw <= 2.24 * Math.Sqrt(E / Fy)) phi = 1.0;
+                if (s.Shape == SectionShape.WideFlange && s.Parts == 1 && !s.Welded && htw <= 2.24 * Math.Sqrt(E / Fy)) phi = 1.0;
                 else cv1 = Cv(htw, 5.34, E, Fy);
                 // Nominal strength is 0.6·Fy·Aw·Cv for every branch except the round shapes.
                 vn = 0.6 * Fy * awMajor * cv1;
