@@ -114,7 +114,7 @@ public static class Staad
                 section = up.Contains("SOLID") ? "SKIP" : "PLATE";
                 if (up.Contains("SOLID")) result.Skip("solid elements");
             }
-            else if (up.StartsWith("START GROUP", StringComparison.Ordinal)) section = "GROUP";
+            else if (up.StartsWith("START GROUP", StringComparison.Ordinal)) { section = "GROUP"; r.GroupKind = ""; }
             else if (up.StartsWith("END GROUP", StringComparison.Ordinal)) section = "";
             else if (up.StartsWith("DEFINE MATERIAL", StringComparison.Ordinal)) section = "MATDEF";
             else if (up.StartsWith("END DEFINE MATERIAL", StringComparison.Ordinal)) section = "";
@@ -566,15 +566,24 @@ public static class Staad
         // and a member already in a group keeps its first group name.
         if (tk.Count == 0) return;
         string name = tk[0];
-        if (!name.StartsWith("_", StringComparison.Ordinal)) return;
+        if (!name.StartsWith("_", StringComparison.Ordinal))
+        {
+            // A JOINT or ELEMENT line makes the following groups joint or element groups; any
+            // other such line returns to member groups.
+            string head = name.ToUpperInvariant();
+            r.GroupKind = head.StartsWith("JOI", StringComparison.Ordinal) ? "JOINT" : head.StartsWith("ELEM", StringComparison.Ordinal) ? "ELEMENT" : "";
+            return;
+        }
         int i = 1;
-        // Ids are read against member numbers, so ALL in a group line means every member read so
-        // far.
-        var members = List(r, tk, ref i, r.Members.Keys);
+        // Ids are read against the numbers of the current group kind, members unless a JOINT or
+        // ELEMENT line came first, so ALL in a group line means every one read so far.
+        IEnumerable<int> all = r.GroupKind == "JOINT" ? (IEnumerable<int>)r.Joints.Keys : r.GroupKind == "ELEMENT" ? r.Plates.Keys : r.Members.Keys;
+        var members = List(r, tk, ref i, all);
         if (!r.Groups.TryGetValue(name.Substring(1), out var list)) r.Groups[name.Substring(1)] = list = new List<int>();
         list.AddRange(members);
-        foreach (int id in members)
-            if (r.Members.TryGetValue(id, out var m) && m.Group.Length == 0) m.Group = name.Substring(1);
+        if (r.GroupKind == "")
+            foreach (int id in members)
+                if (r.Members.TryGetValue(id, out var m) && m.Group.Length == 0) m.Group = name.Substring(1);
     }
 
     /// <summary>
@@ -718,6 +727,9 @@ public static class Staad
         {
             // A bare value: it changes the material of the members that come next.
             double value = Num(tk[1]);
+            // A material name in place of the number gives that material's value of the property.
+            Material? source = null;
+            if (!IsNum(tk[1]) && !r.Mats.TryGetValue(tk[1], out source)) { source = Material.Create(Guess(tk[1])); BuiltIn(source); }
             int i = 2;
             var ids = List(r, tk, ref i, r.Members.Keys);
             // All bare constants share one material, and a member already given another material
@@ -727,10 +739,10 @@ public static class Staad
             double stress = r.Fk / (r.Lk * r.Lk);
             // E and DENSITY are converted with the current factors; POISSON and ALPHA are taken as
             // read.
-            if (kw == "E") m.E = value * stress;
-            else if (kw == "DENSITY") m.UnitWeight = value * r.Fk / (r.Lk * r.Lk * r.Lk);
-            else if (kw == "POISSON") m.Nu = value;
-            else if (kw == "ALPHA") m.Alpha = value;
+            if (kw == "E") m.E = source?.E ?? value * stress;
+            else if (kw == "DENSITY") m.UnitWeight = source?.UnitWeight ?? value * r.Fk / (r.Lk * r.Lk * r.Lk);
+            else if (kw == "POISSON") m.Nu = source?.Nu ?? value;
+            else if (kw == "ALPHA") m.Alpha = source?.Alpha ?? value;
             foreach (int id in ids) if (!r.MemberMat.ContainsKey(id) || r.MemberMat[id] == matName) r.MemberMat[id] = matName;
         }
         else r.Res.Skip("other CONSTANTS");
@@ -1607,6 +1619,10 @@ public static class Staad
         public LoadCase? Case;
         public LoadCombination? Combo;
         public bool AnyCheck;
+        /// <summary>
+        /// The kind of the groups being defined: JOINT, ELEMENT, or empty for member groups.
+        /// </summary>
+        public string GroupKind = "";
         /// <summary>
         /// Target of the lines in a material block; a TYPE conversion replaces it.
         /// </summary>
