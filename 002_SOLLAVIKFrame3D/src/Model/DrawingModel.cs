@@ -1139,6 +1139,10 @@ public sealed class DrawingModel
             m.DesignLx *= length;
             m.DesignLy *= length;
             m.DesignLb *= length;
+            m.DeflectionLengthZ *= length;
+            m.DeflectionLengthY *= length;
+            m.EndOffsetI *= length;
+            m.EndOffsetJ *= length;
         }
 
         foreach (Material mat in Materials)
