@@ -200,6 +200,7 @@ namespace SOLLAVIK.Frame3D.Model
             public Point3D A, B;
             public int SectionId;
             public string Role;
+            public double Tol;
         }
 
         /// <summary>The studs this wall should carry, or null when it can't be read as a wall.</summary>
@@ -281,7 +282,7 @@ namespace SOLLAVIK.Frame3D.Model
                     // Slivers no taller than four tolerances, for example above or below an
                     // opening, are dropped.
                     if (span[1] - span[0] <= 4 * tol) continue;
-                    plan.Add(new Planned { A = P(s, span[0]), B = P(s, span[1]), SectionId = id, Role = role });
+                    plan.Add(new Planned { A = P(s, span[0]), B = P(s, span[1]), SectionId = id, Role = role, Tol = tol });
                 }
             };
 
@@ -329,7 +330,7 @@ namespace SOLLAVIK.Frame3D.Model
                     // Only an edge with both ends at the lowest z is a bottom plate; raised or
                     // sloping edges become top plates.
                     bool bottom = Math.Abs(p1.Z - zBot) < 4 * tol && Math.Abs(p2.Z - zBot) < 4 * tol;
-                    plan.Add(new Planned { A = p1, B = p2,
+                    plan.Add(new Planned { A = p1, B = p2, Tol = tol,
                         SectionId = bottom ? stud.Id : plateId,
                         Role = bottom ? "bottom plate" : "top plate" });
                 }
@@ -433,18 +434,16 @@ namespace SOLLAVIK.Frame3D.Model
             foreach (Planned p in plan)
             {
                 int i = pool.FindIndex(m => m.SectionId == p.SectionId &&
-                    ((Near(m.N1.Position, p.A) && Near(m.N2.Position, p.B)) ||
-                     (Near(m.N1.Position, p.B) && Near(m.N2.Position, p.A))));
+                    ((Near(m.N1.Position, p.A, p.Tol) && Near(m.N2.Position, p.B, p.Tol)) ||
+                     (Near(m.N1.Position, p.B, p.Tol) && Near(m.N2.Position, p.A, p.Tol))));
                 if (i < 0) return false;
                 pool.RemoveAt(i);
             }
             return true;
         }
 
-        /// <summary>
-        /// This is a fixed absolute distance, independent of the model tolerance.
-        /// </summary>
-        private static bool Near(Point3D a, Point3D b) => a.DistanceTo(b) < 1e-6;
+        /// <summary>True when the points lie within the tolerance that Build reuses nodes at.</summary>
+        private static bool Near(Point3D a, Point3D b, double tol) => a.DistanceTo(b) <= tol;
 
         private static void Build(DrawingModel model, AreaElement wall, ShellSection sec, List<Planned> plan)
         {
