@@ -369,7 +369,7 @@ namespace SOLLAVIK.Frame3D.UI
                 {
                 }
             }
-            catch (IOException ex)
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             {
                 MessageBox.Show(this, "The file could not be written (is it open in Excel?)\n\n" + ex.Message,
                     "Export to Excel", MessageBoxButtons.OK, MessageBoxIcon.Error);

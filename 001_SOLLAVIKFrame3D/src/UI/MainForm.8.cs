@@ -235,7 +235,12 @@ public partial class MainForm : Form, IRibbonCommandHost
         foreach (var s in model.Sections)
             sb.AppendLine(string.Join(",", s.Id, s.Name.Replace(',', ' '), s.Shape, s.A.ToString(inv), s.Imajor.ToString(inv), s.Iminor.ToString(inv), s.J.ToString(inv)));
         // The file is written in one call, only after the whole text has been built.
-        File.WriteAllText(dlg.FileName, sb.ToString());
+        try { File.WriteAllText(dlg.FileName, sb.ToString()); }
+        catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+        {
+            MessageBox.Show(this, "The file could not be written (is it open in another program?)\n\n" + ex.Message,
+                "Export CSV", MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
     }
 
     /// <summary>
