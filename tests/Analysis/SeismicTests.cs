@@ -81,4 +81,34 @@ public class SeismicTests
         Assert.Equal(2 * Math.PI * Math.Sqrt(mass / k), r.Spectrum[0].Result.Modes[0].Period, 1e-4);
         Assert.Equal(50, r.SpectrumReaction(m.Nodes[0], 0) + r.SpectrumReaction(m.Nodes[1], 0), 1e-6);
     }
+
+    [Fact]
+    public void DiaphragmWhoseFlaggedMasterAnotherFloorClaimsStillCarriesItsLoad()
+    {
+        // Floor 1 (four columns, master at (0, 0)) and floor 2 (two columns at x = 6) share the
+        // level h; floor 2's flagged master at (2, 2) lies in floor 1's extent, so floor 1 takes it.
+        // Floor 2 then gets its own master, and H in Y is shared by its two columns.
+        double h = 3, H = 10;
+        var m = NewModel(out int sec);
+        Node Column(double x, double y, int floor)
+        {
+            Node foot = m.AddNode(new Point3D(x, y, 0));
+            Fix(foot, 0, 1, 2, 3, 4, 5);
+            Node top = m.AddNode(new Point3D(x, y, h));
+            top.Diaphragm = floor;
+            Line(m, foot, top, sec);
+            return top;
+        }
+        for (int i = 0; i < 4; i++) Column(4 * (i % 2), 4 * (i / 2), 1).DiaphragmMaster = i == 0;
+        Node a = Column(6, 0, 2), b = Column(6, 4, 2);
+        Node flagged = m.AddNode(new Point3D(2, 2, h));
+        flagged.Diaphragm = 2; flagged.DiaphragmMaster = true;
+        Load(a, 1, H);
+
+        AnalysisResult r = FrameSolver.Run(m, LiveLoads(m));
+
+        double k = 3 * E * I / (h * h * h);
+        Assert.Equal(H / (2 * k), r.Displacement(a).Uy, 9);
+        Assert.Equal(H / (2 * k), r.Displacement(b).Uy, 9);
+    }
 }

@@ -1,8 +1,10 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using SOLLAVIK.Frame3D.Design;
 using SOLLAVIK.Frame3D.Geometry;
+using SOLLAVIK.Frame3D.Materials;
 using SOLLAVIK.Frame3D.Model;
 using SOLLAVIK.Frame3D.Sections;
 using Xunit;
@@ -181,5 +183,108 @@ public class DesignTests
         Assert.False(large.Passes);
         Assert.True(large.Governing!.Ratio > 1);
         Assert.Equal(large.Checks.Where(c => !c.Informational).Max(c => c.Ratio), large.MaxRatio);
+    }
+
+    // A 3 m cantilever along x of section s, fixed at its start; returns its tip.
+    static Node Cantilever(DrawingModel m, Section s)
+    {
+        s.Id = 10; s.Name = "S"; s.MaterialId = m.Sections[0].MaterialId;
+        m.Sections.Add(s);
+        Node a = m.AddNode(new Point3D(0, 0, 0)), b = m.AddNode(new Point3D(3, 0, 0));
+        m.AddLine(a, b).SectionId = s.Id;
+        for (int d = 0; d < 6; d++) a.Fix[d] = true;
+        return b;
+    }
+
+    [Fact]
+    public void HssBeamWithTorqueOverAFifthOfTcGetsTheTorsionInteraction()
+    {
+        var m = new DrawingModel();
+        Node tip = Cantilever(m, new TubeSection { B = 0.2, H = 0.2, T = 0.006 });
+        Load(tip, 2, -10);
+        Load(tip, 3, 30);                       // torque: Tr = 48 kN·m > 0.2·Tc
+        Combination(m, false);
+
+        var checks = DesignEngine.Run(m).Members.Single().Checks;
+
+        // one moment, no axial force: H1 is not listed, H3-6 is (Pr/Pc + Mr/Mc) + (Vr/Vc + Tr/Tc)²
+        double Ratio(string name) => checks.Single(c => c.Name == name).Ratio;
+        Assert.DoesNotContain(checks, c => c.Name == "Axial + flexure");
+        Assert.Equal(Ratio("Flexure (major, Mz)") + Math.Pow(Ratio("Shear (Vy)") + Ratio("Torsion"), 2), Ratio("Combined with torsion"), 6);
+    }
+
+    [Fact]
+    public void WeldedIShapeWebInShearTakesPhi090()
+    {
+        var m = new DrawingModel();
+        Node tip = Cantilever(m, new IShapeSection { H = 0.3, B = 0.15, Tf = 0.0107, Tw = 0.0071 });   // welded (built-up)
+        Load(tip, 2, -50);
+        Combination(m, false);
+
+        var shear = DesignEngine.Run(m).Members.Single().Checks.Single(c => c.Name == "Shear (Vy)");
+
+        // h/tw = 39: Cv1 = 1, but φv = 0.90, the 1.0 of G2.1(a) being for rolled shapes only
+        Assert.Equal(80e3 / (0.9 * 0.6 * 345 * 300 * 7.1), shear.Ratio, 3);
+    }
+
+    [Fact]
+    public void BasePlateBendsMoreUnderAMinorAxisMomentThanUnderItsAxialLoadAlone()
+    {
+        double Bending(double my)
+        {
+            var m = new DrawingModel();
+            Node a = m.AddNode(new Point3D(0, 0, 0)), top = m.AddNode(new Point3D(0, 0, 3));
+            m.AddLine(a, top).SectionId = m.Sections[0].Id;
+            for (int k = 0; k < 6; k++) a.Fix[k] = true;
+            Load(top, 2, -1000);
+            Load(top, 3, my);                   // minor-axis moment only: the major axis stays concentric
+            Combination(m, false);
+            m.BasePlates.Add(BasePlateDesigner.Suggest(m, a));
+            return DesignEngine.Run(m).BasePlates.Single().Checks.Single(c => c.Name == "Plate bending (bearing side)").Ratio;
+        }
+
+        Assert.True(Bending(20) > 1.1 * Bending(0));
+    }
+
+    [Fact]
+    public void AluminumChannelBentAboutItsMinorAxisTakesTheWholeFlangeAsItsOutstand()
+    {
+        var m = new DrawingModel();
+        Node tip = Cantilever(m, new ChannelSection { H = 0.2, B = 0.1, Tf = 0.004, Tw = 0.006 });
+        m.AddStandardMaterials();
+        m.Sections.Single(s => s.Id == 10).MaterialId = m.Materials.First(x => x.Type == MaterialType.Aluminum).Id;
+        Load(tip, 0, -5);
+        Load(tip, 1, 0.5);
+        Combination(m, false);
+
+        var checks = DesignEngine.Run(m).Members.Single().Checks;
+
+        // the flange b = bf − tw = 94 mm (b/t = 23.5) buckles at the same stress in compression and in minor-axis bending
+        string axial = checks.Single(c => c.Name == "Compression").Steps.Single(t => t.StartsWith("Flange:", StringComparison.Ordinal));
+        string local = checks.Single(c => c.Name == "Flexure (minor, My)").Steps.Single(t => t.StartsWith("Local buckling", StringComparison.Ordinal));
+        Assert.Equal(Regex.Match(axial, "Fc = ([^ ]+)").Groups[1].Value, Regex.Match(local, "flange Fc = ([^ ]+)").Groups[1].Value);
+    }
+
+    [Fact]
+    public void EcpEndPlateColumnFlangeFittingHalvesThePitchBelowTheTopBolt()
+    {
+        var m = new DrawingModel { SteelCode = SteelDesignCode.Ecp205 };
+        Node a = m.AddNode(new Point3D(0, 0, 0)), top = m.AddNode(new Point3D(0, 0, 4)), tip = m.AddNode(new Point3D(4, 0, 4));
+        Member col = m.AddLine(a, top), beam = m.AddLine(top, tip);
+        col.SectionId = beam.SectionId = m.Sections[0].Id;
+        for (int k = 0; k < 6; k++) a.Fix[k] = true;
+        Load(tip, 2, -50);
+        Combination(m, false);
+        // two rows 60 mm apart on each extension: 255, 195, −195, −255
+        m.Connections.Add(new BeamConnection { MemberId = beam.Id, NodeId = top.Id, Type = ShearConnectionType.MomentEndPlate, LegColumn = 200,
+            ExtensionTop = 150, ExtensionBottom = 150, BoltRows = "2 2 2 2", BoltRowSpacing = "60 390 60", BoltRowPitch = "90", Thickness = 25 });
+
+        DesignCheck flange = DesignEngine.Run(m).Connections.Single().Checks.Single(c => c.Name == "Column flange (fitting)");
+
+        // the top bolt, held by the column web (b = 26.45 mm): p = 1.75b + 60/2 = 76.29 mm
+        string fit = flange.Steps.Single(t => t.Contains("Bolt at"));
+        Assert.Contains("Bolt at (255,", fit);
+        Assert.Contains("b = 26.45 mm", fit);
+        Assert.Contains("p = 76.29 mm", fit);
     }
 }

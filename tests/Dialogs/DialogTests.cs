@@ -184,6 +184,30 @@ public class DialogTests
     });
 
     [Fact]
+    public void DivideFormKeepsCurvesAfterOk()
+    {
+        using var form = new DivideForm();
+        form.Setup(1, true, 2, "", DivideFrom.Start, false, true);
+        using var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (_, _) => { timer.Stop(); Get<CheckBox>(form, "chkKeepCurved").Checked = true; Get<Button>(form, "okButton").PerformClick(); };
+        timer.Start();
+        Assert.Equal(DialogResult.OK, form.ShowDialog());
+        // Read after the dialog closed, as the caller does.
+        Assert.True(form.KeepCurved);
+    }
+
+    [Fact]
+    public void EndOffsetsFormKeepsAZeroRigidFactor()
+    {
+        using var form = new EndOffsetsForm();
+        form.Setup("m", 0.2, 0.2, 0);
+        form.Show();
+        Get<Button>(form, "okButton").PerformClick();
+        Assert.Equal(DialogResult.OK, form.DialogResult);
+        Assert.Equal(0, form.RigidFactor);
+    }
+
+    [Fact]
     public void SpringAndReleaseStiffnessesAreForcePerLength() => InMillimetres(() =>
     {
         // A node spring of 1000 kN/m is 1 kN/mm; typing 2 stores 2000 kN/m.

@@ -142,6 +142,36 @@ FINISH
     }
 
     [Fact]
+    public void StaadJointGroupsNameNoMemberAndConstantsByNameTakeThatMaterialsValue()
+    {
+        const string std = @"STAAD SPACE
+UNIT METER KN
+JOINT COORDINATES
+1 0 0 0; 2 0 3 0; 3 5 3 0; 4 5 0 0;
+MEMBER INCIDENCES
+1 1 2; 2 2 3; 3 3 4;
+START GROUP DEFINITION
+JOINT
+_BASE 1 4
+MEMBER
+_BEAM 2
+END GROUP DEFINITION
+MEMBER PROPERTY EUROPEAN
+1 TO 3 TABLE ST IPE300
+CONSTANTS
+E STEEL ALL
+SUPPORTS
+_BASE FIXED
+FINISH
+";
+        var back = new DrawingModel();
+        back.Clear();
+        Staad.Import(back, std);
+        Assert.Equal(new[] { "", "BEAM", "" }, back.Members().OrderBy(x => x.Id).Select(x => x.Group));
+        Assert.Equal(205e6, back.MaterialOf(back.Members().First()).E, 0);
+    }
+
+    [Fact]
     public void DxfKeepsItsUnitAndPutsAFlatDrawingIntoTheChosenPlane()
     {
         string text = Dxf.Export(Portal(), DxfUnit.Millimetres);

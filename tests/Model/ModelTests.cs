@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using SOLLAVIK.Frame3D.Geometry;
 using SOLLAVIK.Frame3D.Model;
+using SOLLAVIK.Frame3D.Sections;
 using Xunit;
 
 namespace SOLLAVIK.Frame3D.Tests.Model;
@@ -216,5 +217,31 @@ public class ModelTests
         Assert.Equal(0, beam.EndOffsetJ);
         Assert.Equal(0.25, column.EndOffsetJ, 9);               // half the beam depth
         Assert.Equal(0.5, column.RigidZoneFactor);
+    }
+
+    [Fact]
+    public void AnOlder2DFileInMillimetresGivesDeflectionLengthsInMetres()
+    {
+        const string json = @"{ ""Version"": 6, ""Units"": { ""Force"": ""kN"", ""Length"": ""mm"" },
+          ""Nodes"": [ { ""Id"": 1, ""X"": 0, ""Y"": 0 }, { ""Id"": 2, ""X"": 6000, ""Y"": 0 } ],
+          ""Entities"": [ { ""Id"": 1, ""Type"": ""Line"", ""Nodes"": [1, 2], ""Design"": { ""Kx"": 1, ""LDefZ"": 6000 } } ] }";
+        var m = new DrawingModel();
+        m.LoadJson(json);
+        Assert.Equal(6, m.Members().Single().DeflectionLengthZ, 9);
+    }
+
+    [Fact]
+    public void AStudWallBesideANodeWithinTheToleranceIsKeptOnTheNextUpdate()
+    {
+        var m = new DrawingModel();
+        m.EnsureLibraries();
+        AreaElement wall = m.AddArea(new[] { (0.0, 0.0), (30.0, 0.0), (30.0, 3.0), (0.0, 3.0) }.Select(p => m.AddNode(new Point3D(p.Item1, 0, p.Item2))).ToList());
+        m.Sections.Add(new RectangleSection { Id = 500, Name = "2x4", B = 0.038, H = 0.089, MaterialId = m.Materials[0].Id });
+        m.ShellSections.Add(new ShellSection { Id = 99, Name = "Stud wall", StudWall = true, StudSectionId = 500, MaterialId = m.Materials[0].Id });
+        wall.ShellSectionId = 99;
+        // 20 µm from the foot of the first field stud (16 in), inside the model tolerance of 3e-5
+        m.AddNode(new Point3D(16 * 0.0254 + 2e-5, 0, 0));
+        m.ApplyShellSections();
+        Assert.False(StudWalls.Update(m));
     }
 }
