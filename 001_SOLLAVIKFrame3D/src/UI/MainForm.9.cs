@@ -95,15 +95,15 @@ public partial class MainForm : Form, IRibbonCommandHost
         c.OnSelectionChanged();
         c.ZoomExtents();
         // collect the groups of the new objects for the prompt
-        var gorups = new List<string>();
+        var groups = new List<string>();
         foreach (var e in made)
         {
             // Only members and area elements carry a group. Empty group names are skipped, and
             // each group is listed once, in the order first seen.
             var g = e is Member mm ? mm.Group : e is AreaElement am ? am.Group : null;
-            if (!string.IsNullOrEmpty(g) && !gorups.Contains(g)) gorups.Add(g);
+            if (!string.IsNullOrEmpty(g) && !groups.Contains(g)) groups.Add(g);
         }
-        promptLabel.Text = $"{names[k.Value]}: {made.Count} objects added in the groups {string.Join(", ", gorups)}. "
+        promptLabel.Text = $"{names[k.Value]}: {made.Count} objects added in the groups {string.Join(", ", groups)}. "
                          + "Assign sections per group (Design → Groups → Select), then add loads.";
         c.Focus();
     }
