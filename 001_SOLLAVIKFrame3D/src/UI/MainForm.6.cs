@@ -243,9 +243,9 @@ public partial class MainForm : Form, IRibbonCommandHost
 		{
 			base.Cursor = Cursors.WaitCursor;
 			Progress("Member sheet: drawing the diagrams …");
-			string name = MemberSheet.Build(canvas.Model, canvas.Design, selected, activeDoc.DisplayName);
+			string html = MemberSheet.Build(canvas.Model, canvas.Design, selected, activeDoc.DisplayName);
 			promptLabel.Text = $"Member sheet of member {selected.Id}.";
-			ReportViewerForm.ShowReport(this, name, AppInfo.BaseName(activeDoc.DisplayName) + $" member {selected.Id}", $"Member {selected.Id} – {activeDoc.DisplayName}");
+			ReportViewerForm.ShowReport(this, html, AppInfo.BaseName(activeDoc.DisplayName) + $" member {selected.Id}", $"Member {selected.Id} – {activeDoc.DisplayName}");
 		}
 		catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
 		{
@@ -554,8 +554,8 @@ public partial class MainForm : Form, IRibbonCommandHost
 		try
 		{
 			base.Cursor = Cursors.WaitCursor;
-			string name = BraceSheet.Build(canvas.Model, canvas.Design ?? canvas.LastDesign, b, activeDoc.DisplayName);
-			ReportViewerForm.ShowReport(this, name, AppInfo.BaseName(activeDoc.DisplayName) + $" brace {b.Brace.Id} node {b.Node.Id}", "Brace connection, " + b.Name + " – " + activeDoc.DisplayName);
+			string html = BraceSheet.Build(canvas.Model, canvas.Design ?? canvas.LastDesign, b, activeDoc.DisplayName);
+			ReportViewerForm.ShowReport(this, html, AppInfo.BaseName(activeDoc.DisplayName) + $" brace {b.Brace.Id} node {b.Node.Id}", "Brace connection, " + b.Name + " – " + activeDoc.DisplayName);
 		}
 		catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
 		{
@@ -582,8 +582,8 @@ public partial class MainForm : Form, IRibbonCommandHost
 		try
 		{
 			base.Cursor = Cursors.WaitCursor;
-			string name = ConnectionSheet.Build(canvas.Model, canvas.Design ?? canvas.LastDesign, b, activeDoc.DisplayName);
-			ReportViewerForm.ShowReport(this, name, AppInfo.BaseName(activeDoc.DisplayName) + $" connection beam {b.Beam.Id} node {b.Node.Id}", "Connection, " + b.Name + " – " + activeDoc.DisplayName);
+			string html = ConnectionSheet.Build(canvas.Model, canvas.Design ?? canvas.LastDesign, b, activeDoc.DisplayName);
+			ReportViewerForm.ShowReport(this, html, AppInfo.BaseName(activeDoc.DisplayName) + $" connection beam {b.Beam.Id} node {b.Node.Id}", "Connection, " + b.Name + " – " + activeDoc.DisplayName);
 		}
 		catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
 		{
@@ -714,8 +714,8 @@ public partial class MainForm : Form, IRibbonCommandHost
 		try
 		{
 			base.Cursor = Cursors.WaitCursor;
-			string name = BasePlateSheet.Build(canvas.Model, canvas.Design ?? canvas.LastDesign, b, activeDoc.DisplayName);
-			ReportViewerForm.ShowReport(this, name, AppInfo.BaseName(activeDoc.DisplayName) + $" base plate {b.Node.Id}", $"Base plate, node {b.Node.Id} – {activeDoc.DisplayName}");
+			string html = BasePlateSheet.Build(canvas.Model, canvas.Design ?? canvas.LastDesign, b, activeDoc.DisplayName);
+			ReportViewerForm.ShowReport(this, html, AppInfo.BaseName(activeDoc.DisplayName) + $" base plate {b.Node.Id}", $"Base plate, node {b.Node.Id} – {activeDoc.DisplayName}");
 		}
 		catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
 		{
