@@ -568,7 +568,7 @@ public static class ResultRenderer
                 AnalysisElement e = parts[p];
                 Point3D dir = ShownDirection(f, e); // the diagram's direction as shown
                 double sgn = ShownSign(f, e);
-                Point3D prev = Point3D.Zero, prev2 = Point3D.Zero; double prev3 = 0; // last station's base (on the local curve), tipped top, and drawn value
+                Point3D prevBase = Point3D.Zero, prevTip = Point3D.Zero; double prevValue = 0; // last station's base (on the local curve), tipped top, and drawn value
                 for (int i = 0; i <= 12; i++)
                 {
                     double x = partA[p] + (partB[p] - partA[p]) * i / 12.0;
@@ -582,13 +582,13 @@ public static class ResultRenderer
                     Color col = v >= 0 ? PosColor : NegColor;
                     if (i > 0)
                     {
-                        d.Line(prev2, tip, col, 2f);
+                        d.Line(prevTip, tip, col, 2f);
                         // A strip's band colour follows the sign of its two end values added
                         // together, that is, the sign of their mean.
-                        Color band = Color.FromArgb(70, (v + prev3) >= 0 ? PosColor : NegColor);
+                        Color band = Color.FromArgb(70, (v + prevValue) >= 0 ? PosColor : NegColor);
                         // The translucent strip fills the area between the member line and the
                         // diagram for this step.
-                        d.Quad(prev, o, tip, prev2, band);
+                        d.Quad(prevBase, o, tip, prevTip, band);
                     }
                     // Ordinate ticks are drawn at every third station, including both ends.
                     if (i % 3 == 0 || i == 12) d.Line(o, tip, Color.FromArgb(120, col), 1f);
@@ -600,7 +600,7 @@ public static class ResultRenderer
                     if (atEnd0) end0 = v; if (atEnd1) end1 = v;
                     // End labels show the value as drawn, sign flip included.
                     if ((atEnd0 || atEnd1) && Math.Abs(v) > eps) d.Text(tip, DisplayUnits.Text(v, unit), ValueColor, 4, -8);
-                    prev = o; prev2 = tip; prev3 = v;
+                    prevBase = o; prevTip = tip; prevValue = v;
                 }
             }
             // Example: end values 50 and −20 give at = max(eps, 0.05); an interior maximum of
