@@ -157,22 +157,22 @@ public class WorkPlanesForm : Form
         bool renamed = newName.Length > 0 && newName != wp.Name;
         if (renamed) wp.Name = newName;
         // The origin changes only when all three coordinates parse, never one axis alone.
-        if (Parse(txtOriginX, out double ok1) && Parse(txtOriginY, out double ok2) && Parse(txtOriginZ, out double ok3))
-            wp.Origin = new Point3D(ok1, ok2, ok3);
+        if (Parse(txtOriginX, out double x) && Parse(txtOriginY, out double y) && Parse(txtOriginZ, out double z))
+            wp.Origin = new Point3D(x, y, z);
         // A grid spec is a step, "n@d" (equal exact distances) or a distance list.
-        Func<double, double> instx = v => DisplayUnits.In(v, UnitKind.Length);
-        if (WorkPlane.TryParseGrid(txtGridU.Text, instx, out double gistep, out var gdists, out _)) {
-            wp.GridSpacing = gistep;
-            wp.DistancesU = gdists;
+        Func<double, double> toModel = v => DisplayUnits.In(v, UnitKind.Length);
+        if (WorkPlane.TryParseGrid(txtGridU.Text, toModel, out double uStep, out var uDistances, out _)) {
+            wp.GridSpacing = uStep;
+            wp.DistancesU = uDistances;
         }
-        if (WorkPlane.TryParseGrid(txtGridV.Text, instx, out double gvstep, out var gdists2, out _)) {
-            wp.DistancesV = gdists2;
+        if (WorkPlane.TryParseGrid(txtGridV.Text, toModel, out double vStep, out var vDistances, out _)) {
+            wp.DistancesV = vDistances;
             // The v spacing is stored as 0 when it equals the u step within a relative 1e-12. For
             // example, u 0.5 with v 0.5 stores 0, and v 0.6 stores 0.6.
-            wp.GridSpacingV = Math.Abs(gvstep - wp.GridSpacing) > 1e-12 * wp.GridSpacing ? gvstep : 0;
+            wp.GridSpacingV = Math.Abs(vStep - wp.GridSpacing) > 1e-12 * wp.GridSpacing ? vStep : 0;
         }
         // GridExtent is the grid's half size, spacing only.
-        if (Parse(txtExtent, out double ok4) && ok4 > 0) wp.GridExtent = ok4;
+        if (Parse(txtExtent, out double extent) && extent > 0) wp.GridExtent = extent;
         // Keep plane list names current without refilling the whole form.
         if (renamed) { _loading = true; lstPlanes.Items[lstPlanes.SelectedIndex] = (wp.Id == _model.ActiveWorkPlaneId ? "● " : "    ") + wp.Name; _loading = false; }
     }
