@@ -585,16 +585,16 @@ namespace SOLLAVIK.Frame3D.UI
         /// </summary>
         private void SetMemberAxes()
         {
-            DrawingCanvas? c0 = Canvas;
-            if (c0 is null) return;
-            if (c0.SelectedAreas().Count > 0 && c0.SelectedMembers().Count == 0)
+            DrawingCanvas? c = Canvas;
+            if (c is null) return;
+            if (c.SelectedAreas().Count > 0 && c.SelectedMembers().Count == 0)
             {
-                SetAreaAxes(c0);
+                SetAreaAxes(c);
                 return;
             }
-            List<Member>? members = SelectedMembersOrHint(c0, "Member axes");
+            List<Member>? members = SelectedMembersOrHint(c, "Member axes");
             if (members is null) return;
-            WorkPlane plane = c0.Plane;
+            WorkPlane plane = c.Plane;
             // The dialog is filled with the members' shared β when they all agree, and with 0
             // otherwise.
             bool sameBeta = members.TrueForAll(m => Math.Abs(m.BetaDeg - members[0].BetaDeg) < 1e-9);
@@ -616,7 +616,7 @@ namespace SOLLAVIK.Frame3D.UI
             // to 3 are the global axes, and 4 to 6 are the work plane's normal, U and V. Choice 7
             // is handled before this array is indexed, because it has only seven entries.
             Point3D[] targets = { Point3D.Zero, Point3D.UnitX, Point3D.UnitY, Point3D.UnitZ, plane.Normal, plane.U, plane.V };
-            string snap = c0.Undo.Snapshot();
+            string snap = c.Undo.Snapshot();
             int unaligned = 0;
             foreach (Member m in members)
             {
@@ -628,7 +628,7 @@ namespace SOLLAVIK.Frame3D.UI
                 else if (!m.AlignLocalY(targets[choice])) unaligned++;
             }
             // One snapshot covers all the members, so the whole change is undone in a single step.
-            EndChange(c0, snap);
+            EndChange(c, snap);
             UpdatePropertyGrid();
             // The count reported subtracts the members that could not be aligned, and those are
             // named separately.
