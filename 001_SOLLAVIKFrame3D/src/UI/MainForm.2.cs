@@ -346,7 +346,7 @@ public partial class MainForm : Form, IRibbonCommandHost
             case "pick.nodes": return _pickNodes;
             // Mode Shape is checked only while the current results are a mode shape and they are
             // drawn as the deformed view.
-            case "mode.shape": return c != null && c.Results is { } rr0 && IsModeShape(rr0) && c.ResultView == ResultView.Deformed;
+            case "mode.shape": return c != null && c.Results is { } results && IsModeShape(results) && c.ResultView == ResultView.Deformed;
             // Animate is checked while the animation timer exists and is running; a stopped timer
             // unchecks it.
             case "mode.animate": return _animTimer != null && _animTimer.Enabled;
@@ -591,7 +591,7 @@ public partial class MainForm : Form, IRibbonCommandHost
         // The label switches only when the edited property is one the renderer can show on members
         // and at least one selected object is a member. The prompt text comes from the same map.
         if (changedName != null && Renderer.LabelledMemberProperties.ContainsKey(changedName)
-            && propertyGrid.SelectedObjects is { } objs0 && Array.Exists(objs0, o => o is Member))
+            && propertyGrid.SelectedObjects is { } selected && Array.Exists(selected, o => o is Member))
         {
             c.Options.MemberPropertyLabel = changedName;       // switches any other choice off
             promptLabel.Text = Renderer.LabelledMemberProperties[changedName] + " is shown on the members. Esc hides it.";
