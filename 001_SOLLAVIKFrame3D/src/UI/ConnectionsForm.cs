@@ -20,7 +20,7 @@ public sealed class ConnectionsForm : Form
     private readonly IReadOnlyList<AnalysisResult>? _analysis;
     private readonly Action<ConnectionDesign>? _sheet;
     private readonly Action<BraceConnectionDesign>? _braceSheet;
-    private readonly Action<IEnumerable<IModelItem>>? _scroll;
+    private readonly Action<IEnumerable<IModelItem>>? _selectInView;
     private readonly Action<bool, List<BeamConnection>, List<BraceConnection>> _closed;
 
     private readonly List<KeyValuePair<Member, Node>> _ends = new();
@@ -39,10 +39,10 @@ public sealed class ConnectionsForm : Form
 
     private ConnectionsForm(DrawingModel model, DesignResults? design, IReadOnlyList<AnalysisResult>? analysis,
         ICollection<Member> selected, Action<ConnectionDesign>? sheet, Action<BraceConnectionDesign>? braceSheet,
-        Action<IEnumerable<IModelItem>>? scroll, Action<bool, List<BeamConnection>, List<BraceConnection>> closed)
+        Action<IEnumerable<IModelItem>>? selectInView, Action<bool, List<BeamConnection>, List<BraceConnection>> closed)
     {
         _model = model; _design = design; _analysis = analysis;
-        _sheet = sheet; _braceSheet = braceSheet; _scroll = scroll; _closed = closed;
+        _sheet = sheet; _braceSheet = braceSheet; _selectInView = selectInView; _closed = closed;
         _braces = model.BraceConnections.ConvertAll(b => b.Clone());
 
         foreach (BeamConnection bc in model.Connections)
@@ -88,10 +88,10 @@ public sealed class ConnectionsForm : Form
     /// </summary>
     public static ConnectionsForm? Open(IWin32Window owner, DrawingModel model, DesignResults? design,
         IReadOnlyList<AnalysisResult>? analysis, ICollection<Member> selected, Action<ConnectionDesign>? sheet,
-        Action<BraceConnectionDesign>? braceSheet, Action<IEnumerable<IModelItem>>? scroll,
+        Action<BraceConnectionDesign>? braceSheet, Action<IEnumerable<IModelItem>>? selectInView,
         Action<bool, List<BeamConnection>, List<BraceConnection>> closed)
     {
-        var f = new ConnectionsForm(model, design, analysis, selected, sheet, braceSheet, scroll, closed);
+        var f = new ConnectionsForm(model, design, analysis, selected, sheet, braceSheet, selectInView, closed);
         if (f._ends.Count == 0 && model.BraceConnections.Count == 0 && BraceConnectionDesigner.Candidates(model).Count == 0)
         {
             f.Dispose();
@@ -151,7 +151,7 @@ public sealed class ConnectionsForm : Form
         {
             if (_fromView || _pending || !IsHandleCreated) return;
             _pending = true;
-            BeginInvoke(new Action(() => { _pending = false; SelectionChanged(); ScrollView(); }));
+            BeginInvoke(new Action(() => { _pending = false; SelectionChanged(); SelectInView(); }));
         };
         _list.DoubleClick += (s, e) => OpenSheet();
 
@@ -247,14 +247,14 @@ public sealed class ConnectionsForm : Form
         UpdatePreview();
     }
 
-    private void ScrollView()
+    private void SelectInView()
     {
         var members = new HashSet<Member>();
         foreach (var e in Selected()) members.Add(e.Key);
         if (members.SetEquals(_sent)) return;
         _sent.Clear();
         _sent.UnionWith(members);
-        _scroll?.Invoke(members);
+        _selectInView?.Invoke(members);
     }
 
     private void UpdatePreview()

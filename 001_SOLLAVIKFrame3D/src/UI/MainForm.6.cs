@@ -390,7 +390,7 @@ public partial class MainForm : Form, IRibbonCommandHost
 		// The window pushes its row selection onto the canvas through this callback.
 		// _connSelecting is true during OnSelectionChanged so that fromView does not send the same
 		// selection back.
-		Action<IEnumerable<IModelItem>> scroll = delegate(IEnumerable<IModelItem> items)
+		Action<IEnumerable<IModelItem>> selectInView = delegate(IEnumerable<IModelItem> items)
 		{
 			if (!c.IsDisposed)
 			{
@@ -419,7 +419,7 @@ public partial class MainForm : Form, IRibbonCommandHost
 		// On close, _connEdit is cleared and the canvas is unlocked and unsubscribed. UI state is
 		// restored only while the main form is alive, and edits are applied only when ok is true
 		// and the canvas still exists.
-		ConnectionsForm connectionsForm = ConnectionsForm.Open(this, m, usable, (c.ResultSets.Count > 0) ? c.ResultSets : null, members, ShowConnectionSheet, ShowBraceSheet, scroll, delegate(bool ok, List<BeamConnection> r, List<BraceConnection> rb)
+		ConnectionsForm connectionsForm = ConnectionsForm.Open(this, m, usable, (c.ResultSets.Count > 0) ? c.ResultSets : null, members, ShowConnectionSheet, ShowBraceSheet, selectInView, delegate(bool ok, List<BeamConnection> r, List<BraceConnection> rb)
 		{
 			_connEdit = null;
 			if (!c.IsDisposed)
