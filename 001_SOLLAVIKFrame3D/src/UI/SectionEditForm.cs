@@ -516,17 +516,17 @@ namespace SOLLAVIK.Frame3D.UI
    // are not valid; a name that still matches the old dimensions follows the new ones.
    System.Func<System.Action,string> apply=ch=>{
     // Captures the generated name and the old table reference and H, B and t before the change.
-    string a=CfName(s);var b=s.Table;double h=SOLLAVIK.Frame3D.Sections.Section.HOf(s),bb=SOLLAVIK.Frame3D.Sections.Section.BOf(s),t=SOLLAVIK.Frame3D.Sections.Section.TOf(s);
+    string oldName=CfName(s);var oldTable=s.Table;double h=SOLLAVIK.Frame3D.Sections.Section.HOf(s),oldB=SOLLAVIK.Frame3D.Sections.Section.BOf(s),t=SOLLAVIK.Frame3D.Sections.Section.TOf(s);
     // The change goes to a copy of the table, so reverting only needs the old reference back; H, B
     // and t are restored through their setters.
     s.Table=s.Table.Copy();ch();
     string e=SOLLAVIK.Frame3D.Design.ColdFormedGeometry.Recompute(s);
     // On error the section gets back its old table and dimensions, and the reason is returned for
     // display.
-    if(e!=null){s.Table=b;SOLLAVIK.Frame3D.Sections.Section.SetH(s,h);SOLLAVIK.Frame3D.Sections.Section.SetB(s,bb);SOLLAVIK.Frame3D.Sections.Section.SetT(s,t);return e;}
+    if(e!=null){s.Table=oldTable;SOLLAVIK.Frame3D.Sections.Section.SetH(s,h);SOLLAVIK.Frame3D.Sections.Section.SetB(s,oldB);SOLLAVIK.Frame3D.Sections.Section.SetT(s,t);return e;}
     // Only a name that still equals the generated one follows: "CF C 200x75/2" with a new depth of
     // 250 mm becomes "CF C 250x75/2", while a name the user typed stays.
-    if(s.Name==a){s.Name=CfName(s);bool l=_loading;_loading=true;nameBox.Text=s.Name;_loading=l;}
+    if(s.Name==oldName){s.Name=CfName(s);bool l=_loading;_loading=true;nameBox.Text=s.Name;_loading=l;}
     SetDirty(true);RefreshPreview();return null;};
    System.Action<string,string,System.Func<double>,System.Action<double>,string> cold=(label,sym,get,set,tip)=>{
     // Every value in these rows is a length, so only the plain unit factor applies.
