@@ -146,7 +146,7 @@ public partial class MainForm : Form, IRibbonCommandHost
     {
         // Events from documents in the background are ignored, so only the active canvas drives
         // the property grid.
-        if (sender != (object)Canvas) return;
+        if (sender != Canvas) return;
         UpdatePropertyGrid();
     }
 
@@ -154,19 +154,19 @@ public partial class MainForm : Form, IRibbonCommandHost
     {
         // The stamp is bumped for edits in every document, before the active-only check.
         _designCheckStamp++;
-        if (sender == (object)Canvas)
+        if (sender == Canvas)
             UpdateAll();
     }
 
     void Canvas_StatusChanged(object? sender, EventArgs e)
     {
-        if (sender == (object)Canvas)
+        if (sender == Canvas)
             UpdateStatus();
     }
 
     void Canvas_ExitToolRequested(object? sender, EventArgs e)
     {
-        if (sender != (object)Canvas) return;
+        if (sender != Canvas) return;
         // Passed as not user-initiated, so the select tool is not asked to Configure.
         SetTool("select", false);
         Canvas.Focus();
@@ -174,7 +174,7 @@ public partial class MainForm : Form, IRibbonCommandHost
 
     void Canvas_ResultsChanged(object? sender, EventArgs e)
     {
-        if (sender != (object)Canvas) return;
+        if (sender != Canvas) return;
         UpdateStatus();
         RefreshResultSetCombo();
     }

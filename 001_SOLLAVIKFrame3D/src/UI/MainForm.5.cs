@@ -364,7 +364,7 @@ namespace SOLLAVIK.Frame3D.UI {
         /// </summary>
         private void UnitCombo_SelectedIndexChanged(object sender, EventArgs e) {
             if (_syncingCombos || Canvas == null) return;
-            bool results = sender == (object)cboResultsForceUnit || sender == (object)cboResultsLengthUnit;      // read the pair of combos that changed
+            bool results = sender == cboResultsForceUnit || sender == cboResultsLengthUnit;      // read the pair of combos that changed
             var fc = results ? cboResultsForceUnit : cboForceUnit;
             var lc = results ? cboResultsLengthUnit : cboLengthUnit;
             // Either combo of the pair blank means no complete unit system, so nothing changes.

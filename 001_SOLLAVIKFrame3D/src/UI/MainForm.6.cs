@@ -263,7 +263,7 @@ public partial class MainForm : Form, IRibbonCommandHost
 	{
 		// None gives "model" and Design gives "design ratios". Any other view gives its enum name
 		// in lower case, followed by ", " and the result title when a result is given.
-		string text = ((view == ResultView.None) ? "model" : ((view == ResultView.Design) ? "design ratios" : ((object)view).ToString().ToLowerInvariant()));
+		string text = ((view == ResultView.None) ? "model" : ((view == ResultView.Design) ? "design ratios" : view.ToString().ToLowerInvariant()));
 		if (result != null)
 		{
 			return text + ", " + result.Title;
