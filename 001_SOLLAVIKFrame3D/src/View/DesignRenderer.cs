@@ -306,14 +306,14 @@ public static class DesignRenderer
         {
             Member m = md.Member;
             // Result records for members no longer in the model, or hidden, are skipped.
-            if (!exist.Contains(m) || Renderer.IsHidden((Entity)m)) continue;
+            if (!exist.Contains(m) || Renderer.IsHidden(m)) continue;
             DesignCheck gov = md.Supported ? GoverningOf(md, serv) : null;
             double val = gov?.Ratio ?? double.NaN;
             // A supported member with no check of this kind draws flat gray 150. An unsupported
             // member goes through RatioColor with NaN and gets Color.Gray.
             Color col = (gov is null && md.Supported) ? Color.FromArgb(150, 150, 150) : RatioColor(val);
             List<Point3D> path = m is CurveMember
-                ? ((Entity)m).Sample(24)                           // curved bar: its real arc
+                ? m.Sample(24)                           // curved bar: its real arc
                 : new List<Point3D> { m.N1.Position, m.N2.Position };
             // The wider halo is added before the coloured line, so the ratio colour is added on
             // top of it.
@@ -425,13 +425,13 @@ public static class DesignRenderer
         var exist = model.Areas();
         foreach (AreaDesign a in res.Areas)
         {
-            if (!exist.Contains(a.Area) || Renderer.IsHidden((Entity)a.Area)) continue;
+            if (!exist.Contains(a.Area) || Renderer.IsHidden(a.Area)) continue;
             if ((selection != null && selection.Contains(a.Area)) || (hover != null && hover == a.Area))
             {                               // selected or hovered element: outline its corners
                 // The outline is made of top lines along the polygon's corners. The modulo closes
                 // the loop back to the first corner, and a selected area gets the thicker,
                 // selection-coloured edge.
-                Point3D[] hc = ((PolygonEntity)a.Area).Corners;
+                Point3D[] hc = a.Area.Corners;
                 for (int i = 0; i < hc.Length; i++)
                     d.TopLine(hc[i], hc[(i + 1) % hc.Length],
                               selection != null && selection.Contains(a.Area) ? SelectHalo : Renderer.HoverColor,
@@ -468,7 +468,7 @@ public static class DesignRenderer
                 // A NaN ratio gives an empty label, which the following check drops.
                 string txt = asv ? $"As {wv:0} mm²/m" : double.IsNaN(wv) ? "" : $"{wv:0.00}";
                 if (txt.Length > 0)
-                    d.Text(worst.Centre, $"{a.KindName} {((Entity)a.Area).Id}: {txt}", Color.White, 0f, -16f, true, TextAlign.Center, true);
+                    d.Text(worst.Centre, $"{a.KindName} {a.Area.Id}: {txt}", Color.White, 0f, -16f, true, TextAlign.Center, true);
             }
         }
         // Punching perimeters are drawn for every result, with no check against the model or
