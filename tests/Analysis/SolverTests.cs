@@ -64,8 +64,7 @@ public class SolverTests
             Fix(a, 0, 1, 2, 3, 4, 5);
             Load(b, 2, -p);
             Load(b, 0, 1);
-            var r = FrameSolver.Run(m, LiveLoads(m), new AnalysisOptions { PDelta = pDelta, ConsistentGeometric = true, MinPieces = 8 });
-            return r;
+            return FrameSolver.Run(m, LiveLoads(m), new AnalysisOptions { PDelta = pDelta, ConsistentGeometric = true, MinPieces = 8 });
         }
         double first = Solve(0.5 * pcr, false).U[6];
         double second = Solve(0.5 * pcr, true).U[6];
