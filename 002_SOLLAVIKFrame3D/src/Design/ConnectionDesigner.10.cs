@@ -24,10 +24,10 @@ public static partial class ConnectionDesigner
     private static List<DesignCheck> EcpChecks07(EcpCtx x, double Ms, double V, double N, double Pu)
     {
         // A zero moment counts as hogging, so the top edge is then the tension edge. From here on
-        // only the magnitude M is used, and ov carries which side is in tension.
-        bool ov = Ms <= 0;
+        // only the magnitude M is used, and hogging carries which side is in tension.
+        bool hogging = Ms <= 0;
         double M = Math.Abs(Ms);
-        string flng = ov ? "top flange (M < 0, hogging)" : "bottom flange (M > 0, sagging)";
+        string flng = hogging ? "top flange (M < 0, hogging)" : "bottom flange (M > 0, sagging)";
 
         BeamConnection P = x.P;
         ShapeData B = x.B;                                             // the beam
@@ -51,38 +51,38 @@ public static partial class ConnectionDesigner
         // 8.28 and Eq. 8.29 for the plate estimate.
         foreach (BoltRow rw in lay.Rows) ncol = Math.Max(ncol, rw.Z.Length);                      // bolts in the widest row
 
-        double As = BoltAs(dd, out bool sttted, out string astag);                                  // tensile stress area
+        double As = BoltAs(dd, out bool sttted, out string asNote);                                  // tensile stress area
         string gr = BoltGrades.Short(P.Grade), bolt = $"M{Num(dd, 4)} grade {gr}";
         // A grade shear factor above 0.22 gives a coefficient of 0.6, otherwise 0.5. The same test
         // labels the shear equation as 8.2 or 8.3.
-        double fub = BoltGrades.Fub(P.Grade), pph = BoltGrades.ShearFactor01(P.Grade) > .22 ? .6 : .5;
+        double fub = BoltGrades.Fub(P.Grade), alphaV = BoltGrades.ShearFactor01(P.Grade) > .22 ? .6 : .5;
         double atv = P.ThreadsExcluded ? ab : As;
-        double pru = .60 * pph * fub * atv;                                                       // φv·Rnv per bolt
-        string shear = $"  φv·Rnv = 0.6 × {Num(pph, 4)}·Fub·{(P.ThreadsExcluded ? "Ab" : "As")} = {Ff(x, pru)} (Eq. {(pph > .55 ? "8.2" : "8.3")}{(P.ThreadsExcluded ? ", threads excluded" : "")})";
+        double phiRnv = .60 * alphaV * fub * atv;                                                       // φv·Rnv per bolt
+        string shear = $"  φv·Rnv = 0.6 × {Num(alphaV, 4)}·Fub·{(P.ThreadsExcluded ? "Ab" : "As")} = {Ff(x, phiRnv)} (Eq. {(alphaV > .55 ? "8.2" : "8.3")}{(P.ThreadsExcluded ? ", threads excluded" : "")})";
         double a = lay_N;
         double bp = lay_B;
-        double kk = bp * a, II = bp * a * a * a / 12.0;
+        double area = bp * a, inertia = bp * a * a * a / 12.0;
         // Setting f(z) = 0 gives z = h/2 + N·I/(A·M), then the result is clamped to [0, h].
         // Example: h = 400, B = 200, N = 0 gives z = 200 mm, the mid-height. With no moment the
         // whole plate is in tension when N > 0 (z = h) and none of it otherwise.
-        double at = M > 1e-9 ? a / 2 + N * II / (kk * M) : (N > 0 ? a : 0.0);
+        double at = M > 1e-9 ? a / 2 + N * inertia / (area * M) : (N > 0 ? a : 0.0);
         at = Math.Max(0, Math.Min(a, at));
         // The stress is linear over the plate height and positive in tension, with z measured from
         // the tension edge. It serves both the neutral axis above and each row's strip below.
-        Func<double, double> fch = z => N / kk + M * (a / 2 - z) / II;
+        Func<double, double> stress = z => N / area + M * (a / 2 - z) / inertia;
         // The bolt rows on the tension side of the neutral axis, z measured from the tension edge.
         var zs = new List<double>();
-        var bos = new List<int>();
-        var rzo = new List<BoltRow>();
+        var rowBolts = new List<int>();
+        var tensionRows = new List<BoltRow>();
         foreach (BoltRow rw in lay.Rows)
         {
             // Row Y and lay.Top/Bottom lie on one vertical axis, so z is the row's distance from
             // whichever edge is in tension.
-            double z = ov ? lay.Top - rw.Y : rw.Y - lay.Bottom;
+            double z = hogging ? lay.Top - rw.Y : rw.Y - lay.Bottom;
             // Rows at or past the neutral axis (within 1e-6 mm) take no tension and are left out.
             // With none left, the per-row arrays are empty and the row force defaults to zero.
             if (z >= at - 1e-6) continue;
-            zs.Add(z); bos.Add(rw.Z.Length); rzo.Add(rw);
+            zs.Add(z); rowBolts.Add(rw.Z.Length); tensionRows.Add(rw);
         }
         // rows nearest the tension edge first; each row takes the strip of the stress diagram around it
         var ord = new List<int>();
@@ -91,7 +91,7 @@ public static partial class ConnectionDesigner
         // and the rib.
         ord.Sort((i, j) => zs[i].CompareTo(zs[j]));
         int no = ord.Count;
-        double[] moment = new double[no], lo = new double[no], hi = new double[no];
+        double[] boltForce = new double[no], lo = new double[no], hi = new double[no];
         for (int i = 0; i < no; i++)
         {
             // The strips are contiguous: each starts where the previous one ended and ends midway
@@ -101,47 +101,47 @@ public static partial class ConnectionDesigner
             hi[i] = i + 1 < no ? (zs[ord[i]] + zs[ord[i + 1]]) / 2 : at;
             // The trapezoid of stress over the strip, times the plate width, is split over the
             // row's bolts. Example: B = 200 mm, 2 bolts, strip 0 → 50 mm, f = 100 and 60 MPa gives
-            // 100 × 50 × 80 = 400000 N per bolt. Despite its name, moment holds a force per bolt.
-            moment[i] = lay_B / (double)bos[ord[i]] * (hi[i] - lo[i]) * (fch(lo[i]) + fch(hi[i])) / 2;         // the strip's resultant per bolt
+            // 100 × 50 × 80 = 400000 N per bolt.
+            boltForce[i] = lay_B / (double)rowBolts[ord[i]] * (hi[i] - lo[i]) * (stress(lo[i]) + stress(hi[i])) / 2;         // the strip's resultant per bolt
         }
         double za = no > 0 ? zs[ord[0]] : 0;                 // the outer row's distance from the tension edge
 
         // ---- prying (Eq. 8.27): the tee stub at the tension flange ----
-        double bq = ov ? lay.Top - H / 2 : -H / 2 - lay.Bottom;
+        double bq = hogging ? lay.Top - H / 2 : -H / 2 - lay.Bottom;
         // bq is read as the distance from the plate's tension edge to the tension flange's outer
         // face, which takes beam mid-height as y = 0 in layout coordinates. b is then measured
         // from the outer row to that face when the row sits in the extension. Otherwise it runs
         // past the flange thickness to the inner face.
-        double olev = za;
-        double jleg = olev < bq ? bq - olev : olev - (bq + tf);
-        double ten = lay_B / Math.Max(1, ncol);
+        double leverA = za;
+        double leverB = leverA < bq ? bq - leverA : leverA - (bq + tf);
+        double widthPerBolt = lay_B / Math.Max(1, ncol);
         // The lever a is capped at 1.25·b only for a row inside the flange; a row in the extension
         // keeps its full distance.
-        if (olev >= bq) olev = Math.Min(olev, 1.25 * jleg);
+        if (leverA >= bq) leverA = Math.Min(leverA, 1.25 * leverB);
         // The flange force γM/db is split evenly over four bolts. This value, not the strip
         // forces, drives the prying force and the plate moments.
-        double udb = M / depth / 4d;                                                                // γM/(4·db)
-        double cpv = jleg > 0 && olev > 0 ? ten * Math.Pow(t, 4) / (30 * olev * jleg * jleg * As) : 0;        // Kp
-        double dex = jleg > 0 ? 3 * olev / (4 * jleg) * (olev / (4 * jleg) + 1) : 0;
+        double flangeBoltForce = M / depth / 4d;                                                                // γM/(4·db)
+        double kp = leverB > 0 && leverA > 0 ? widthPerBolt * Math.Pow(t, 4) / (30 * leverA * leverB * leverB * As) : 0;        // Kp
+        double kg = leverB > 0 ? 3 * leverA / (4 * leverB) * (leverA / (4 * leverB) + 1) : 0;
         // A negative result (Kp above 0.5) is clipped to no prying. When a or b is not positive,
         // Kp and Kg are zero and so is P.
-        double pry = dex + cpv > 0 ? Math.Max(0, (.5 - cpv) / (dex + cpv) * udb) : 0;             // prying force P
+        double pry = kg + kp > 0 ? Math.Max(0, (.5 - kp) / (kg + kp) * flangeBoltForce) : 0;             // prying force P
         // rib starts as the outer row's force per bolt from the strip model. The bearing-type
         // branch replaces it with its highest bolt tension.
-        double rib = no > 0 ? moment[0] : 0;
+        double rib = no > 0 ? boltForce[0] : 0;
         if (hsb)
         {
             double frt = 0.70 * 0.8 * fub * As;
-            var st = new List<string> { head, "# Bolt Properties", $"  {bolt} (pretensioned): As = {Mm2(As)}{astag}, Fub = {Num(fub, 4)} MPa", "  φt·Rnt = 0.70 × 0.8·Fub·As = " + Ff(x, frt) + " (Eq. 8.32)", $"# Stress of the Contact Area from M and N (h × B = {Num(a, 4)} × {Num(bp, 4)} mm)", $"  Tension at the {flng}; z is measured from that edge of the plate", $"  A = B·h = {Mm2(kk)}; I = B·h³/12 = {Num(II, 4)} mm⁴", $"  f(z) = N/A + M·(h/2 − z)/I (tension +): f = {Num(fch(0), 4)} MPa at the tension edge, {Num(fch(a), 4)} MPa at the other edge", "  Neutral axis (f = 0): zNA = h/2 + N·I/(A·M) = " + Mm(at), "# Bolt Forces (each row's strip of the plate down to the neutral axis, shared by its bolts)", $"| Row | z (mm) | Strip (mm) | f top / bottom (MPa) | F per bolt ({x.F.ForceName}) |" };
+            var st = new List<string> { head, "# Bolt Properties", $"  {bolt} (pretensioned): As = {Mm2(As)}{asNote}, Fub = {Num(fub, 4)} MPa", "  φt·Rnt = 0.70 × 0.8·Fub·As = " + Ff(x, frt) + " (Eq. 8.32)", $"# Stress of the Contact Area from M and N (h × B = {Num(a, 4)} × {Num(bp, 4)} mm)", $"  Tension at the {flng}; z is measured from that edge of the plate", $"  A = B·h = {Mm2(area)}; I = B·h³/12 = {Num(inertia, 4)} mm⁴", $"  f(z) = N/A + M·(h/2 − z)/I (tension +): f = {Num(stress(0), 4)} MPa at the tension edge, {Num(stress(a), 4)} MPa at the other edge", "  Neutral axis (f = 0): zNA = h/2 + N·I/(A·M) = " + Mm(at), "# Bolt Forces (each row's strip of the plate down to the neutral axis, shared by its bolts)", $"| Row | z (mm) | Strip (mm) | f top / bottom (MPa) | F per bolt ({x.F.ForceName}) |" };
             double pr = 0;
             int pd = 0;
             // Writes one table line per tension row in strip order and keeps the largest per-bolt
             // force and its row. With no tension rows pr stays zero.
-            for (int i = 0; i < ord.Count; i++) { st.Add($"| {i + 1} | {Num(zs[ord[i]], 4)} | {Num(lo[i], 4)} → {Num(hi[i], 4)} | {Num(fch(lo[i]), 4)} / {Num(fch(hi[i]), 4)} | {Num(x.F.ForceValue(moment[i]), 4)} |"); if (moment[i] > pr) { pr = moment[i]; pd = i; } }
+            for (int i = 0; i < ord.Count; i++) { st.Add($"| {i + 1} | {Num(zs[ord[i]], 4)} | {Num(lo[i], 4)} → {Num(hi[i], 4)} | {Num(stress(lo[i]), 4)} / {Num(stress(hi[i]), 4)} | {Num(x.F.ForceValue(boltForce[i]), 4)} |"); if (boltForce[i] > pr) { pr = boltForce[i]; pd = i; } }
             st.Add($"  Highest bolt tension: row {pd + 1}, (γT)ext,b,M = {Ff(x, pr)}"); st.Add("# Prying (Eq. 8.27: the tee stub at the tension flange)");
-            st.Add($"  a = {Mm(olev)}, b = {Mm(jleg)}, w = B/{Math.Max(1, ncol)} = {Mm(ten)} (tributary to one bolt), tp = {Mm(t)}");
-            st.Add($"  (γT)ext,b,M = γM/(4·db) = {Ff(x, udb)} (db = hb − tb = {Mm(depth)})");
-            st.Add("  Kp = w·tp⁴/(30·a·b²·As) = " + Num(cpv, 4) + "; Kg = (3a/4b)·(a/4b + 1) = " + Num(dex, 4));
+            st.Add($"  a = {Mm(leverA)}, b = {Mm(leverB)}, w = B/{Math.Max(1, ncol)} = {Mm(widthPerBolt)} (tributary to one bolt), tp = {Mm(t)}");
+            st.Add($"  (γT)ext,b,M = γM/(4·db) = {Ff(x, flangeBoltForce)} (db = hb − tb = {Mm(depth)})");
+            st.Add("  Kp = w·tp⁴/(30·a·b²·As) = " + Num(kp, 4) + "; Kg = (3a/4b)·(a/4b + 1) = " + Num(kg, 4));
             st.Add("  P = (0.5 − Kp)/(Kg + Kp)·(γT)ext,b,M = " + Ff(x, pry));
             // The demand is the highest row force plus the prying force, measured against the
             // pretensioned capacity 0.70 × 0.8·Fub·As.
@@ -151,60 +151,60 @@ public static partial class ConnectionDesigner
 
             // Shear is shared equally by every bolt of the layout, on both the tension and
             // compression sides.
-            double uri = V / bolts, uiv = uri / pru;
+            double shearPerBolt = V / bolts, shearRatio = shearPerBolt / phiRnv;
             c.Add(new DesignCheck
             {
-                Name = "Bolt Shear", Clause = pph > .55 ? "Eq. 8.2" : "Eq. 8.3", Demand = "Q/n = " + Ff(x, uri), Capacity = "φv·Rnv = " + Ff(x, pru), Ratio = uiv,
-                Steps = new List<string> { head, $"  {bolt}: Fub = {Num(fub, 4)} MPa, As = {Mm2(As)}, Ab = {Mm2(ab)}", shear, $"  Q/n = {Ff(x, uri)} (n = {bolts} bolts)",
-                    $"# Ratio = (Q/n) / (φv·Rnv) = {Num(x.F.ForceValue(uri), 4)} / {Num(x.F.ForceValue(pru), 4)} = {Num(uiv, 3)} → {(uiv <= 1 ? "OK" : "not OK")}" }
+                Name = "Bolt Shear", Clause = alphaV > .55 ? "Eq. 8.2" : "Eq. 8.3", Demand = "Q/n = " + Ff(x, shearPerBolt), Capacity = "φv·Rnv = " + Ff(x, phiRnv), Ratio = shearRatio,
+                Steps = new List<string> { head, $"  {bolt}: Fub = {Num(fub, 4)} MPa, As = {Mm2(As)}, Ab = {Mm2(ab)}", shear, $"  Q/n = {Ff(x, shearPerBolt)} (n = {bolts} bolts)",
+                    $"# Ratio = (Q/n) / (φv·Rnv) = {Num(x.F.ForceValue(shearPerBolt), 4)} / {Num(x.F.ForceValue(phiRnv), 4)} = {Num(shearRatio, 3)} → {(shearRatio <= 1 ? "OK" : "not OK")}" }
             });
         }
         else
         {
             // Bolts here act as areas of 0.7·Ab in a virtual section; the plate below the neutral
             // axis carries compression.
-            double uras = .70 * ab;                                                                 // Aeff = 0.7·Ab
-            var lav = new List<double>();
-            var nen = new List<int>();
+            double aEff = .70 * ab;                                                                 // Aeff = 0.7·Ab
+            var rowY = new List<double>();
+            var rowBoltCounts = new List<int>();
             // y is measured from the compression edge, the one opposite the tension edge chosen by
-            // ov, so it runs the other way from z above.
-            foreach (BoltRow rw in lay.Rows) { lav.Add(ov ? rw.Y - lay.Bottom : lay.Top - rw.Y); nen.Add(rw.Z.Length); }         // each row's distance from the compression edge
-            // sbo is the first moment of the compressed block minus that of the bolts beyond x. It
+            // hogging, so it runs the other way from z above.
+            foreach (BoltRow rw in lay.Rows) { rowY.Add(hogging ? rw.Y - lay.Bottom : lay.Top - rw.Y); rowBoltCounts.Add(rw.Z.Length); }         // each row's distance from the compression edge
+            // firstMoment is the first moment of the compressed block minus that of the bolts beyond x. It
             // rises with x from a value no greater than zero at x = 0, so it changes sign at most
             // once.
-            Func<double, double> sbo = xx => {                                                           // B·x²/2 − Σ n·Aeff·(y − x)
+            Func<double, double> firstMoment = xx => {                                                           // B·x²/2 − Σ n·Aeff·(y − x)
                 double o = bp * xx * xx / 2;
-                for (int i = 0; i < lav.Count; i++) if (lav[i] > xx) o -= nen[i] * uras * (lav[i] - xx);
+                for (int i = 0; i < rowY.Count; i++) if (rowY[i] > xx) o -= rowBoltCounts[i] * aEff * (rowY[i] - xx);
                 return o; };
             double xlo = 0, xhi = a;                                           // bisection for the neutral axis x
-            // Two hundred halvings of [0, h] narrow far below a millimetre. If sbo stays
+            // Two hundred halvings of [0, h] narrow far below a millimetre. If firstMoment stays
             // non-positive up to h, x converges to h.
             for (int it = 0; it < 200; it++) { double xm = (xlo + xhi) / 2;
-                if (sbo(xm) > 0) xhi = xm; else xlo = xm; }
-            double ux = (xlo + xhi) / 2, iv = bp * ux * ux * ux / 3;                    // Iv = B·x³/3 + Σ n·Aeff·(y − x)²
-            double oc = 0;
-            // Only rows beyond x add to Iv. oc keeps the farthest of them, y1, which gives the
-            // highest-stressed bolt; with no such rows oc stays 0.
-            for (int i = 0; i < lav.Count; i++) if (lav[i] > ux) { iv += nen[i] * uras * (lav[i] - ux) * (lav[i] - ux); oc = Math.Max(oc, lav[i]); }
-            double jaa = Math.Max(N, 0);                                  // compression bears by contact
+                if (firstMoment(xm) > 0) xhi = xm; else xlo = xm; }
+            double xNa = (xlo + xhi) / 2, iv = bp * xNa * xNa * xNa / 3;                    // Iv = B·x³/3 + Σ n·Aeff·(y − x)²
+            double y1 = 0;
+            // Only rows beyond x add to Iv. y1 keeps the farthest of them, which gives the
+            // highest-stressed bolt; with no such rows y1 stays 0.
+            for (int i = 0; i < rowY.Count; i++) if (rowY[i] > xNa) { iv += rowBoltCounts[i] * aEff * (rowY[i] - xNa) * (rowY[i] - xNa); y1 = Math.Max(y1, rowY[i]); }
+            double tension = Math.Max(N, 0);                                  // compression bears by contact
             // Example: Aeff = 220 mm², M = 100e6 N·mm, y1 − x = 300 mm and Iv = 2e8 mm⁴ give 33000
             // N before the axial share. Here N does not move the neutral axis; a tensile N only
             // adds T/n.
-            double urs = jaa / bolts + uras * M * (oc - ux) / iv;
-            double urv = V / bolts;
-            double cfv = 0.70 * 0.66 * fub * As;
+            double rut = tension / bolts + aEff * M * (y1 - xNa) / iv;
+            double ruv = V / bolts;
+            double phiRnt = 0.70 * 0.66 * fub * As;
             // Example: ratios of 0.6 and 0.6 give 0.72, which is OK.
-            double ries = Math.Pow(urs / cfv, 2) + Math.Pow(urv / pru, 2);        // Eq. 8.6
-            var stb = new List<string> { head, "# Bolt Properties", $"  {bolt} (snug-tight, bearing type): Fub = {Num(fub, 4)} MPa, Ab = {Mm2(ab)}, As = {Mm2(As)}{astag}, Aeff = 0.7·Ab = {Mm2(uras)}", "  φt·Rnt = 0.70 × 0.66·Fub·As = " + Ff(x, cfv) + " (Eq. 8.5)", shear, $"# Neutral Axis of the Virtual Section (h × B = {Num(a, 4)} × {Num(bp, 4)} mm)", $"  Tension at the {flng}; y is measured from the compression edge",
-                "  B·x²/2 = Σ n·Aeff·(y − x) (the rows above x): x = " + Mm(ux), "| Row | y (mm) | Bolts | y − x (mm) |" };
-            for (int i = 0; i < lav.Count; i++) if (lav[i] > ux) stb.Add($"| {i + 1} | {Num(lav[i], 4)} | {nen[i]} | {Num(lav[i] - ux, 4)} |");
+            double interaction = Math.Pow(rut / phiRnt, 2) + Math.Pow(ruv / phiRnv, 2);        // Eq. 8.6
+            var stb = new List<string> { head, "# Bolt Properties", $"  {bolt} (snug-tight, bearing type): Fub = {Num(fub, 4)} MPa, Ab = {Mm2(ab)}, As = {Mm2(As)}{asNote}, Aeff = 0.7·Ab = {Mm2(aEff)}", "  φt·Rnt = 0.70 × 0.66·Fub·As = " + Ff(x, phiRnt) + " (Eq. 8.5)", shear, $"# Neutral Axis of the Virtual Section (h × B = {Num(a, 4)} × {Num(bp, 4)} mm)", $"  Tension at the {flng}; y is measured from the compression edge",
+                "  B·x²/2 = Σ n·Aeff·(y − x) (the rows above x): x = " + Mm(xNa), "| Row | y (mm) | Bolts | y − x (mm) |" };
+            for (int i = 0; i < rowY.Count; i++) if (rowY[i] > xNa) stb.Add($"| {i + 1} | {Num(rowY[i], 4)} | {rowBoltCounts[i]} | {Num(rowY[i] - xNa, 4)} |");
             stb.Add($"  Iv = B·x³/3 + Σ n·Aeff·(y − x)² = {Num(iv, 4)} mm⁴"); stb.Add("# Bolt Forces");
-            stb.Add($"  Rut = {(jaa > 0 ? "T/n + " : "")}Aeff·M·(y1 − x)/Iv = {Ff(x, urs)} (y1 = {Mm(oc)}{(N < 0 ? "; the compression N bears by contact" : "")})");
-            stb.Add($"  Ruv = Q/n = {Ff(x, urv)} (n = {bolts})");
-            stb.Add($"# Ratio = (Rut/φt·Rnt)² + (Ruv/φv·Rnv)² = ({Num(x.F.ForceValue(urs), 4)}/{Num(x.F.ForceValue(cfv), 4)})² + ({Num(x.F.ForceValue(urv), 4)}/{Num(x.F.ForceValue(pru), 4)})² = {Num(ries, 3)} → {(ries <= 1 ? "OK" : "not OK")}");
-            c.Add(new DesignCheck { Name = "Bolt Tension and Shear", Clause = "§8.5, Eq. 8.6", Demand = $"Rut = {Ff(x, urs)}, Ruv = {Ff(x, urv)}", Capacity = $"φRnt = {Ff(x, cfv)}, φRnv = {Ff(x, pru)}", Ratio = ries, Steps = stb });
+            stb.Add($"  Rut = {(tension > 0 ? "T/n + " : "")}Aeff·M·(y1 − x)/Iv = {Ff(x, rut)} (y1 = {Mm(y1)}{(N < 0 ? "; the compression N bears by contact" : "")})");
+            stb.Add($"  Ruv = Q/n = {Ff(x, ruv)} (n = {bolts})");
+            stb.Add($"# Ratio = (Rut/φt·Rnt)² + (Ruv/φv·Rnv)² = ({Num(x.F.ForceValue(rut), 4)}/{Num(x.F.ForceValue(phiRnt), 4)})² + ({Num(x.F.ForceValue(ruv), 4)}/{Num(x.F.ForceValue(phiRnv), 4)})² = {Num(interaction, 3)} → {(interaction <= 1 ? "OK" : "not OK")}");
+            c.Add(new DesignCheck { Name = "Bolt Tension and Shear", Clause = "§8.5, Eq. 8.6", Demand = $"Rut = {Ff(x, rut)}, Ruv = {Ff(x, ruv)}", Capacity = $"φRnt = {Ff(x, phiRnt)}, φRnv = {Ff(x, phiRnv)}", Ratio = interaction, Steps = stb });
             // The rib check then uses this highest bolt tension.
-            rib = urs;
+            rib = rut;
         }
 
         // ---- bolt bearing (Eq. 8.4, Table 8.2) ----
@@ -265,25 +265,25 @@ public static partial class ConnectionDesigner
             double s = P.FlangeWeldKind == default ? P.FlangeWeld : 0;
             double cpl = ncol > 2 ? 0.353 : 0.5;
             // This first estimate is only reported; the ratio comes from the moment method below.
-            double tp0 = cpl * Math.Sqrt(M * (2 * jleg + 2 * s + tf) / (depth * ten * fy));
-            double m1 = pry * olev;
+            double tp0 = cpl * Math.Sqrt(M * (2 * leverB + 2 * s + tf) / (depth * widthPerBolt * fy));
+            double m1 = pry * leverA;
             // M2 is the prying moment less the bolt force times b; whichever moment has the larger
             // magnitude governs.
-            double m2 = pry * olev - udb * jleg;
+            double m2 = pry * leverA - flangeBoltForce * leverB;
             double mp = Math.Max(Math.Abs(m1), Math.Abs(m2));
-            double treq = Math.Sqrt(4 * mp / (ten * fy));
+            double treq = Math.Sqrt(4 * mp / (widthPerBolt * fy));
             // The ratio is the square of the thickness ratio: tp,req = 18 mm and tp = 20 mm give
             // 0.81.
-            double pbr = 4 * mp / (ten * t * t * fy);
+            double pbr = 4 * mp / (widthPerBolt * t * t * fy);
             c.Add(new DesignCheck
             {
                 Name = "Plate Bending", Clause = "Eq. 8.28 – 8.31", Demand = "tp,req = " + Mm(treq), Capacity = "tp = " + Mm(t), Ratio = pbr,
                 Steps = new List<string> { head,
                     "# First Estimate (Eq. " + (ncol > 2 ? "8.29" : "8.28") + ")",
-                    $"  b = {Mm(jleg)}, s = {Mm(s)}, tb = {Mm(tf)}, db = hb − tb = {Mm(depth)}, w = {Mm(ten)} (tributary to one bolt), Fy = {Num(fy, 4)} MPa",
+                    $"  b = {Mm(leverB)}, s = {Mm(s)}, tb = {Mm(tf)}, db = hb − tb = {Mm(depth)}, w = {Mm(widthPerBolt)} (tributary to one bolt), Fy = {Num(fy, 4)} MPa",
                     $"  tp = {Num(cpl, 4)}·√[γM·(2b + 2s + tb)/(db·w·Fy)] = {Mm(tp0)}; used tp = {Mm(t)}",
                     "# Plate Moment (Eq. 8.30)",
-                    $"  P = {Ff(x, pry)} (prying, see Bolt Tension), a = {Mm(olev)}, (γT)ext,b,M = {Ff(x, udb)}",
+                    $"  P = {Ff(x, pry)} (prying, see Bolt Tension), a = {Mm(leverA)}, (γT)ext,b,M = {Ff(x, flangeBoltForce)}",
                     "  M1 = P·a = " + Mf(x, m1),
                     "  M2 = P·a − (γT)ext,b,M·b = " + Mf(x, m2),
                     "  Mp = max(|M1|, |M2|) = " + Mf(x, mp),
@@ -293,15 +293,15 @@ public static partial class ConnectionDesigner
         }
 
         // ---- rib at the tension flange (§5.2, cantilever from the beam flange) ----
-        bool ribOn = P.FlangeRibs > 0 && (ov ? lay.RibTop : lay.RibBottom) && bq > 0 && P.RibThickness > 0 && P.RibLength > 0 && no > 0 && za < bq;
+        bool ribOn = P.FlangeRibs > 0 && (hogging ? lay.RibTop : lay.RibBottom) && bq > 0 && P.RibThickness > 0 && P.RibLength > 0 && no > 0 && za < bq;
         // The rib is checked only with ribs on the tension side, a plate extending past the
         // flange, a sized rib and an outer row in the extension.
         if (ribOn)
         {
             // ord[0] picks the row nearest the tension edge, the row whose force rib holds in the
             // pretensioned case.
-            BoltRow outer = rzo[ord[0]];
-            double ts = P.RibThickness, rl = P.RibLength, e = jleg;
+            BoltRow outer = tensionRows[ord[0]];
+            double ts = P.RibThickness, rl = P.RibLength, e = leverB;
             int toRib = 0;
             foreach (double z in outer.Z)
             {
@@ -311,7 +311,7 @@ public static partial class ConnectionDesigner
                 foreach (double rz in lay.FlangeRibZ) dz = Math.Min(dz, Math.Abs(z - rz) - ts / 2);
                 // A bolt goes to the rib when the rib face is nearer than the flange, which is at
                 // distance b.
-                if (dz < jleg) toRib++;
+                if (dz < leverB) toRib++;
             }
             int nrib = Math.Max(1, lay.FlangeRibZ.Length);
             // Bolts taken by ribs are shared evenly over all ribs, at least one. Example: 2 bolts
@@ -338,7 +338,7 @@ public static partial class ConnectionDesigner
 
         // The weld check is added for both bolt kinds, with the unsigned moment and the tension
         // side.
-        c.Add(PlateWeld01(x, lay, M, V, N, ov, head, true));
+        c.Add(PlateWeld01(x, lay, M, V, N, hogging, head, true));
 
         // ---- the column: flange, web, panel zone and stiffeners ----
         if (C != null)
@@ -378,13 +378,13 @@ public static partial class ConnectionDesigner
 
             // 0.25389 = 0.70 × 0.3627. E07 is the modulus shown as E in the steps.
             double wcr = 0.25389 * tw * tw * (1 + 3 * (nb / dc) * Math.Pow(tw / tfc, 1.5)) * Math.Sqrt(E07 * fyc * tfc / tw);
-            double wcrr = F / wcr;
+            double wcRatio = F / wcr;
             c.Add(new DesignCheck
             {
-                Name = "Web Crippling", Clause = "Eq. 10.4", Demand = "F = " + Ff(x, F), Capacity = "φRn = " + Ff(x, wcr), Ratio = cont ? double.NaN : wcrr,
+                Name = "Web Crippling", Clause = "Eq. 10.4", Demand = "F = " + Ff(x, F), Capacity = "φRn = " + Ff(x, wcr), Ratio = cont ? double.NaN : wcRatio,
                 Steps = new List<string> { head, fline, $"  N = tb + 2·tp = {Mm(nb)}; E = {Num(E07, 4)} MPa",
                     "  φRn = 0.70 × 0.3627·tw²·[1 + 3(N/d)(tw/tf)^1.5]·√(E·Fy·tf/tw) = " + Ff(x, wcr),
-                    cont ? contNote : $"# Ratio = F / φRn = {Num(x.F.ForceValue(F), 4)} / {Num(x.F.ForceValue(wcr), 4)} = {Num(wcrr, 3)} → {(wcrr <= 1 ? "OK" : "not OK: stiffeners")}" }
+                    cont ? contNote : $"# Ratio = F / φRn = {Num(x.F.ForceValue(F), 4)} / {Num(x.F.ForceValue(wcr), 4)} = {Num(wcRatio, 3)} → {(wcRatio <= 1 ? "OK" : "not OK: stiffeners")}" }
             });
 
             // A doubler plate adds its thickness to the web thickness used for shear.
@@ -407,7 +407,7 @@ public static partial class ConnectionDesigner
 
             // Stiffeners are sized when plates are given or any local check fails; otherwise no
             // stiffener check appears.
-            if (cont || flr > 1 || wlr > 1 || wcrr > 1)
+            if (cont || flr > 1 || wlr > 1 || wcRatio > 1)
             {
                 // bst is each stiffener's outstand, from the web face to the column flange tip.
                 double bst = (C.B - tw) / 2;
@@ -424,7 +424,7 @@ public static partial class ConnectionDesigner
                 double tst = cont ? P.ContinuityThickness : 0;
                 // Without plates the ratio repeats the worst local check, which is above 1
                 // whenever this branch runs.
-                double str = cont ? tsreq / tst : Math.Max(flr, Math.Max(wlr, wcrr));
+                double str = cont ? tsreq / tst : Math.Max(flr, Math.Max(wlr, wcRatio));
                 // The width rule of Eq. 10.14 enters only the verdict text, not Ratio.
                 bool wideOk = bst + tw / 2 >= wid / 3;
                 var sts = new List<string> { head,
