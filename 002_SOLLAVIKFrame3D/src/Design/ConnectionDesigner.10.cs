@@ -41,7 +41,6 @@ public static partial class ConnectionDesigner
         bool hsb = BoltGrades.IsHsb(P.Grade);
         string head = $"# Factored Forces: M = {Mf(x, Ms)}, Q = {Ff(x, V)}, N = {Ff(x, Math.Abs(N))}{(N > 0 ? " (tension)" : N < 0 ? " (compression)" : "")}{x.AppliedNote}";
         double H = B.H, tf = B.Tf, wid = B.B, depth = H - tf;
-        double lay_N = lay.N, lay_B = lay.B;
         // ab is the shank area from the nominal diameter. It gives the bearing-type effective area
         // and the shear area when threads are excluded.
         double t = P.Thickness, fy = P.Fy, dd = P.BoltDiameter, ab = Math.PI * dd * dd / 4.0;
@@ -59,8 +58,8 @@ public static partial class ConnectionDesigner
         double atv = P.ThreadsExcluded ? ab : As;
         double phiRnv = .60 * alphaV * fub * atv;                                                       // φv·Rnv per bolt
         string shear = $"  φv·Rnv = 0.6 × {Num(alphaV, 4)}·Fub·{(P.ThreadsExcluded ? "Ab" : "As")} = {Ff(x, phiRnv)} (Eq. {(alphaV > .55 ? "8.2" : "8.3")}{(P.ThreadsExcluded ? ", threads excluded" : "")})";
-        double a = lay_N;
-        double bp = lay_B;
+        double a = lay.N;
+        double bp = lay.B;
         double area = bp * a, inertia = bp * a * a * a / 12.0;
         // Setting f(z) = 0 gives z = h/2 + N·I/(A·M), then the result is clamped to [0, h].
         // Example: h = 400, B = 200, N = 0 gives z = 200 mm, the mid-height. With no moment the
@@ -102,7 +101,7 @@ public static partial class ConnectionDesigner
             // The trapezoid of stress over the strip, times the plate width, is split over the
             // row's bolts. Example: B = 200 mm, 2 bolts, strip 0 → 50 mm, f = 100 and 60 MPa gives
             // 100 × 50 × 80 = 400000 N per bolt.
-            boltForce[i] = lay_B / (double)rowBolts[ord[i]] * (hi[i] - lo[i]) * (stress(lo[i]) + stress(hi[i])) / 2;         // the strip's resultant per bolt
+            boltForce[i] = bp / rowBolts[ord[i]] * (hi[i] - lo[i]) * (stress(lo[i]) + stress(hi[i])) / 2;         // the strip's resultant per bolt
         }
         double za = no > 0 ? zs[ord[0]] : 0;                 // the outer row's distance from the tension edge
 
@@ -114,7 +113,7 @@ public static partial class ConnectionDesigner
         // past the flange thickness to the inner face.
         double leverA = za;
         double leverB = leverA < bq ? bq - leverA : leverA - (bq + tf);
-        double widthPerBolt = lay_B / Math.Max(1, ncol);
+        double widthPerBolt = bp / Math.Max(1, ncol);
         // The lever a is capped at 1.25·b only for a row inside the flange; a row in the extension
         // keeps its full distance.
         if (leverA >= bq) leverA = Math.Min(leverA, 1.25 * leverB);
