@@ -92,21 +92,21 @@ public static partial class ConnectionDesigner
       for (int i = 0; i < layout.Rows.Count; i++) if (tu[i] > tu[ci]) ci = i;
 
       double db = P.BoltDiameter;
-      // The area returned here is reported as As and used for tension; ref_ is appended to the
+      // The area returned here is reported as As and used for tension; asNote is appended to the
       // bolt line.
-      double ab = BoltAs(db, out bool thr, out string ref_) ; // Bolt areas
+      double asArea = BoltAs(db, out bool thr, out string asNote) ; // Bolt areas
       double fub = BoltGrades.Fub(P.Grade);
-      double rnt = 0.85 * fub * ab; // Eq. 10.8
+      double rnt = 0.85 * fub * asArea; // Eq. 10.8
       // αv is 0.55 when the grade's shear factor exceeds 0.22, otherwise 0.50.
       double avf = BoltGrades.ShearFactor01(P.Grade) > 0.22 ? 0.55 : 0.50;
       // Shear uses x.Ab (reported as Ag) when threads are excluded from the shear plane, else the
       // tension area.
-      double aS = P.ThreadsExcluded ? x.Ab : ab;
+      double aS = P.ThreadsExcluded ? x.Ab : asArea;
       double rnv = avf * fub * aS; // Eq. 10.6 (per bolt, single shear)
       // The shear is shared equally by every bolt, including those in the compression zone.
       double v_b = V / nb;
 
-      string boltLine = $"  M{Num(db)} grade {BoltGrades.Short(P.Grade)} pretensioned: Fub = {Num(fub)} MPa, As = {Mm2(ab)}{ref_}, Ag = {Mm2(x.Ab)}";
+      string boltLine = $"  M{Num(db)} grade {BoltGrades.Short(P.Grade)} pretensioned: Fub = {Num(fub)} MPa, As = {Mm2(asArea)}{asNote}, Ag = {Mm2(x.Ab)}";
       var fittingP = new List<Fit26>();
       var fittingC = new List<Fit26>();
       double t_pry = 0;
