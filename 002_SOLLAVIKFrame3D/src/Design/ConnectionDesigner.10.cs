@@ -50,7 +50,7 @@ public static partial class ConnectionDesigner
         // 8.28 and Eq. 8.29 for the plate estimate.
         foreach (BoltRow rw in lay.Rows) ncol = Math.Max(ncol, rw.Z.Length);                      // bolts in the widest row
 
-        double As = BoltAs(dd, out bool sttted, out string asNote);                                  // tensile stress area
+        double As = BoltAs(dd, out _, out string asNote);                                  // tensile stress area
         string gr = BoltGrades.Short(P.Grade), bolt = $"M{Num(dd, 4)} grade {gr}";
         // A grade shear factor above 0.22 gives a coefficient of 0.6, otherwise 0.5. The same test
         // labels the shear equation as 8.2 or 8.3.

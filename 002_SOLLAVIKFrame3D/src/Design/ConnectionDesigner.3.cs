@@ -43,9 +43,8 @@ public static partial class ConnectionDesigner
         // the shear-connection notes below apply to it.
         if (a.Type == ShearConnectionType.MomentEndPlate)
         {
-            // MomentPlateLayout supplies the plate size, bolt count and rows printed below; its
-            // out value is not used here.
-            var mz = MomentPlateLayout(a, x.B, out var mvn);
+            // MomentPlateLayout supplies the plate size, bolt count and rows printed below.
+            var mz = MomentPlateLayout(a, x.B, out _);
             d.Info.Add($"Moment end plate N × B × t = {Num(mz.N)} × {Num(mz.B)} × {Num(a.Thickness)} mm, Fy = {Num(a.Fy)} MPa; {mz.Bolts} bolts in {mz.Rows.Count} rows ({a.BoltRows.Trim()})"
                 + (a.FlangeRibs > 0 ? $"; {a.FlangeRibs} flange stiffener(s) per flange" : "")
                 + (a.WebRibs > 0 ? $"; {a.WebRibs} web stiffener(s) per side" : "")

@@ -94,7 +94,7 @@ public static partial class ConnectionDesigner
       double db = P.BoltDiameter;
       // The area returned here is reported as As and used for tension; asNote is appended to the
       // bolt line.
-      double asArea = BoltAs(db, out bool thr, out string asNote) ; // Bolt areas
+      double asArea = BoltAs(db, out _, out string asNote) ; // Bolt areas
       double fub = BoltGrades.Fub(P.Grade);
       double rnt = 0.85 * fub * asArea; // Eq. 10.8
       // αv is 0.55 when the grade's shear factor exceeds 0.22, otherwise 0.50.

@@ -50,7 +50,7 @@ public static partial class ConnectionDesigner
         var Fby = c.Fy;
         var Fb = 0.72 * Fby * inc;                          // plate bending
         var bolt = c.BoltDiameter; var rows = lay.Bolts;
-        var As = BoltAs(bolt, out var augered, out var desc);
+        var As = BoltAs(bolt, out _, out var desc);
         var Fybolt = BoltFy(c.Grade);
         // With Fyb = 640 MPa and As = 245 mm², T = 0.7·640·245 = 109760 N, and Rt = 0.8·T = 87808
         // N in Case I.
