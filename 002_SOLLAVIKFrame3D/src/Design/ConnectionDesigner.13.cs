@@ -53,7 +53,7 @@ public static partial class ConnectionDesigner
             double width = (endPlate ? L.B : c.B);
             // The width is shared equally by the bolts of a row; for example B = 250 with 2 bolts
             // gives 125 each.
-            double perBolt = width / (double)boltRow.Z.Length;
+            double perBolt = width / boltRow.Z.Length;
             foreach (double z in boltRow.Z)
             {
                 double absZ = Math.Abs(z);
@@ -241,7 +241,7 @@ public static partial class ConnectionDesigner
                 terms.Add($"{L.Rows[i].Z.Length} × {x.F.Force(T[i])}");
             }
             // FlangeRibs is positive here, so the division is guarded by the enclosing test.
-            force /= (double)p.FlangeRibs;
+            force /= p.FlangeRibs;
             string how = ((terms.Count > 0) ? $"Fr = the tension of the bolts on the extension{((p.FlangeRibs > 1) ? $" / {p.FlangeRibs} stiffeners" : "")} = ({string.Join(" + ", terms)}){((p.FlangeRibs > 1) ? $" / {p.FlangeRibs}" : "")} = {x.F.Force(force)} (the plate's share to the flange left out: conservative)" : "no bolt in tension on the extension: Fr = 0");
             checks.Add(RibWelds(x, "Flange stiffener welds", force, h, how));
         }
@@ -293,7 +293,7 @@ public static partial class ConnectionDesigner
                         // Half of the row's bolts, rounded up, sit on the stiffener's side of the
                         // web; 3 bolts give 2.
                         int half = (L.Rows[idx].Z.Length + 1) / 2;
-                        sum += (double)half * T[idx];
+                        sum += half * T[idx];
                         parts.Add($"{half} × {x.F.Force(T[idx])}");
                     }
                 }

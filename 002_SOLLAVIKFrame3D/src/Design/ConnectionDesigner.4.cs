@@ -302,9 +302,9 @@ public static partial class ConnectionDesigner
             for (int wi = 0; wi < beamF.Count; wi++)
             {
                 MemberForces mf = beamF[wi];
-                // The cast makes this a reference comparison. The connected end is station 0 when
-                // n is the beam's N1, and the last station otherwise.
-                int stn = (object)beam.N1 == n ? 0 : mf.X.Count - 1;   // the support is the i-end or the j-end of the beam
+                // The connected end is station 0 when n is the beam's N1, and the last station
+                // otherwise.
+                int stn = beam.N1 == n ? 0 : mf.X.Count - 1;   // the support is the i-end or the j-end of the beam
                 // A force row with no stations gives −1 and is skipped.
                 if (stn < 0) continue;
                 // Shear is taken as its absolute value, while N and M keep their signs; all three
