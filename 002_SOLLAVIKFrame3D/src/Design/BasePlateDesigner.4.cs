@@ -240,28 +240,28 @@ namespace SOLLAVIK.Frame3D.Design
                 // momC gives the moment about the centre held by a block of length Y. The net
                 // tension qmax·Y − P is shared by the lines beyond Y in proportion to n·(u − Y).
                 // If Tout is given, each line's per-rod force is also stored there.
-                double sbef = 0;
+                double sumBeyond = 0;
                 for (int gn = 0; gn < lines.Count; gn++)
                 {
                     int j = lines[gn];
                     double u = d.Pos[j] + L / 2;
-                    if (u > Y) sbef += d.Cnt[j] * (u - Y);
+                    if (u > Y) sumBeyond += d.Cnt[j] * (u - Y);
                 }
-                // kk is the force per mm of (u − Y) for each rod; sbef is zero once Y reaches
+                // kk is the force per mm of (u − Y) for each rod; sumBeyond is zero once Y reaches
                 // every line.
-                double kk = sbef > 0 ? (qmax * Y - P) / sbef : 0;
+                double kk = sumBeyond > 0 ? (qmax * Y - P) / sumBeyond : 0;
                 double m = qmax * Y * (L / 2 - Y / 2);
                 for (int gn = 0; gn < lines.Count; gn++)
                 {
                     int j = lines[gn];
                     double u = d.Pos[j] + L / 2;
-                    double ti = u > Y && sbef > 0 ? kk * (u - Y) : 0;
+                    double ti = u > Y && sumBeyond > 0 ? kk * (u - Y) : 0;
                     if (Tout != null) Tout[j] = ti;
                     m += d.Cnt[j] * ti * d.Pos[j];
                 }
                 // With no line beyond Y, the whole net tension is placed at the outer line, so
                 // momC(k2) equals mMax below.
-                if (sbef <= 0) m += (qmax * Y - P) * far;
+                if (sumBeyond <= 0) m += (qmax * Y - P) * far;
                 return m;
             };
             // mAll is the moment the rods alone hold under P with no bearing (Y = 0); with one
@@ -367,15 +367,15 @@ namespace SOLLAVIK.Frame3D.Design
             // initial zero.
             momC(r.Y, r.RodT);
             r.T = qmax * r.Y - P;
-            // sbef and kk are recomputed only for the step text, and they match the values momC
+            // sumBeyond and kk are recomputed only for the step text, and they match the values momC
             // used at r.Y.
-            double sbef = 0;
+            double sumBeyond = 0;
             foreach (int j in lines)
             {
                 double u = d.Pos[j] + L / 2;
-                if (u > r.Y) sbef += d.Cnt[j] * (u - r.Y);
+                if (u > r.Y) sumBeyond += d.Cnt[j] * (u - r.Y);
             }
-            double kk = sbef > 0 ? r.T / sbef : 0;
+            double kk = sumBeyond > 0 ? r.T / sumBeyond : 0;
             for (int gn = 0; gn < lines.Count; gn++)
             {
                 int j = lines[gn];
@@ -385,7 +385,7 @@ namespace SOLLAVIK.Frame3D.Design
             }
             steps.Add((P > 0 ? "e > ecrit (large moment)" : "Tension with a large moment") + ", " + lines.Count + " lines of rods on the tension side: each rod's force grows with its distance from the end of the bearing block, Ti = k·(ui − Y) (ui from the compressed edge; lines inside Y carry none)");
             steps.Add("Y from qmax·Y = P + ΣT and qmax·Y·(" + ax + "/2 − Y/2) + ΣTi·" + pos + "i = M: Y = " + DesignFormat.Mm(r.Y));
-            steps.Add("qmax·Y = " + c.F.Force(qmax * r.Y) + ", P = " + c.F.Force(P) + "; ΣT = qmax·Y − P = " + c.F.Force(r.T) + " in the " + tension + " rods of the tension side; Σ n·(u − Y) = " + DesignFormat.Num(sbef, 4) + " mm; k = ΣT / Σ n·(u − Y) = " + DesignFormat.Num(kk, 4) + " N/mm");
+            steps.Add("qmax·Y = " + c.F.Force(qmax * r.Y) + ", P = " + c.F.Force(P) + "; ΣT = qmax·Y − P = " + c.F.Force(r.T) + " in the " + tension + " rods of the tension side; Σ n·(u − Y) = " + DesignFormat.Num(sumBeyond, 4) + " mm; k = ΣT / Σ n·(u − Y) = " + DesignFormat.Num(kk, 4) + " N/mm");
             foreach (int j in lines)
                 steps.Add("  " + d.Cnt[j] + " rod" + (d.Cnt[j] == 1 ? "" : "s") + " at " + pos + " = " + DesignFormat.Mm(d.Pos[j]) + ": " + r.RodHow[j]);
             return r;

@@ -408,8 +408,8 @@ public static partial class BasePlateDesigner
         {
             // The shear is split evenly over all `c.Rods` rods.
             double vRod = frict ? vPar / c.Rods : 0;
-            // `shan` appears only in the step text; `Va` itself comes from `Rod`.
-            double shan = p.Grade == AnchorGrade.G10_9 || p.Grade == AnchorGrade.F1554_105 ? 0.20 : 0.25;
+            // `shearCoef` appears only in the step text; `Va` itself comes from `Rod`.
+            double shearCoef = p.Grade == AnchorGrade.G10_9 || p.Grade == AnchorGrade.F1554_105 ? 0.20 : 0.25;
             int nRod = 0;
             // `nRod` counts the rods whose tension equals `t1` within a relative 1e-6.
             foreach (var rod in el.Rods) if (t1 > 0 && Math.Abs(rod[3] - t1) <= 1e-6 * t1) nRod++;
@@ -418,7 +418,7 @@ public static partial class BasePlateDesigner
             // The interaction term applies only with both tension and rod shear. The ratio is the
             // largest of the three; for example rT = 0.6 and rV = 0.5 give 0.36 + 0.25 = 0.61.
             double rT = t1 / Ta, rV = vRod / Va, tviR = frict && t1 > 0 ? rT * rT + rV * rV : 0;
-            double rgr = Math.Max(rT, Math.Max(rV, tviR));
+            double governing = Math.Max(rT, Math.Max(rV, tviR));
             var stR = new List<string> { "# Applied Forces", $"  T = {(t1 > 0 ? $"{c.F.Force(nRod * t1)} (from the cracked section analysis: the most stressed rod line, k = {nRod} rod{(nRod == 1 ? "" : "s")})" : "0 (the whole plate bears: no rod tension)")}",
                 $"  {(!frict ? "V: carried by friction (see Shear by friction)" : $"Vy = {tf(f.Vy)}, Vz = {tf(f.Vz)}; V = √(Vy² + Vz²) = {c.F.Force(vPar)}")}" };
             stR.Add("# Rod Forces");
@@ -427,8 +427,8 @@ public static partial class BasePlateDesigner
             stR.Add("# Rod Capacity");
             stR.Add($"  Rod M{DesignFormat.Num(p.RodDiameter, 4)}, {GradeName(p.Grade)}: Fub = {DesignFormat.Num(c.Fub, 4)} MPa, As = {DesignFormat.Mm2(c.As)}");
             stR.Add($"  Rt = 0.85 × 0.33·Fub·As{incR} = {c.F.Force(Ta)} (§6.4.3, §6.7.5{incS})");
-            if (frict) stR.Add($"  Rsh = 0.85 × {DesignFormat.Num(shan, 4)}·Fub·As{incR} = {c.F.Force(Va)} (§6.4.1, §6.7.5{incS})");
-            stR.Add("# Ratio (Max = " + DesignFormat.Num(rgr, 3) + ")");
+            if (frict) stR.Add($"  Rsh = 0.85 × {DesignFormat.Num(shearCoef, 4)}·Fub·As{incR} = {c.F.Force(Va)} (§6.4.1, §6.7.5{incS})");
+            stR.Add("# Ratio (Max = " + DesignFormat.Num(governing, 3) + ")");
             if (frict) stR.Add("  V/Rsh = " + DesignFormat.Num(rV, 3));
             stR.Add("  T/Rt = " + DesignFormat.Num(rT, 3));
             if (frict && t1 > 0) stR.Add("  (T/Rt)² + (V/Rsh)² = " + DesignFormat.Num(tviR, 3) + " (§6.4.4)");
@@ -438,7 +438,7 @@ public static partial class BasePlateDesigner
                 Clause = "§6.4, §6.7.5",
                 Demand = "T = " + c.F.Force(t1) + (frict ? ", V = " + c.F.Force(vRod) : ""),
                 Capacity = c.F.Force(Ta) + (frict ? ", " + c.F.Force(Va) : ""),
-                Ratio = rgr, Steps = stR
+                Ratio = governing, Steps = stR
             });
         }
         else if (t1 > 0)

@@ -184,7 +184,7 @@ public static partial class BasePlateDesigner
 
         var welds = new List<string> { pick };
         welds.AddRange(Am(wl));
-        double gw = 0, gech = 0;
+        double gw = 0, gFeq = 0;
         foreach (bool flange in new[] { true, false })
         {
             StiffCase val = null;
@@ -199,15 +199,15 @@ public static partial class BasePlateDesigner
             welds.Add("  Aw = 2·s·h = " + DesignFormat.Mm2(Aw));
             welds.Add("  Sw = 2·s·h²/6 = " + DesignFormat.Num(Sw, 4) + " mm³");
             double q = val.F / Aw, fns = val.M / Sw;
-            double ech = Math.Sqrt(fns * fns + q * q), ratio = ech / fwc;
+            double feq = Math.Sqrt(fns * fns + q * q), ratio = feq / fwc;
             welds.Add("# 3. Stresses in the vertical weld");
             welds.Add("  Shear along the weld: q = F/Aw = " + DesignFormat.Num(q, 4) + " MPa");
             welds.Add("  Normal stress from M: fn = M/Sw = " + DesignFormat.Num(fns, 4) + " MPa");
-            welds.Add("  Combined: feq = √(fn² + q²) = " + DesignFormat.Num(ech, 4) + " MPa");
+            welds.Add("  Combined: feq = √(fn² + q²) = " + DesignFormat.Num(feq, 4) + " MPa");
             welds.Add("# 4. Allowable");
             welds.Add($"  Fw = 0.2·Fu{scaled} = {DesignFormat.Num(fw, 4)} MPa{(inc > 1 ? " (Case II)" : "")}");
             welds.Add("  Combined: 1.1·Fw = " + DesignFormat.Num(fwc, 4) + " MPa (§5.6.3.2)");
-            welds.Add($"# Ratio = feq / (1.1·Fw) = {DesignFormat.Num(ech, 4)} / {DesignFormat.Num(fwc, 4)} = {DesignFormat.Num(ratio, 3)} → {(ratio <= 1 ? "OK" : "not OK")}");
+            welds.Add($"# Ratio = feq / (1.1·Fw) = {DesignFormat.Num(feq, 4)} / {DesignFormat.Num(fwc, 4)} = {DesignFormat.Num(ratio, 3)} → {(ratio <= 1 ? "OK" : "not OK")}");
             if (ratio > 1)
             {
                 // Both weld stresses scale with 1/s, so the weld size needed is simply s × ratio.
@@ -222,11 +222,11 @@ public static partial class BasePlateDesigner
                 welds.Add($"  Required weld size: s ≥ {DesignFormat.Num(ss, 4)} × {DesignFormat.Num(ratio, 3)} = {DesignFormat.Mm(cx)} → use {DesignFormat.Num(Math.Ceiling(cx - 1e-9), 4)} mm");
                 welds.Add("  Or required stiffener height: h ≥ " + DesignFormat.Num(Math.Ceiling(cr - 1e-9), 4) + " mm");
             }
-            // gw and gech keep the worst weld ratio over both kinds and its combined stress for
+            // gw and gFeq keep the worst weld ratio over both kinds and its combined stress for
             // the summary.
-            if (ratio > gw) { gw = ratio; gech = ech; }
+            if (ratio > gw) { gw = ratio; gFeq = feq; }
         }
-        worst.Add(new DesignCheck { Name = "Stiffener Weld", Clause = "§5.6.3.2", Demand = "feq = " + DesignFormat.Num(gech, 4) + " MPa", Capacity = "1.1·Fw = " + DesignFormat.Num(fwc, 4) + " MPa", Ratio = gw, Steps = welds });
+        worst.Add(new DesignCheck { Name = "Stiffener Weld", Clause = "§5.6.3.2", Demand = "feq = " + DesignFormat.Num(gFeq, 4) + " MPa", Capacity = "1.1·Fw = " + DesignFormat.Num(fwc, 4) + " MPa", Ratio = gw, Steps = welds });
         return worst;
     }
 
@@ -301,8 +301,8 @@ public static partial class BasePlateDesigner
         // for the allowance.
         bool rigid = fa > 0 && fbm > 0;        // both a normal and a shear stress on the weld
         // Capacity per unit length comes from WeldStrength, which also supplies the report line
-        // wran. The ratio below divides the combined line force by it.
-        double fa2 = WeldStrength(c, rigid, out string wran, 0);
+        // weldHow. The ratio below divides the combined line force by it.
+        double fa2 = WeldStrength(c, rigid, out string weldHow, 0);
         return new DesignCheck
         {
             Name = "Weld, column to plate",
@@ -316,7 +316,7 @@ public static partial class BasePlateDesigner
                 "fn = −P/Lw + |Mz|/Sx + |My|/Sy = " + DesignFormat.Num(fa, 4) + " N/mm (tension only: the column end bears on the plate in compression)",
                 "fv = √[(Vy/Lv)² + (Vz/Lh)²] = " + DesignFormat.Num(fbm, 4) + " N/mm (Vy on the " + (S.Shape == SectionShape.WideFlange ? "web" : "side") + " lines " + DesignFormat.Mm(H) + ", Vz on the " + (S.Shape == SectionShape.WideFlange ? "flange" : "other") + " lines " + DesignFormat.Mm(V) + ")",
                 "f = √(fn² + fv²) = " + DesignFormat.Num(demand, 4) + " N/mm; s = " + DesignFormat.Mm(c.P.Weld),
-                wran
+                weldHow
             }
         };
     }
