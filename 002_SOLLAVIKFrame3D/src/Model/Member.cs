@@ -83,7 +83,7 @@ public abstract class Member : Entity
      Description("Frame: axial force, shear, bending and torsion. Truss: axial force only (pinned ends).")]
     public LineElementKind Kind { get; set; } = LineElementKind.Frame;
 
-    // ---- Step 7: design ----
+    // ---- Design ----
 
     [Category("Design"), DisplayName("Design this member"),
      Description("Clear to leave this member out of the design checks.")]
@@ -675,7 +675,7 @@ public abstract class Member : Entity
     }
 
 
-    // ---- Step 3 properties: releases at the ends (local-axes joint conditions) ----
+    // ---- Releases at the ends (local-axes joint conditions) ----
 
     [Category("Releases – start"), DisplayName("Release N")]  public bool RelIN  { get => ReleaseI[0]; set => ReleaseI[0] = value; }
     /// <summary>
