@@ -534,7 +534,7 @@ public sealed class SteelDesigner(SteelDesignCode code,
         // Slenderness about each axis from the context's effective lengths and the section radii.
         double lxR = c.KLx / s.Rx, lyR = c.KLy / s.Ry;
         // The larger slenderness gives the lower Fe; the AISC > 200 note also tests this value.
-        double lShap = Math.Max(lxR, lyR);
+        double slenderness = Math.Max(lxR, lyR);
         // The default clause covers flexural buckling; the branches below replace it when another
         // mode governs.
         string cl = Cl("§E3", "§5.3");
@@ -550,8 +550,8 @@ public sealed class SteelDesigner(SteelDesignCode code,
             // Built-up member: modified slenderness of the assembled section (§E6.1)
             BuiltUpSlenderness(c, steps, out double slx, out double sly);
             // The larger modified slenderness governs flexural buckling.
-            lShap = Math.Max(slx, sly);
-            fe = Math.PI * Math.PI * E / (lShap * lShap);
+            slenderness = Math.Max(slx, sly);
+            fe = Math.PI * Math.PI * E / (slenderness * slenderness);
             cl = Cl("§E3, §E6", "§5.3, §5.6");
             // Only built-up angles return true here; double channels keep flexural buckling only.
             if (BuiltUpTorsional(c, E, sly, out double tFe, out string tText))
@@ -572,19 +572,19 @@ public sealed class SteelDesigner(SteelDesignCode code,
             double lRatio = c.L / ra;
             // Example: L/ra = 60 gives 72 + 45 = 117, and L/ra = 100 gives 32 + 125 = 157. The
             // second branch is capped at 200.
-            double fy = lRatio <= 80 ? 72 + 0.75 * lRatio : Math.Min(200, 32 + 1.25 * lRatio);     // Eq. E5-1 / E5-2
+            double effectiveSlenderness = lRatio <= 80 ? 72 + 0.75 * lRatio : Math.Min(200, 32 + 1.25 * lRatio);     // Eq. E5-1 / E5-2
             // The effective slenderness takes the place of Lc/r in the Euler stress.
-            fe = Math.PI * Math.PI * E / (fy * fy);
-            lShap = fy;
+            fe = Math.PI * Math.PI * E / (effectiveSlenderness * effectiveSlenderness);
+            slenderness = effectiveSlenderness;
             cl = Cl("§E5, §E3", "§5.5, §5.3");
             steps.Add($"Single angle ({Q("§E5", "§5.5(a), Eq. 5.17/5.18")}, connected through the longer leg, planar truss case): L/ra = {DesignFormat.Num(c.L, 4)}/{DesignFormat.Num(ra, 4)} = {DesignFormat.Num(lRatio, 4)} → " +
-                $"Lc/r = {(lRatio <= 80 ? "72 + 0.75·L/ra" : "32 + 1.25·L/ra")} = {DesignFormat.Num(fy, 4)}; flexural-torsional buckling covered by {Q("§E5", "§5.5")}");
+                $"Lc/r = {(lRatio <= 80 ? "72 + 0.75·L/ra" : "32 + 1.25·L/ra")} = {DesignFormat.Num(effectiveSlenderness, 4)}; flexural-torsional buckling covered by {Q("§E5", "§5.5")}");
         }
         else
         {
             // Single-section members that are neither built-up nor angles start from flexural
             // buckling on the larger axis slenderness.
-            fe = Math.PI * Math.PI * E / (lShap * lShap);               // Eq. E3-4 (flexural buckling)
+            fe = Math.PI * Math.PI * E / (slenderness * slenderness);               // Eq. E3-4 (flexural buckling)
             steps.Add($"x-x: Lc/r = Kx·Lx/rx = {DesignFormat.MmNum(c.KLx)}/{DesignFormat.MmNum(s.Rx)} = {DesignFormat.Num(lxR, 4)};  " +
                 $"y-y: Lc/r = Ky·Ly/ry = {DesignFormat.MmNum(c.KLy)}/{DesignFormat.MmNum(s.Ry)} = {DesignFormat.Num(lyR, 4)}");
             // Only channels and tees return a flexural-torsional Fe; every other shape keeps the
@@ -610,7 +610,7 @@ public sealed class SteelDesigner(SteelDesignCode code,
         else
         {
             // Advisory only; the capacity is not changed by this note.
-            if (lShap > 200) steps.Add($"Note: Lc/r = {DesignFormat.Num(lShap, 4)} > 200 (§E2 recommendation).");
+            if (slenderness > 200) steps.Add($"Note: Lc/r = {DesignFormat.Num(slenderness, 4)} > 200 (§E2 recommendation).");
             // Example: Fy/Fe = 1 gives 0.658 × 250 = 164.5. Fy/Fe = 3 (Fe ≈ 83.3) gives 0.877 ×
             // 83.3 ≈ 73.1.
             phiPc = Fy / fe <= 2.25 ? Math.Pow(0.658, Fy / fe) * Fy : 0.877 * fe;   // E3-2 / E3-3
@@ -879,11 +879,11 @@ public sealed class SteelDesigner(SteelDesignCode code,
             capText = $"a/ri ≤ {DesignFormat.Num(maxAr, 4)}";
             if (_ecp)   // §5.6.2(f): member divided into not less than three bays
             {
-                bool bave = n >= 2;                                // bays = n + 1
-                steps.Add($"Intermittent fillers (§5.6.2(f)): the member divided into not less than three bays: {n + 1} bay{(n == 0 ? "" : "s")}" + (bave ? " – OK" : " – not satisfied"));
+                bool enoughBays = n >= 2;                                // bays = n + 1
+                steps.Add($"Intermittent fillers (§5.6.2(f)): the member divided into not less than three bays: {n + 1} bay{(n == 0 ? "" : "s")}" + (enoughBays ? " – OK" : " – not satisfied"));
                 // With fewer than three bays the ratio is forced just above 1, so the check fails
                 // even when the a/ri limit is met.
-                if (!bave) demandRatio = Math.Max(demandRatio, 1.01);
+                if (!enoughBays) demandRatio = Math.Max(demandRatio, 1.01);
             }
         }
         if (tension)
