@@ -955,11 +955,10 @@ public sealed class SteelDesigner(SteelDesignCode code,
                 e.Add(new($"Web{(s.Parts > 1 ? " of each channel" : "")} (h/tw, {s.HWebText})", web, s.Tw, web / s.Tw, 1.49, 0.18, 1.31, s.Parts));
                 break;
             case SectionShape.Channel:
-                double chw = s.HWeb;
                 // A channel flange is a single outstand of full width, and the section has two of
                 // them.
                 e.Add(new("Flange (bf/tf)", s.B, s.Tf, s.B / s.Tf, 0.56, 0.22, 1.49, 2));
-                e.Add(new("Web (h/tw, " + s.HWebText + ")", chw, s.Tw, chw / s.Tw, 1.49, 0.18, 1.31, 1));
+                e.Add(new("Web (h/tw, " + s.HWebText + ")", s.HWeb, s.Tw, s.HWeb / s.Tw, 1.49, 0.18, 1.31, 1));
                 break;
             case SectionShape.Tee:
                 e.Add(new("Flange (bf/2tf)", s.B / 2, s.Tf, s.B / 2 / s.Tf, 0.56, 0.22, 1.49, 2));
