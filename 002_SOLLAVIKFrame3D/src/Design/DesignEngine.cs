@@ -691,7 +691,7 @@ namespace SOLLAVIK.Frame3D.Design
                 string batch = "Design: analysing " + c.Name;
                 string sk = "(" + k + " of " + design2.Count + ")";
                 LoadSet ls = LoadSet.ForCombination(c);
-                string askax = "";
+                string asdTag = "";
                 // ASD loads are analysed at α times their factors, e.g. 1.0D + 1.0L becomes 1.6D +
                 // 1.6L; SetsFor later divides the member forces by the same α. The keys are copied
                 // first so the loop reads a fixed list while it writes the values.
@@ -701,7 +701,7 @@ namespace SOLLAVIK.Frame3D.Design
                     foreach (int id in new List<int>(ls.Factors.Keys)) ls.Factors[id] *= alpha;
                     // With α = 1 (ECP 205-2001) the title only marks ASD; otherwise it shows the
                     // 1.6 scaling.
-                    askax = alpha == 1 ? " · ASD" : " · 1.6×ASD";
+                    asdTag = alpha == 1 ? " · ASD" : " · 1.6×ASD";
                 }
                 LoadSet statics = ResponseSpectrum.StaticPart(model, ls);
                 List<SpectrumTerm> terms = ResponseSpectrum.TermsFor(model, ls);
@@ -721,7 +721,7 @@ namespace SOLLAVIK.Frame3D.Design
                 if (terms.Count > 0)
                 {
                     // The spectrum terms are added to the static part in the checks
-                    AnalysisResult staticR = RunOne(model, statics, dam, factors, 0, 0, askax);
+                    AnalysisResult staticR = RunOne(model, statics, dam, factors, 0, 0, asdTag);
                     staticR.Spectrum.AddRange(terms);
                     res.Strength.Add(staticR);
                 }
@@ -732,17 +732,17 @@ namespace SOLLAVIK.Frame3D.Design
                     // Four separate analyses, with notional loads of 0.002·Yi in +X, −X, +Y and
                     // −Y. Each becomes its own strength result, so every member is checked against
                     // every direction.
-                    res.Strength.Add(RunOne(model, statics, dam, factors, Notional, 0, askax + " · N+X"));
+                    res.Strength.Add(RunOne(model, statics, dam, factors, Notional, 0, asdTag + " · N+X"));
                     if (progress != null) progress(batch + ", notional loads −X " + sk + " …");
-                    res.Strength.Add(RunOne(model, statics, dam, factors, -Notional, 0, askax + " · N−X"));
+                    res.Strength.Add(RunOne(model, statics, dam, factors, -Notional, 0, asdTag + " · N−X"));
                     if (progress != null) progress(batch + ", notional loads +Y " + sk + " …");
-                    res.Strength.Add(RunOne(model, statics, dam, factors, 0, Notional, askax + " · N+Y"));
+                    res.Strength.Add(RunOne(model, statics, dam, factors, 0, Notional, asdTag + " · N+Y"));
                     if (progress != null) progress(batch + ", notional loads −Y " + sk + " …");
-                    res.Strength.Add(RunOne(model, statics, dam, factors, 0, -Notional, askax + " · N−Y"));
+                    res.Strength.Add(RunOne(model, statics, dam, factors, 0, -Notional, asdTag + " · N−Y"));
                 }
                 else
                 {
-                    res.Strength.Add(RunOne(model, statics, dam, factors, 0, 0, askax));
+                    res.Strength.Add(RunOne(model, statics, dam, factors, 0, 0, asdTag));
                 }
             }
             // ---- Effective Length Method applicability (ECP 205-2026 §3.5.2 / AISC 360-22
