@@ -277,8 +277,8 @@ public sealed class ShapeData
             double gc = d.Gap / 2, xL = Section.BOf(piece) * k, hc = d.H - d.Tf;
             // Integral of x²·tf from gc to gc + xL, times 2; e.g. gap 10, width 100, tf 10 gives
             // 2·10·(105³ − 5³)/3 ≈ 7.72e6 mm⁴.
-            double wwwp = 2 * d.Tf * (Math.Pow(gc + xL, 3) - Math.Pow(gc, 3)) / 3;   // flange inertia about the pair's axis
-            d.Cw = wwwp * hc * hc / 2;
+            double iFlange = 2 * d.Tf * (Math.Pow(gc + xL, 3) - Math.Pow(gc, 3)) / 3;   // flange inertia about the pair's axis
+            d.Cw = iFlange * hc * hc / 2;
         }
     }
 
