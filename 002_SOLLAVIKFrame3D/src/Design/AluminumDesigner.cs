@@ -205,14 +205,14 @@ public sealed class AluminumDesigner : IMemberDesigner
         {
             // zt is the shear stress per unit torque, so 0.90·Fsy divided by it turns the stress
             // limit into a torque; e.g. 0.9·Fsy of 100 with zt 0.001 gives φTn = 100000.
-            double zt = s.TorsionStressPerUnit(out string tess);
+            double zt = s.TorsionStressPerUnit(out string torsionText);
             double Fsy = 0.6 * AluminumMaterial.Of(mat).Fty;
             double tn = 0.9 * Fsy / zt;
             list.Add(new DesignCheck
             {
                 Name = "Torsion", Clause = "ADM 2020 §H.2 (St. Venant shear)",
                 Demand = c.F.Moment(T0), Capacity = c.F.Moment(tn), Ratio = T0 / tn,
-                Steps = [$"{tess}; J = {DesignFormat.Mm4(s.J)}", $"τ ≤ 0.90·Fsy (Fsy = 0.6·Fty = {DesignFormat.Stress(Fsy)}) → φTn = {c.F.Moment(tn)}; warping stresses not included"],
+                Steps = [$"{torsionText}; J = {DesignFormat.Mm4(s.J)}", $"τ ≤ 0.90·Fsy (Fsy = 0.6·Fty = {DesignFormat.Stress(Fsy)}) → φTn = {c.F.Moment(tn)}; warping stresses not included"],
             });
         }
 
