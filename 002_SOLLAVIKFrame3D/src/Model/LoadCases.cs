@@ -183,9 +183,8 @@ namespace SOLLAVIK.Frame3D.Model
             var cb = new CombinationBuilder();
             if (dead.Count == 0) return cb.List;
 
-            double o1 = omega1;
             // psi labels the live term with ψ formatted 0.##; omega1 = 0.5 gives "0.5L".
-            string psi = $"{o1:0.##}L";
+            string psi = $"{omega1:0.##}L";
             var roofs = new List<LoadCase>(roof);
             if (roofs.Count == 0) roofs.Add(null);
             // oneEighty always holds both signs. The seismic loops use it directly, so
@@ -202,7 +201,7 @@ namespace SOLLAVIK.Frame3D.Model
                 // Roof-governed line: 1.6 of the roof case with ψ times live, and the ψL text only
                 // when a live case exists. Its wind variants take 0.8W per sign and no live term.
                 cb.Add("1.2D + 1.6" + r.Name + (live.Count > 0 ? " + " + psi : ""), CombinationType.Strength,
-                    new Term(dead, 1.2), new Term(One(r), 1.6), new Term(live, o1));
+                    new Term(dead, 1.2), new Term(One(r), 1.6), new Term(live, omega1));
                 foreach (var wc in wind)
                     foreach (var s in sgn)
                         cb.Add($"1.2D + 1.6{r.Name} {Sign(s)} 0.8{wc.Name}", CombinationType.Strength,
@@ -216,7 +215,7 @@ namespace SOLLAVIK.Frame3D.Model
                     foreach (var r in roofs)
                         cb.Add("1.2D " + Sign(s) + " 1.3" + wc.Name + (live.Count > 0 ? " + " + psi : "") + Plus(r, 0.5),
                             CombinationType.Strength, new Term(dead, 1.2), new Term(One(wc), 1.3 * s),
-                            new Term(live, o1), new Term(One(r), 0.5));
+                            new Term(live, omega1), new Term(One(r), 0.5));
                 }
             // ★ 2007: الزلازل في "1.2D" — معامل الزلزال 1.0، والإشارة السالبة عند Spectrum ≠ None فقط
             foreach (var e in seis)
@@ -228,7 +227,7 @@ namespace SOLLAVIK.Frame3D.Model
                         continue;
                     cb.Add("1.2D " + Sign(s) + " " + e.Name + (live.Count > 0 ? " + " + psi : ""),
                         CombinationType.Strength, new Term(dead, 1.2), new Term(One(e), s),
-                        new Term(live, o1));
+                        new Term(live, omega1));
                 }
             // Reduced dead with 1.3 of each wind case per sign.
             foreach (var wc in wind)
@@ -286,8 +285,7 @@ namespace SOLLAVIK.Frame3D.Model
             var cb = new CombinationBuilder();
             if (dead.Count == 0) return cb.List;
 
-            double o1 = omega1;                 // ✅ تستخدم في التراكيب (ΨL)
-            string psi = $"{o1:0.##}L";
+            string psi = $"{omega1:0.##}L";
             var roofs = new List<LoadCase>(roof);
             if (roofs.Count == 0) roofs.Add(null);
             double[] oneEighty = { 1.0, -1.0 };
@@ -302,7 +300,7 @@ namespace SOLLAVIK.Frame3D.Model
                 // The label always carries ψL. With no live case the live term is empty, and when
                 // run through WithCranes, NameLive strips the L text.
                 cb.Add("1.2D + 1.6" + r.Name + " + " + psi, CombinationType.Strength,
-                    new Term(dead, 1.2), new Term(One(r), 1.6), new Term(live, o1));
+                    new Term(dead, 1.2), new Term(One(r), 1.6), new Term(live, omega1));
                 foreach (var wc in wind)
                     foreach (var s in sgn)
                         cb.Add($"1.2D + 1.6{r.Name} {Sign(s)} 0.8{wc.Name}", CombinationType.Strength,
@@ -316,7 +314,7 @@ namespace SOLLAVIK.Frame3D.Model
                     foreach (var r in roofs)
                         cb.Add("1.2D " + Sign(s) + " 1.6" + wc.Name + (live.Count > 0 ? " + " + psi : "") + Plus(r, 0.5),
                             CombinationType.Strength, new Term(dead, 1.2), new Term(One(wc), 1.6 * s),
-                            new Term(live, o1), new Term(One(r), 0.5));
+                            new Term(live, omega1), new Term(One(r), 0.5));
                 }
             // Reduced dead with 1.6 of each wind case per sign.
             foreach (var wc in wind)
@@ -332,7 +330,7 @@ namespace SOLLAVIK.Frame3D.Model
                         continue;
                     cb.Add("1.2D " + Sign(s) + " " + e.Name + (live.Count > 0 ? " + " + psi : "") + (snow.Count > 0 ? " + 0.2S" : ""),
                         CombinationType.Strength, new Term(dead, 1.2), new Term(One(e), 1.0 * s),
-                        new Term(live, o1), new Term(snow, 0.2));
+                        new Term(live, omega1), new Term(snow, 0.2));
                     cb.Add("0.9D " + Sign(s) + " " + e.Name, CombinationType.Strength,
                         new Term(dead, .9), new Term(One(e), 1.0 * s));
                 }
