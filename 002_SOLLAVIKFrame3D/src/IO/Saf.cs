@@ -96,7 +96,7 @@ public static class Saf
                     if (E > 0 && G > 0) m.Nu = Math.Max(0, Math.Min(0.49, E / (2 * G) - 1));
                 }
                 // For example, 7850 kg/m³ × 9.80665 / 1000 ≈ 76.98 kN/m³.
-                if (gamma > 0) m.UnitWeight = gamma * 9.80665 / 1000;       // mass → self weight in kN/m³ (force/volume)
+                if (gamma > 0) m.UnitWeight = gamma * Analysis.EigenAnalysis.G / 1000;       // mass → self weight in kN/m³ (force/volume)
                 if (alpha > 0) m.Alpha = alpha;
                 string grade = matSh.Text(r, "Quality");
                 // The strength parsers return 0 for an unrecognised grade, and 0 keeps the default
@@ -637,7 +637,7 @@ public static class Saf
             // These are the inverses of the import conversions. For example, E 210000000 with nu
             // 0.3 is written as 210000 MPa and G = 210000 / 2.6 ≈ 80769 MPa, and a unit weight of
             // 76.98 kN/m³ becomes about 7850 kg/m³.
-            matRows.Add(new object[] { m.Name, type, grade, m.UnitWeight * 1000 / 9.80665,
+            matRows.Add(new object[] { m.Name, type, grade, m.UnitWeight * 1000 / Analysis.EigenAnalysis.G,
                 m.E / 1000, m.E / 1000 / (2 * (1 + m.Nu)), m.Nu, m.Alpha });
         }
         Add("StructuralMaterial", new object[] { "Name", "Type", "Quality", "Unit mass [kg/m3]",

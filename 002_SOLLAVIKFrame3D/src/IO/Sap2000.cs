@@ -749,7 +749,7 @@ public static class Sap2000
             Row($"Material={Name(m.Name)}   Type={(m.Type == MaterialType.Concrete ? "Concrete" : (m.Type == MaterialType.Aluminum ? "Aluminum" : (m.Type == MaterialType.Steel ? "Steel" : "Other")))}   SymType=Isotropic   TempDepend=No");
         Table("MATERIAL PROPERTIES 02 - BASIC MECHANICAL PROPERTIES");
         foreach (var m in model.Materials)
-            Row($"Material={Name(m.Name)}   UnitWeight={F(m.UnitWeight)}   UnitMass={F(m.UnitWeight / 9.80665)}   E1={F(m.E)}   " +
+            Row($"Material={Name(m.Name)}   UnitWeight={F(m.UnitWeight)}   UnitMass={F(m.UnitWeight / Analysis.EigenAnalysis.G)}   E1={F(m.E)}   " +
                 $"G12={F(m.E / (2 * (1 + m.Nu)))}   U12={F(m.Nu)}   A1={F(m.Alpha)}");
         if (model.Materials.Exists(x => x.Type == MaterialType.Steel))
         {
