@@ -31,7 +31,7 @@ public sealed class SpectrumResult
     public List<EigenMode> Modes { get; } = new List<EigenMode>();
     public SeismicSettings Settings { get; internal set; }
     public double Mass { get; internal set; }
-    public double W => Mass * EigenAnalysis.G;       // seismic weight, tonf
+    public double W => Mass * EigenAnalysis.G;       // seismic weight, kN (Mass in t)
     public int ModesAsked { get; internal set; }
     public double MaxDriftRatio { get; internal set; }
     public double MaxTheta { get; internal set; }
