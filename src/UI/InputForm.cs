@@ -255,20 +255,20 @@ public partial class InputForm : Form
             // Min..Max stops the loop: a warning is shown, the box is refocused and the form stays
             // open with Values unchanged.
             bool parsed = TryParse(box.Text, out double v);
-            double m = f.Kind == UnitKind.None ? v : v * UnitConvert.Factor(_shown, _model, f.Kind);
-            if (!parsed || (f.Integer && v != Math.Floor(v)) || m < f.Min || m > f.Max)
+            // typed in the shown input-unit system -> canonical SI for this dimension
+            double inModel = f.Kind == UnitKind.None ? v : v * UnitConvert.Factor(_shown, _model, f.Kind);
+            if (!parsed || (f.Integer && v != Math.Floor(v)) || inModel < f.Min || inModel > f.Max)
             {
                 // Unbounded sides are left out, so Min 0 with no Max reads "must be a number ≥ 0".
-                double s = f.Kind == UnitKind.None ? 1 : UnitConvert.Factor(_model, _shown, f.Kind);
-                string needLo = double.IsInfinity(f.Min) ? "" : $" ≥ {Math.Round(f.Min * s, 9)}";
-                string needHi = double.IsInfinity(f.Max) ? "" : $" ≤ {Math.Round(f.Max * s, 9)}";
+                double toShown = f.Kind == UnitKind.None ? 1 : UnitConvert.Factor(_model, _shown, f.Kind);
+                string needLo = double.IsInfinity(f.Min) ? "" : $" ≥ {Math.Round(f.Min * toShown, 9)}";
+                string needHi = double.IsInfinity(f.Max) ? "" : $" ≤ {Math.Round(f.Max * toShown, 9)}";
                 MessageBox.Show(this, $"'{f.Label}' must be {(f.Integer ? "a whole number" : "a number")}{needLo}{needHi}.", Text,
                     MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 box.Focus(); box.SelectAll();
                 return;
             }
-            // typed in the shown input-unit system -> canonical SI for this dimension
-            vals[i] = f.Kind == UnitKind.None ? v : v * UnitConvert.Factor(_shown, _model, f.Kind);
+            vals[i] = inModel;
         }
         Values = vals;
         // Setting DialogResult is what closes the modal form; the OK button itself carries no
