@@ -90,7 +90,7 @@ public sealed class BraceConnectionsForm : Form
         _hint.Text = "Brace ends (HSS, angles, channels, I-sections) that meet a steel beam or column. The " +
                      "gusset is welded to that member; HSS braces have a knife plate in a slot, the others are " +
                      "bolted to the gusset. Add a connection, then edit it on the right – select several to edit " +
-                     "them together. " + (model.SteelCode != SteelDesignCode.Aisc360
+                     "them together. " + (model.SteelCode != SteelDesignCode.Aisc360 && model.SteelCode != SteelDesignCode.Ecp205_2001
                          ? "Brace connections are checked by AISC 360-22: choose it in Design → Codes."
                          : design != null ? "They are checked at once with the axial forces of the last design analysis."
                          : (_analysis != null ? "They are checked at once with the axial forces of the analysis (F5)."

@@ -231,4 +231,27 @@ public class DialogTests
         Assert.Equal("kN/mm", Get<Label>(release, "sNUnit").Text);
         Assert.Equal(1000, Get<double[,]>(release, "_k")[0, 3], 6);
     });
+
+    [Fact]
+    public void BraceConnectionsHintAsksForACodeOnlyWhenTheChosenOneHasNoBraceChecks()
+    {
+        // a column, a beam on it and a brace from the column's foot to the beam's far end
+        var m = new DrawingModel { SteelCode = SteelDesignCode.Ecp205_2001 };
+        Node a = m.AddNode(new SOLLAVIK.Frame3D.Geometry.Point3D(0, 0, 0)), b = m.AddNode(new SOLLAVIK.Frame3D.Geometry.Point3D(0, 0, 3)),
+             c = m.AddNode(new SOLLAVIK.Frame3D.Geometry.Point3D(5, 0, 3));
+        m.AddLine(a, b).DesignRole = MemberRole.Column;
+        m.AddLine(b, c).DesignRole = MemberRole.Beam;
+        m.AddLine(a, c).DesignRole = MemberRole.Brace;
+        foreach (Member e in m.Members()) e.SectionId = m.Sections[0].Id;
+        string Hint()
+        {
+            using var form = (Form)Activator.CreateInstance(typeof(BraceConnectionsForm), BindingFlags.NonPublic | BindingFlags.Instance,
+                null, new object?[] { m, null, null, null, null }, null)!;
+            return Get<Label>(form, "_hint").Text;
+        }
+
+        Assert.EndsWith("checked here at once.", Hint());
+        m.SteelCode = SteelDesignCode.Ecp205_2007;
+        Assert.EndsWith("choose it in Design → Codes.", Hint());
+    }
 }
