@@ -73,11 +73,11 @@ public sealed class GlBackend : IDrawBackend, IDisposable
                 GL.Vertex3(w, h, 0f);
                 GL.Vertex3(0f, h, 0f);
                 GL.End();
-                // The depth mask must be on for Clear to reset depth, so each layer starts with an
-                // empty depth buffer and is never hidden by earlier layers' geometry.
-                GL.DepthMask(true);
-                GL.Clear(ClearBufferMask.DepthBufferBit);
             }
+            // The depth mask must be on for Clear to reset depth, so each layer starts with an
+            // empty depth buffer and is never hidden by earlier layers' geometry.
+            GL.DepthMask(true);
+            GL.Clear(ClearBufferMask.DepthBufferBit);
 
             GL.Enable(EnableCap.DepthTest);
             // Faces are pushed back slightly so lines lying on them stay in front.
